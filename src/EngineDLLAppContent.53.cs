@@ -1,0 +1,8 @@
+using AOLUtils;
+
+namespace AOLEngineDLL
+{
+	public partial class EngineDLLAppContent : ClientAppContent
+	{
+	}
+}
