@@ -16,7 +16,7 @@ namespace AOLEngineDLL
 {
 
 
-    public class APModel : MarshalByRefObject
+    public class APModel : MarshalByRefObject, IEngModel
     {
 		#region Class VariablesAndObjects
 		// class variables
@@ -1804,7 +1804,7 @@ namespace AOLEngineDLL
 			set { m_MID = value; }
 		}
 
-		public object AMFlowsheet
+		public dynamic AMFlowsheet
 		{
 			get { return m_AUFlowsheet; }
 			set { m_AUFlowsheet = value; }

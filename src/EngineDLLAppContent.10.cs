@@ -14,13 +14,8 @@ namespace AOLEngineDLL
     /// code, after CaseCleanup with phase 11, or as a thrown exception whose message ends with the
     /// routine name.
     /// </summary>
-    public class EngineDLLAppContent : AOLUtils.ClientAppContent
+    public partial class EngineDLLAppContent : AOLUtils.ClientAppContent
     {
-        /// <summary>
-        /// Shared by every call in the process. A value of 2 makes PreSolve1 skip RestoreSpec even
-        /// when the base file exists.
-        /// </summary>
-        public static short m_AOLRunType;
         /// <summary>
         /// Runs before a case is solved. It restores base specs, restores saved values for case 2
         /// and runs the script for this case and phase. Returns 0 on success, -2 when a value

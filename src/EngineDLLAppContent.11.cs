@@ -1,7 +1,5 @@
-using AOLLocalization;
-using AOLServices;
+using AOLServiceDLL;
 using AOLUtils;
-using AOLUtils.Comparers;
 using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
@@ -12,14 +10,8 @@ using System.Text;
 
 namespace AOLEngineDLL
 {
-    public class EngineDLLAppContent : ClientAppContent
+    public partial class EngineDLLAppContent : ClientAppContent
     {
-        public static String m_RunningModelName;
-        public static Double m_ModelRunEndTime;
-        public static String m_ProcessUserName;
-        public static Int16 m_RWSup;              // operator suppresses writeback
-        public static Int32 m_MID_ForRTOWatch;
-        private static String m_AOLSysWorkDirTop;
 
         /// <summary>
         /// Copies the marked result blocks for iOutputType from the model's journal into
@@ -1038,8 +1030,6 @@ namespace AOLEngineDLL
 
             return bWritebackSuppressed;
         }
-
-        public static String AOLSysWorkDirTop { get => m_AOLSysWorkDirTop; set => m_AOLSysWorkDirTop = value; }
 
         public static void InitGlobalRunningStatus()
         {

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Linq;
 using AOLUtils;
-using AOLLocalization;
 using AOLLocalization.Properties;
 using System.Text.RegularExpressions;
 

@@ -8,12 +8,9 @@ using System.Reflection;
 using AOLUtils;
 using AspenTech.AO.DUtils;
 using AspenTech.AspenCxs;
-using AspenTech.AspenCxs.CapSysCalcInterface;
 using System.Threading;
 
-using AOLLocalization; 
 using AOLLocalization.Properties;
-using AOLEngineDLL;
 
 namespace AOLEngineDLL
 {
@@ -896,7 +893,7 @@ namespace AOLEngineDLL
         /// <param name="str1">scope:local type:in </param>
         /// <param name="str2">scope:local type:in </param>
         /// <param name="statOut">scope:local type:out </param>
-        public static void Do_Err(short iFatal, int errIn, int statIn, string str1, string str2, out int statOut)
+        public static void Do_Err(int iFatal, int errIn, int statIn, string str1, string str2, out int statOut)
         {
 
             string sMess = "";

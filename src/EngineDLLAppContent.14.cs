@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 
-using AOLLocalization;
 using WelviNor;
 using AOLUtils;
 

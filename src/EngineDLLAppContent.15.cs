@@ -5,11 +5,9 @@ using ASCClassLib380;
 using System.IO;
 using System.Windows.Forms;
 using APConnect;
-using AspenTech.AspenCxs.Core.MimeKit;
 using APSERVERDLLLib;
 using WelviNor;
 using System.Reflection;
-using ChilkatDotNet47;
 
 
 
@@ -17,11 +15,6 @@ using System.Net.Sockets;
 using System.Security.Principal;
 using System.Diagnostics;
 using AspenTech.AspenCxs;
-using AspenTech.AspenCxs.Schema.Rest.Document.Settings;
-using AspenTech.AspenCxs.Schema.Shared.Common;
-using AspenTech.AspenCxs.Schema.Shared.Jobs;
-using AspenAOLClient;
-using MiningProcess;
 
 
 namespace AOLEngineDLL

@@ -5,7 +5,6 @@ using AOLUtils;
 using AOLServiceDLL;
 using AOLDUtilM;
 using WelviNor;
-using AOLLocalization;
 
 
 namespace AOLEngineDLL

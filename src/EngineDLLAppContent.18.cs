@@ -153,7 +153,7 @@ namespace AOLEngineDLL
                 iStep = 1;
 
                 sModelFileName = xModel.ModelName;
-                eModelType = xModel.ModelType;
+                eModelType = (ModelTypeEnum)xModel.ModelType;
 
                 // When a CXS case must be attached, any running application for this client is
                 // closed first. The attach near the end of this method then binds to the instance
@@ -192,7 +192,7 @@ namespace AOLEngineDLL
                 }
                 xModel.AMObj = null;
 
-                DeleteModelProcesses(Path.Combine(xModel.OnDirModelFolder, xModel.ModelName), xModel.ModelName, xModel.ModelType, APlusRunType.RUN, xModel.RunModelInRTOMode);
+                DeleteModelProcesses(Path.Combine(xModel.OnDirModelFolder, xModel.ModelName), xModel.ModelName, (ModelTypeEnum)xModel.ModelType, APlusRunType.RUN, xModel.RunModelInRTOMode);
 
                 iStep = 5;
                 if (!File.Exists(sFullModelFileName))
@@ -286,12 +286,12 @@ namespace AOLEngineDLL
                 {
                     iStep = 10;
                     AMModelUtils.CleanAMProcesses(eModelType, sFullModelFileName, out sArrProcessNames);
-                    DeleteModelProcesses(Path.Combine(xModel.OnDirModelFolder, xModel.ModelName), xModel.ModelName, xModel.ModelType, APlusRunType.RUN, xModel.RunModelInRTOMode);
+                    DeleteModelProcesses(Path.Combine(xModel.OnDirModelFolder, xModel.ModelName), xModel.ModelName, (ModelTypeEnum)xModel.ModelType, APlusRunType.RUN, xModel.RunModelInRTOMode);
                     // The "before" process scan must be taken after old processes are cleaned and
                     // before the launch. Otherwise stale or unrelated processes would show up in
                     // the diff. The flag set next makes the "after" scan and diff run even if the
                     // launch fails.
-                    GeneratePIDFile(xModel.ModelName, xModel.ModelType, APlusRunType.RUN, true, out sProcessScanBeforeFile);
+                    GeneratePIDFile(xModel.ModelName, (ModelTypeEnum)xModel.ModelType, APlusRunType.RUN, true, out sProcessScanBeforeFile);
                     bLogFirstProcessScan = true;
                     // On success, objmodel holds the opened document. Any non-empty return aborts
                     // the open, and the cleanup after resumeLine then runs.
@@ -389,12 +389,12 @@ namespace AOLEngineDLL
 
             if (bLogFirstProcessScan)
             {
-                GeneratePIDFile(xModel.ModelName, xModel.ModelType, APlusRunType.RUN, false, out sProcessScanAfterFile);
+                GeneratePIDFile(xModel.ModelName, (ModelTypeEnum)xModel.ModelType, APlusRunType.RUN, false, out sProcessScanAfterFile);
                 DiffProcessFiles(m_ProcessUserName,
                                  xModel.ModelName,
                                  sProcessScanBeforeFile,
                                  sProcessScanAfterFile,
-                                 xModel.ModelType,
+                                 (ModelTypeEnum)xModel.ModelType,
                                  APlusRunType.RUN,
                                  out dicDiff);
 

@@ -13,7 +13,6 @@ using ASCClassLib380;
 
 using AspenTech.AspenCxs;
 
-using AspenUtilities = WelviNor.AspenUtilities;
 using AspenModelerDocument = WelviNor.IAspenModelerDocument;
 
 using SimulatorUtils;
@@ -232,7 +231,7 @@ namespace AOLEngineDLL
           // check asks for a close. Any other client ID falls through and closes the instance.
           if (sClientID == "0")
           {
-            sMessage = xModel.CheckMemoryUsage(ref bCloseIt);
+            sMessage = xModel.CheckMemoryUsage(out bCloseIt);
             if (sMessage != "")
             { 
               if ((int)AOLUtils.AppContentBase.m_MessageLevel >= (int)AOLConstants.MessageLevel.ERRORLEVEL)

@@ -707,7 +707,7 @@ namespace AOLEngineDLL
 
                 // IsRTORunSucessful sets myRunSuccesful and myReason. A returned message is only
                 // logged, and the success flag is used as set.
-                myErrorMessage = xModel.IsRTORunSucessful(ref myRunSuccesful, ref myReason);
+                myErrorMessage = xModel.IsRTORunSucessful(out myRunSuccesful, out myReason);
                 if (myErrorMessage != "")
                 {
                     MessageUtils.LogMessageToEngineLog(m_fnEngine, myErrorMessage, true);

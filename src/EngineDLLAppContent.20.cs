@@ -4,12 +4,8 @@ using System.Linq;
 using System.Runtime;
 using System.Reflection;
 using Microsoft.VisualBasic;
-using ASPENCXCASELib;
-using ASPENCXSILib;
-using ASPENSMPLib;
 using AOLUtils;
 using System.Diagnostics;
-using AOLLocalization;
 
 // ASPEN ONLINE OPTIMIZATION ENGINE ------------------------------ EngineDLL
 
@@ -232,7 +228,7 @@ out int nMappedVariableCount, out bool bEstimationOK)
                                             // This applies the converted value with its weight,
                                             // according to iWeightType, to the experiment being
                                             // built.
-                                            result = ApplyWeightFactor(typeof(EngineDLLAppContent), oSimulation, oExperiments,
+                                            result = ApplyWeightFactor(oSimulation, oExperiments,
                                                 flowsheet, iWeightType, oAOLVar, oTagInEng,
                                             sSPVarName, oAOLVar.NameInAMFormat, dWeightFactor, dVarValue);
 
@@ -263,7 +259,7 @@ out int nMappedVariableCount, out bool bEstimationOK)
                                             // here, because the target tag block further down
                                             // reads it.
                                             dVarValue = arrVarValue[nMappedVariableCount];
-                                            result = ApplyWeightFactor(typeof(EngineDLLAppContent), oSimulation, oExperiments,
+                                            result = ApplyWeightFactor(oSimulation, oExperiments,
                                                 flowsheet, iWeightType, oAOLVar, oTagInEng,
                                             sSPVarName,
                                                 oAOLVar.NameInAMFormat, dWeightFactor, dVarValue);
@@ -291,7 +287,7 @@ out int nMappedVariableCount, out bool bEstimationOK)
                                                 arrVarValue[nMappedVariableCount], sFromUnitsName, sToUnitsName);
                                         }
                                         dVarValue = arrVarValue[nMappedVariableCount];
-                                        result = ApplyWeightFactor(typeof(EngineDLLAppContent), oSimulation, oExperiments,
+                                        result = ApplyWeightFactor(oSimulation, oExperiments,
                                             flowsheet, iWeightType, oAOLVar, oTagInEng,
                                             sSPVarName,
                                             oAOLVar.NameInAMFormat, dWeightFactor, dVarValue);

@@ -6,9 +6,7 @@ using System.Reflection;
 
 using AOLConstants = AOLUtils.AOLConstants;
 using AOLVar = AOLUtils.AOLVar;
-using AppContentBase = AOLUtils.AppContentBase;
 using FileFolderUtils = AOLUtils.FileFolderUtils;
-using InfoTagSelection = AOLUtils.InfoTagSelection;
 using IEngModel = AOLUtils.IEngModel;
 using MessageUtils = AOLUtils.MessageUtils;
 using StringUtils = AOLUtils.StringUtils;

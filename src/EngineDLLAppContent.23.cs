@@ -302,7 +302,7 @@ namespace AOLEngineDLL
 				//ONLY CLOSE TO RECLAIM MEMORY IF GLOBAL ENGINE - NOT LinkID
                 if (sClientID.Equals("0", StringComparison.InvariantCultureIgnoreCase) && xModel.LoadOnce)
                 {
-                    sRc = xModel.CheckMemoryUsage(ref bTerminateForMemory);
+                    sRc = xModel.CheckMemoryUsage(out bTerminateForMemory);
                     if (sRc != "")
                     {
                         if (m_MessageLevel >= 3)

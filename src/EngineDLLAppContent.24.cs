@@ -8,7 +8,6 @@ using APSERVERDLLLib;
 using System.Reflection;
 using System.Diagnostics;
 using Microsoft.Win32;
-using AOLLocalization;
 
 using System.Threading;
 
@@ -20,18 +19,8 @@ using SimulatorUtils;
 
 namespace AOLEngineDLL
 {
-	public class EngineDLLAppContent : AOLUtils.ClientAppContent
+	public partial class EngineDLLAppContent : AOLUtils.ClientAppContent
 	{
-		/// <summary>
-		/// Shared by every case in the process, so only one run can be tracked at a time.
-		/// </summary>
-		static bool m_CxsSolverFailed = false;
-		static bool m_CxsSolverCompleted = false;
-		static double m_TimeOfTheLatestCxsMessage = 0;
-
-		static bool m_RunningHYSYSObject = false;		// The session may be using a HYSYS solver object instead of CxSim
-
-
 		/// <summary>
 		/// Solver event handler. A HYSYS solver object finishes only on OptimizerCompleted; a CxSim
 		/// run finishes on RunCompleted, RunFailed or RunPaused. Other message types only restart

@@ -9,9 +9,9 @@ using AOLUtils;
 using AOLLocalization.Properties;
 using AOLServiceDLL;
 using APSERVERDLLLib;
-using APCONNECTLib;
+using APConnect;
 using AspenTech.AspenCxs;
-using SIMULATORUTILSLib;
+using SimulatorUtils;
 
 namespace AOLEngineDLL
 {

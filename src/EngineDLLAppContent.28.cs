@@ -71,15 +71,15 @@ namespace AOLEngineDLL
                     // All calls into Lstio are made while holding its monitorSyncObject. Pulse
                     // runs before Exit inside finally, so a waiting thread is woken even if
                     // apo_lstwfl throws, and the lock is always released.
-                    Monitor.Enter(BelneLia.AO.DUtils.Lstio.monitorSyncObject);
+                    Monitor.Enter(AspenTech.AO.DUtils.Lstio.monitorSyncObject);
                     try
                     {
-                        BelneLia.AO.DUtils.Lstio.apo_lstwfl(iTID, num2);
+                        AspenTech.AO.DUtils.Lstio.apo_lstwfl(iTID, num2);
                     }
                     finally
                     {
-                        Monitor.Pulse(BelneLia.AO.DUtils.Lstio.monitorSyncObject);
-                        Monitor.Exit(BelneLia.AO.DUtils.Lstio.monitorSyncObject);
+                        Monitor.Pulse(AspenTech.AO.DUtils.Lstio.monitorSyncObject);
+                        Monitor.Exit(AspenTech.AO.DUtils.Lstio.monitorSyncObject);
                     }
                     str = SetWriteOutFlag(iPDBackupStatus, dicDSNameUTagNameUTagPDIO, engineTID.DataSource, engineTID.Name, engineTID.UseDSForOnline, num2 != 0);
                 }
@@ -711,15 +711,15 @@ namespace AOLEngineDLL
                         {
                             AddTIDToHashSet(xModel.HsFullCaseOutputTID, outputTID);
                         }
-                        Monitor.Enter(BelneLia.AO.DUtils.Lstio.monitorSyncObject);
+                        Monitor.Enter(AspenTech.AO.DUtils.Lstio.monitorSyncObject);
                         try
                         {
-                            BelneLia.AO.DUtils.Lstio.apo_lstwfl(outputTID, writeFlag);
+                            AspenTech.AO.DUtils.Lstio.apo_lstwfl(outputTID, writeFlag);
                         }
                         finally
                         {
-                            Monitor.Pulse(BelneLia.AO.DUtils.Lstio.monitorSyncObject);
-                            Monitor.Exit(BelneLia.AO.DUtils.Lstio.monitorSyncObject);
+                            Monitor.Pulse(AspenTech.AO.DUtils.Lstio.monitorSyncObject);
+                            Monitor.Exit(AspenTech.AO.DUtils.Lstio.monitorSyncObject);
                         }
                         str = SetWriteOutFlag(m_EXIOWREO_PDBackupStatus, m_dicDSNameUTagNameUTagPDIOEXIOWREO, tag.DataSource, tag.Name, tag.UseDSForOnline, true);
                         if (str != "")

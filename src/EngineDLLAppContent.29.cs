@@ -1,10 +1,7 @@
-using AOLLocalization;
 using AOLServiceDLL;
 using AOLUtils;
 using SimulatorUtils;
-using BelneLia.AO.DUtils;
-using BelneLia.AO.Security;
-using BelneLia.AO.ZUtils;
+using AspenTech.AO.DUtils;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,9 +9,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using static BelneLia.AO.GlblConst;
-using static BelneLia.AO.GlblSub;
-using static AOLUtils.CXConstants;
 using Properties = AOLLocalization.Properties;
 
 namespace AOLEngineDLL

@@ -9,16 +9,6 @@ namespace AOLEngineDLL
 {
     public partial class EngineDLLAppContent : ClientAppContent
     {
-        private static string m_MessageOnlyApplicableIfAPlusHYSYSSpecifiedForRTOWtach;
-        private static string m_MessageOnlyApplicableIfThereIsAtLeastOneModelRunningInRTOMode;
-        private static string m_Format_RTOWatchModelNotAplusHYSYS;
-
-        public static Dictionary<int, APModel> m_dicMIDAPModel;
-        public static string m_RTOWatchModelOnlineDir = "";
-        public static bool m_WaitForOtherProject;
-        public static int m_MaximumWaitTime;
-        public static int m_MID_ForRTOWatch = 0;
-
         /// <summary>
         /// Reads optional WaitForOtherProject and MaximumWaitTime settings from AuxInputs.txt in
         /// the executable directory. Each line is NAME = VALUE; text after "!" is a comment, and

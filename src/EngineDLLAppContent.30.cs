@@ -1,15 +1,13 @@
-using ConnectionFactory;
 using System;
-using AspenTech.Exceptions;
 using AOLUtils;
-using AOLService;
+using AOLServiceDLL;
 using System.Collections.Generic;
 using Microsoft.VisualBasic;
 using System.IO;
 using System.Reflection;
 using APSERVERDLLLib;
 using System.Web;
-using ASCClass;
+using ASCClassLib380;
 
 namespace AOLEngineDLL
 {

@@ -1,11 +1,9 @@
 using AOLServiceDLL;
 using AOLUtils;
-using AspenTech.AOProject;
 using System;
 
 using AspenTech.AO.DUtils;
 
-using AOLLocalization;
 
 namespace AOLEngineDLL
 {

@@ -5,7 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 
-using AOLLocalization;
+using Properties = AOLLocalization.Properties;
 using APSERVERDLLLib;
 using AOLUtils;
 using AspenTech.AO.DUtils;

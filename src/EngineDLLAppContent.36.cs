@@ -7,45 +7,14 @@ using AOLUtils;
 using SimulatorUtils;
 using AOLDUtilM;
 using APConnect;
-using AOLEngineDLL;
 using System.Linq;
-using AOLLocalization;
 using static AOLUtils.FileFolderUtils;
-using AspenTech.AO;
 using AspenTech.AO.DUtils;
 
 namespace AOLEngineDLL
 {
     public partial class EngineDLLAppContent : ClientAppContent
     {
-        //For RT Engine
-        public static short m_GoToFlag;
-        public static string m_CycleMsg;
-        public static bool m_IO_Inited;
-        public static short m_UserPhase;
-        public static float m_RTO_Status;
-        public static Microsoft.VisualBasic.Collection m_ModelCol;
-        public static bool m_FirstDBLoad;
-        public static short m_AOLRunType;           // 0 ay,1 online,2 pc
-        public static int m_SysLogCount;
-        public static string m_RTOModelName;
-        public static bool m_bUpdateAPEOEngLog;
-        public static short m_AllowNonCritWrFails;
-        public static bool m_SigTagsLoaded;
-
-        public static Dictionary<string, IAOLClientForEngine> m_dicClient;
-
-        public static string[] m_TableContent;
-        public static string m_ConfigDataFilePathName;
-        public static string m_SSDRTConfigDataFilePathName;
-
-        public static object m_cnEngRTCfgDBSQLLockObject;
-
-        private static bool m_CliRTGUIUnloaded;
-        private static int m_NumberOfUserForms;
-
-        public static bool m_UseProjectWideSchedule;
-
         /// <summary>
         /// Rebuilds the engine's tag collections from the Tags table and builds the
         /// semicolon-separated text stored in m_TableContent[9]. Returns "" on success, otherwise

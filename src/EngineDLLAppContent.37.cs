@@ -1,4 +1,4 @@
-using AOLLocalization;
+using Properties = AOLLocalization.Properties;
 using AOLUtils;
 using Microsoft.VisualBasic;
 using System;
@@ -11,26 +11,8 @@ using System.Threading;
 
 namespace AOLEngineDLL
 {
-    public class EngineDLLAppContent : ClientAppContent
+    public partial class EngineDLLAppContent : ClientAppContent
     {
-        public static Dictionary<int, APModel> m_dicMIDAPModel;
-        public static Collection m_ScheduleList;
-        public static AOLServiceDLL.TheAOLDCOM m_AOLDCOM;
-        public static bool m_HasArranged;
-        public static int m_NumTasks;
-        public static bool m_SigTagsLoaded;
-        public static string m_ConfigDataFilePathName;
-        public static string m_SSDRTConfigDataFilePathName;
-        static bool m_CliRTGUIUnloaded = false;
-        public static int m_IdxPreviousModelRun;
-        public static bool m_EXIORDSM_SL_Failed;
-        public static bool m_EXIOWRSM_SL_Failed;
-        public static bool m_EXIORDSM_AI_Failed;
-        public static bool m_EXIOWRSM_AI_Failed;
-        public static bool m_EXIORDSM_RL_Failed;
-        public static bool m_EXIOWRSM_RL_Failed;
-        public static PDBackupStatusEnum m_EXIORDSM_PDBackupStatus = PDBackupStatusEnum.Active_UseIOLists;
-        public static PDBackupStatusEnum m_EXIOWRSM_PDBackupStatus = PDBackupStatusEnum.Active_UseIOLists;
 
         /// <summary>
         /// Builds read list 7 and write list 8 from the engine tags, then resolves both. It returns

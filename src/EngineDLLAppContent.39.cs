@@ -9,7 +9,6 @@ using Microsoft.VisualBasic;
 using APSERVERDLLLib;
 using AOLUtils;
 using AOLServiceDLL;
-using AOLLocalization;
 
 namespace AOLEngineDLL
 {

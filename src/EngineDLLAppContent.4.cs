@@ -9,19 +9,9 @@ using System.Linq;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 
-using AspenTech.CIM.Interface;
-using AspenTech.CIM.Interface.CCInfo;
-using AspenTech.CIM.Interface.Query.Base;
-using AspenTech.CIM.Interface.Query.History;
-using AspenTech.CIM.Interface.Query.StreamableTags;
-using APIO = AspenTech.CIM.Interface.Config.Apm;
-using APCacheIO = AspenTech.CIM.Interface.Query.CacheUpdate;
 using Microsoft.Win32;
 
-using HCASvcAc = ASCClassLib380;
 using AMONEIMODEL = APSERVERDLLLib;
-using xLE = APCONNECTLib;
-using APOPTGRAD = ASCClassLib380;
 
 using AOLUtils;
 using AOLDUtilM;

@@ -4,7 +4,6 @@ using System.Reflection;
 using Microsoft.VisualBasic;
 using ASCClassLib380;
 using AOLUtils;
-using AOLLocalization;
 using AOLLocalization.Properties;
 using System.IO;
 

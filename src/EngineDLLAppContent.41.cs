@@ -4,7 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using AOLUtils;
-using BelneLia.AO.DUtils;
+using AspenTech.AO.DUtils;
 using ASCClassLib380;
 using AOLLocalization.Properties;
 

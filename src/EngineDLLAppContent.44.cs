@@ -2,7 +2,6 @@ using APSERVERDLLLib;
 using AspenTech.AO.DUtils;
 using AspenTech.AspenCxs;
 using AOLUtils;
-using AOLUtils.BST;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

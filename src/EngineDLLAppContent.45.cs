@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Threading;
 
 using AOLUtils;
-using AOLLocalization;
 using SimulatorUtils;
 using AspenTech.AO.DUtils;
 using Properties = AOLLocalization.Properties;

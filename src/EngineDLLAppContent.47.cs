@@ -8,17 +8,13 @@ using Microsoft.CSharp.RuntimeBinder;
 
 using Cxs = AspenTech.AspenCxs;
 
-using AspenTech.APlus;
 using AOLUtils;
 using AMUtils = AOLUtils.AMModelUtils;
 using HYSYSUtils = AOLUtils.HYSYSModelUtils;
 using CxsUtils = AOLUtils.CxsUtils;
 using SimulatorUtils;
-using AOLServices;
-using AOLServices.DataAccess;
+using AOLServiceDLL;
 using System.Security.Cryptography;
-using AOLLocalization;
-using APWLib;
 
 namespace AOLEngineDLL
 {

@@ -1,7 +1,6 @@
 using ASCClassLib380;
 using AspenTech.AO.DUtils;
 using AspenTech.AspenCxs;
-using AOLLocalization;
 using AOLUtils;
 using Microsoft.Win32;
 using SimulatorUtils;
@@ -1032,7 +1031,7 @@ namespace AOLEngineDLL
                 // lookups use the name as passed.
                 if(AOLSystemHelper.m_dicModelWiseSigNameUDefTagName.ContainsKey(sSigName.ToUpper()))
                 {
-                    s = xModel.GetTIDBySigName(sSigName, ref iTID);
+                    s = xModel.GetTIDBySigName(sSigName, out iTID);
                     if (s != "")
                     {
                         goto Rtn;

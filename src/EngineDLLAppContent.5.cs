@@ -5,13 +5,11 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Microsoft.VisualBasic.FileIO;
-using AspenTech;
 using AspenTech.AspenCxs;
 using SimulatorUtils;
 
 using AOLUtils;
 
-using AOLLocalization;
 using APSERVERDLLLib;
 
 namespace AOLEngineDLL

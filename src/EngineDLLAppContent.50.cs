@@ -8,21 +8,12 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
 
-using BelneLia.AO.DUtils;
-using ascentlib;
-using AOLClassLibrary;
-using SimulatorUtilities;
-using DSTagWriteLib;
-using DSTagReadLib;
-using AOLSignalLib;
+using AspenTech.AO.DUtils;
+using SimulatorUtils;
 using AOLUtils;
-using AOLEngineDLL;
 using AOLServiceDLL;
-using BelneLia.AspenCxs;
+using AspenTech.AspenCxs;
 using APSERVERDLLLib;
-using AOLClassLibrary.DTO;
-using BelneLia.EngineDLL.Presentation;
-using BelneLia.EngineDLL.DataObjects;
 
 namespace AOLEngineDLL
 {
@@ -40,7 +31,7 @@ namespace AOLEngineDLL
             short iFlag;
             short iPIHoldFlag;
             string sMsg;
-            BelneLia.AO.DUtils.GetAValueDelegate GetAValueDelegate;
+            AspenTech.AO.DUtils.GetAValueDelegate GetAValueDelegate;
             ostat = 0;
             iStepID = 0;
 
@@ -51,7 +42,7 @@ namespace AOLEngineDLL
 
                 if (AOLSystemHelper.m_dicModelWiseSigNameUDefTagName.ContainsKey(sSigName.ToUpper()))
                 {
-                    sRetStat = xModel.GetTIDBySigName(sSigName, ref TID);
+                    sRetStat = xModel.GetTIDBySigName(sSigName, out TID);
                     if (sRetStat != "")
                     {
                         goto PublicExit;
@@ -369,7 +360,7 @@ namespace AOLEngineDLL
                     f_curMon = CurMonPer;
                     f_lastMon = LastMonPer;
 
-                    sRetStat = xModel.GetTIDBySigName("SigSolLast24", ref TID);
+                    sRetStat = xModel.GetTIDBySigName("SigSolLast24", out TID);
                     if (sRetStat != "")
                     {
                         goto PublicExit;
@@ -380,7 +371,7 @@ namespace AOLEngineDLL
                         AOLSigIO(2, xModel, "SigSolLast24", ref f_count, out ostat2);
                     }
 
-                    sRetStat = xModel.GetTIDBySigName("SigSolCurMon", ref TID);
+                    sRetStat = xModel.GetTIDBySigName("SigSolCurMon", out TID);
                     if (sRetStat != "")
                     {
                         goto PublicExit;
@@ -390,7 +381,7 @@ namespace AOLEngineDLL
                         AOLSigIO(2, xModel, "SigSolCurMon", ref f_curMon, out ostat2);
                     }
 
-                    sRetStat = xModel.GetTIDBySigName("SigSolLastMon", ref TID);
+                    sRetStat = xModel.GetTIDBySigName("SigSolLastMon", out TID);
                     if (sRetStat != "")
                     {
                         goto PublicExit;
@@ -486,7 +477,7 @@ namespace AOLEngineDLL
                     f_curMon = CurMonPer;
                     f_lastMon = LastMonPer;
 
-                    sRetStat = xModel.GetTIDBySigName("SigImplLast24", ref TID);
+                    sRetStat = xModel.GetTIDBySigName("SigImplLast24", out TID);
                     if (sRetStat != "")
                     {
                         goto PublicExit;
@@ -497,7 +488,7 @@ namespace AOLEngineDLL
                         AOLSigIO(2, xModel, "SigImplLast24", ref f_count, out ostat2);
                     }
 
-                    sRetStat = xModel.GetTIDBySigName("SigImplCurMon", ref TID);
+                    sRetStat = xModel.GetTIDBySigName("SigImplCurMon", out TID);
                     if (sRetStat != "")
                     {
                         goto PublicExit;
@@ -508,7 +499,7 @@ namespace AOLEngineDLL
                         AOLSigIO(2, xModel, "SigImplCurMon", ref f_curMon, out ostat2);
                     }
 
-                    sRetStat = xModel.GetTIDBySigName("SigImplLastMon", ref TID);
+                    sRetStat = xModel.GetTIDBySigName("SigImplLastMon", out TID);
                     if (sRetStat != "")
                     {
                         goto PublicExit;

@@ -8,7 +8,7 @@ using AOLUtils;
 using AOLServiceDLL;
 using WelviNor;
 using AspenTech.AspenCxs;
-using APCONNECTLib;
+using APConnect;
 using APSERVERDLLLib;
 using static AOLUtils.FileFolderUtils;
 using System.Security;

@@ -5,11 +5,10 @@ using System.Data;
 using System.Windows.Forms;
 using System.Reflection;
 using AOLUtils;
-using AOLService;
+using AOLServiceDLL;
 using APConnect;
 using APSERVERDLLLib;
 using ASCClassLib380;
-using AOLLocalization;
 using WelviNor;
 
 namespace AOLEngineDLL
@@ -74,15 +73,15 @@ namespace AOLEngineDLL
         }
 
         private static bool m_CleanEOOnlDir = false;
-        private static int m_EOAPMainPID, m_ApConSvrPID = 0;
-        private static double m_InitTimeOut, m_Case1TimeOut, m_Case2TimeOut = 0;
-        private static int m_GoToFlag = 0;
-        private static string m_CycleMsg = "";
+        public static int m_EOAPMainPID, m_ApConSvrPID = 0;
+        public static double m_InitTimeOut, m_Case1TimeOut, m_Case2TimeOut = 0;
+        public static short m_GoToFlag = 0;
+        public static string m_CycleMsg = "";
         private static bool m_IO_Inited = false;
-        private static int m_UserPhase = 0;
+        private static short m_UserPhase = 0;
         private static float m_RTO_Status = 0;
-        private static bool m_EO_Killed = false;
-        private static object m_RTOSolution = null;
+        public static bool m_EO_Killed = false;
+        public static RTOSolution m_RTOSolution = null;
         /// <summary>
         /// User-facing message text for operations that need an Aspen Plus or HYSYS model in RTO
         /// mode selected for RTO Watch.
@@ -94,19 +93,19 @@ namespace AOLEngineDLL
         /// Format string where {0} is the name of the model chosen for RTO Watch.
         /// </summary>
         private static string m_Format_RTOWatchModelNotAplusHYSYS = "The model specified as the model for RTO Watch on the \"Project Configuration | Specifications\" form ({0}) is not an Aspen Plus or HYSYS model.";
-        private static bool m_HaveScannedConfigDBAfterEngineLoad = false;
+        public static bool m_HaveScannedConfigDBAfterEngineLoad = false;
         private static bool m_StatisticsFileInUse = false;
-        private static IEngModel m_RunningModel = null;
+        public static IEngModel m_RunningModel = null;
         /// <summary>
         /// Keyed by model id. This static state is shared by every user of the class.
         /// </summary>
-        private static Dictionary<int, APModel> m_dicMIDAPModel = new Dictionary<int, APModel>();
+        public static Dictionary<int, APModel> m_dicMIDAPModel = new Dictionary<int, APModel>();
 
-        private static ModelCollection m_ModelCol = null;
+        public static Microsoft.VisualBasic.Collection m_ModelCol = null;
         /// <summary>
         /// Read-only from outside. It is null until assigned within this class.
         /// </summary>
-        public static ModelCollection ModelCol
+        public static Microsoft.VisualBasic.Collection ModelCol
         {
             get
             {
@@ -114,11 +113,11 @@ namespace AOLEngineDLL
             }
         }
 
-        private static ModelScheduleList m_ScheduleList = null;
+        public static Microsoft.VisualBasic.Collection m_ScheduleList = null;
         /// <summary>
         /// Read-only from outside. It is null until assigned within this class.
         /// </summary>
-        public static ModelScheduleList ScheduleList
+        public static Microsoft.VisualBasic.Collection ScheduleList
         {
             get
             {
@@ -126,9 +125,9 @@ namespace AOLEngineDLL
             }
         }
 
-        private static Thread m_OnDemandRunThread = null;
+        public static Thread m_OnDemandRunThread = null;
 
-        private static dynamic m_AOLDCOM = null;
+        public static AOLServiceDLL.TheAOLDCOM m_AOLDCOM = null;
         public static dynamic AOLDCOM
         {
             get
@@ -153,7 +152,7 @@ namespace AOLEngineDLL
             }
         }
 
-        private static double m_IntegrationInterval = 0.0;
+        public static double m_IntegrationInterval = 0.0;
         public static string RunningModelName
         {
             get
@@ -166,7 +165,7 @@ namespace AOLEngineDLL
             }
         }
 
-        private static string m_RunningModelName = "";
+        public static string m_RunningModelName = "";
 
         public static double ModelRunEndTime
         {
@@ -181,12 +180,12 @@ namespace AOLEngineDLL
             }
         }
 
-        private static double m_ModelRunEndTime = 0;
+        public static double m_ModelRunEndTime = 0;
 
         private static bool m_FirstDBLoad = false;
         private static bool m_ListStarted = false;
 
-        private static string m_ThisPCName = "";
+        public static string m_ThisPCName = "";
 
         private static string m_RTOWatchModelOnlineDir = "";
         public static string RTOWatchModelOnlineDir
@@ -201,9 +200,9 @@ namespace AOLEngineDLL
             }
         }
 
-        private static int m_NxClientID = 0;
+        public static int m_NxClientID = 0;
 
-        private static int m_URunAgentID = 0;
+        public static int m_URunAgentID = 0;
         public static int URunAgentID
         {
             get
@@ -216,8 +215,12 @@ namespace AOLEngineDLL
             }
         }
 
-        private static int m_AOLRunType = 0;
-        public static int AOLRunType
+        /// <summary>
+        /// Shared by every call in the process. A value of 2 makes PreSolve1 skip RestoreSpec even
+        /// when the base file exists.
+        /// </summary>
+        public static short m_AOLRunType = 0;
+        public static short AOLRunType
         {
             get
             {
@@ -241,15 +244,15 @@ namespace AOLEngineDLL
             }
         }
 
-        private static int m_TodayInBook = 0;
+        public static int m_TodayInBook = 0;
 
-        private static bool m_HasArranged = false;
-        private static int m_NumTasks = 0;
-        private static int m_SchedulerSaveFlag = 0;
+        public static bool m_HasArranged = false;
+        public static int m_NumTasks = 0;
+        private static short m_SchedulerSaveFlag = 0;
         private static int m_APServerType = 0;
         private static int m_APServerVersion = 0;
 
-        private static int m_PID = 0;
+        public static int m_PID = 0;
         public static int PID
         {
             get
@@ -262,11 +265,11 @@ namespace AOLEngineDLL
             }
         }
 
-        private static string m_ProcessUserName = "";
+        public static string m_ProcessUserName = "";
         private static bool m_WaitForOtherProject = false;
         private static int m_MaximumWaitTime = 0;
-        private static int m_SigOnline;
-        private static string m_fnEventLog = "";
+        private static short m_SigOnline;
+        public static string m_fnEventLog = "";
         private static string m_fnEngLstIOLog = "";
 
         /// <summary>
@@ -276,8 +279,8 @@ namespace AOLEngineDLL
         private static bool m_FinishPreviousLineOut = false;
 
         private static int m_SysLogCount = 0;
-        private static int m_HistAccess = 0;
-        private static int m_XFileAccess = 0;
+        public static short m_HistAccess = 0;
+        public static short m_XFileAccess = 0;
 
         private static double m_RMiss = 0;
         public static double RMiss
@@ -299,7 +302,7 @@ namespace AOLEngineDLL
         private static string m_APPassword = "";
         private static string m_APWorkDir = "";
 
-        private static int m_RWSup = 0;
+        public static short m_RWSup = 0;
 
         private static float m_RampFreq = 0;
         public static float RampFrequency
@@ -322,11 +325,11 @@ namespace AOLEngineDLL
         /// <summary>
         /// The update interval defaults to 1 rather than 0.
         /// </summary>
-        private static int m_UpdateInterval = 1;
+        public static short m_UpdateInterval = 1;
 
-        private static float m_Case1MaxExecTime = 0;
+        public static float m_Case1MaxExecTime = 0;
 
-        private static int m_SSOffset = 0;
+        private static short m_SSOffset = 0;
 
         private static float m_SSResFreq = 0;
         public static float SSResetFrequency
@@ -354,8 +357,8 @@ namespace AOLEngineDLL
             }
         }
 
-        private static int m_CVTBSaveFreq = 0;
-        public static int CaseVarTableSaveFrequency
+        private static short m_CVTBSaveFreq = 0;
+        public static short CaseVarTableSaveFrequency
         {
             get
             {
@@ -367,7 +370,11 @@ namespace AOLEngineDLL
             }
         }
 
-        private static string m_RTOModelName = "";
+        public static string m_RTOModelName = "";
+        /// <summary>
+        /// m_RTOModelName is not kept in step with this MID, so compare MIDs rather than names when
+        /// identifying the RTO watch model.
+        /// </summary>
         private static int m_MID_ForRTOWatch = 0;
         private static int m_MID_ForRTOWatch_FromSetup = 0;
 
@@ -386,7 +393,7 @@ namespace AOLEngineDLL
             }
         }
 
-        private static string m_APlusInternalVersion = "";
+        public static string m_APlusInternalVersion = "";
         public static string APlusInternalVersion
         {
             get
@@ -397,12 +404,12 @@ namespace AOLEngineDLL
 
         private static string m_APlusExternalVersion = "";
 
-        private static int m_ModelWDogCount = 0;
-        private static int m_SysLogResetCount = 0;
-        private static bool m_bUpdateAPEOEngLog = false;
+        private static short m_ModelWDogCount = 0;
+        private static short m_SysLogResetCount = 0;
+        public static bool m_bUpdateAPEOEngLog = false;
 
-        private static int m_NumHistDirPerModel = 0;
-        public static int NumHistDirPerModel
+        private static short m_NumHistDirPerModel = 0;
+        public static short NumHistDirPerModel
         {
             get
             {
@@ -414,8 +421,8 @@ namespace AOLEngineDLL
             }
         }
 
-        private static int m_MinHistFailedDirPerModel = 0;
-        public static int MinHistFailedDirPerModel
+        private static short m_MinHistFailedDirPerModel = 0;
+        public static short MinHistFailedDirPerModel
         {
             get
             {
@@ -427,8 +434,8 @@ namespace AOLEngineDLL
             }
         }
 
-        private static int m_MinHistSolveDirPerModel = 0;
-        public static int MinHistSolveDirPerModel
+        private static short m_MinHistSolveDirPerModel = 0;
+        public static short MinHistSolveDirPerModel
         {
             get
             {
@@ -440,7 +447,7 @@ namespace AOLEngineDLL
             }
         }
 
-        private static string m_SaveFilesToHist = "";
+        public static string m_SaveFilesToHist = "";
         public static string SaveFilesToHist
         {
             get
@@ -466,8 +473,8 @@ namespace AOLEngineDLL
             }
         }
 
-        private static int m_RestInitSpecs = 0;
-        public static int RestoreInitialSpecification
+        private static short m_RestInitSpecs = 0;
+        public static short RestoreInitialSpecification
         {
             get
             {
@@ -479,8 +486,8 @@ namespace AOLEngineDLL
             }
         }
 
-        private static int m_AllowNonCritWrFails = 0;
-        public static int AllowNonCriticalWriteFailures
+        private static short m_AllowNonCritWrFails = 0;
+        public static short AllowNonCriticalWriteFailures
         {
             get
             {
@@ -492,8 +499,8 @@ namespace AOLEngineDLL
             }
         }
 
-        private static int m_DisSpecChanges = 0;
-        public static int DisableSpecChanges
+        private static short m_DisSpecChanges = 0;
+        public static short DisableSpecChanges
         {
             get
             {
@@ -518,7 +525,7 @@ namespace AOLEngineDLL
             }
         }
 
-        private static string m_PwOnServer = "";
+        public static string m_PwOnServer = "";
         public static string PathViaWinNTOnServer
         {
             get
@@ -552,10 +559,10 @@ namespace AOLEngineDLL
         /// </summary>
         private static Dictionary<string, AOLUtils.IAOLClientForEngine> m_dicClient = new Dictionary<string, AOLUtils.IAOLClientForEngine>();
 
-        private static int m_NumberOfRampLoopOn = 0;
+        private static short m_NumberOfRampLoopOn = 0;
 
-        private static int m_LocOperOK;
-        public static int LocOperOK
+        private static short m_LocOperOK;
+        public static short LocOperOK
         {
             get
             {
@@ -653,8 +660,8 @@ namespace AOLEngineDLL
         /// Shared connection to the configuration database. Its lock is taken only around reading
         /// and replacing the reference, not around use of the connection.
         /// </summary>
-        protected static dynamic m_cnEngRTCfgDBSQL = null;
-        private static object m_cnEngRTCfgDBSQLLockObject = new object();
+        protected static System.Data.SqlClient.SqlConnection m_cnEngRTCfgDBSQL = null;
+        public static object m_cnEngRTCfgDBSQLLockObject = new object();
         /// <summary>
         /// Get or set the ADO.NET connection to the mdb file that contains tables EngRTCfgDB.
         /// </summary>
@@ -728,12 +735,12 @@ namespace AOLEngineDLL
         /// <summary>
         /// -1 means no model has run yet.
         /// </summary>
-        private static int m_IdxPreviousModelRun = -1;
+        public static int m_IdxPreviousModelRun = -1;
 
         /// <summary>
         /// ST_STATUS
         /// </summary>
-        public static short ST_Status
+        public static int ST_Status
         {
             get
             {
@@ -745,7 +752,7 @@ namespace AOLEngineDLL
             }
         }
 
-        private static short m_ST_Status = 0;
+        private static int m_ST_Status = 0;
 
         /// <summary>
         /// Determine what to do when it fails to read all (more than one) tags in wave SIGRD.
@@ -1356,7 +1363,7 @@ namespace AOLEngineDLL
         //Dictionary<DSN, TagPDIO>
         private static Dictionary<string, Dictionary<string, TagPDIO>> m_dicDSNameUTagNameUTagPDIOIMPLWR = new Dictionary<string, Dictionary<string, TagPDIO>>();
 
-        private static bool m_UseProjectWideSchedule = false;
+        public static bool m_UseProjectWideSchedule = false;
         public static bool UseProjectWideSchedule
         {
             get
@@ -1455,7 +1462,7 @@ namespace AOLEngineDLL
             }
         }
 
-        private static bool m_EndPostModelSuccRunPostCycleWaiting = false;
+        public static bool m_EndPostModelSuccRunPostCycleWaiting = false;
         /// <summary>
         /// Declared with new, so it hides the inherited member of the same name. Access through the
         /// base type reaches the base member, not this flag.
@@ -1524,7 +1531,7 @@ namespace AOLEngineDLL
         /// This dictionary is assigned in ScanSIGRD().
         /// This is not shared in FinalizeConfiguration() because it may have a large size.
         /// </summary>
-        private static Dictionary<string, int> m_dicPWSigNameTID = new Dictionary<string, int>();
+        public static Dictionary<string, int> m_dicPWSigNameTID = new Dictionary<string, int>();
         private static List<int> m_lstSigTID = new List<int>();
     }
 }

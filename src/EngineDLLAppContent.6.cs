@@ -12,7 +12,6 @@ using APSERVERDLLLib;
 using APConnect;
 
 using AOLDUtilM;
-using AOLLocalization;
 using AOLLocalization.Properties;
 using AOLServiceDLL;
 using AOLUtils;
@@ -30,18 +29,8 @@ namespace AOLEngineDLL
     /// Contains the framework functions that do the actual work. Includes top-level methods of class Engineappcontent.
     /// </summary>
 
-    public class EngineDLLAppContent : ClientAppContent
+    public partial class EngineDLLAppContent : ClientAppContent
     {
-        public static bool m_EO_Killed = false;     // set to true when Apsparseexe is killed after a time-out
-
-        public static RTOSolution m_RTOSolution;
-
-        public static double m_ModelRunEndTime;
-        
-        public static double m_EndLineOut;
-
-        private static bool m_CxsSolverFailed = false;
-
         /// <summary>
         /// Ends the current AOL Engine case
         /// </summary>

@@ -4,7 +4,7 @@ using System.Reflection;
 using AOLUtils;
 using AOLServiceDLL;
 using APConnect;
-using ASCClassLib;
+using ASCClassLib380;
 
 using WelviNor;
 using APSERVERDLLLib;

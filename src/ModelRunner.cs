@@ -1,10 +1,10 @@
 using System;
 using System.Reflection;
-using AspenTech.CxsDll;
+using AspenTech.AspenCxs;
 using AOLUtils;
 using System.IO;
 using AOLServiceDLL;
-using ASCClassLib;
+using ASCClassLib380;
 using APSERVERDLLLib;
 using System.Diagnostics;
 

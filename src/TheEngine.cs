@@ -7,7 +7,6 @@ using System.IO;
 using AOLServiceDLL;
 using WelviNor;
 using AOLUtils;
-using AOLLocalization;
 using System.Runtime.Remoting;
 using System.Runtime.Serialization.Formatters;
 using System.Data;
