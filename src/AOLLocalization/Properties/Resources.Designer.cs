@@ -34,6 +34,8 @@ namespace AOLLocalization.Properties
 
         public static string AboutToDoSteadyStateRun => ResourceManager.GetString("AboutToDoSteadyStateRun", Culture);
 
+        public static string AboutToRunInitialisationScript => ResourceManager.GetString("AboutToRunInitialisationScript", Culture);
+
         public static string AboutToRunPostSimScript => ResourceManager.GetString("AboutToRunPostSimScript", Culture);
 
         public static string AboutToRunPreReconScript => ResourceManager.GetString("AboutToRunPreReconScript", Culture);
@@ -81,6 +83,8 @@ namespace AOLLocalization.Properties
         public static string AspenPlusMove => ResourceManager.GetString("AspenPlusMove", Culture);
 
         public static string AspenPlusTarget => ResourceManager.GetString("AspenPlusTarget", Culture);
+
+        public static string AspenUtilitiesModelFailedDuringOptimizationRun => ResourceManager.GetString("AspenUtilitiesModelFailedDuringOptimizationRun", Culture);
 
         public static string AspenUtilitiesModelFailedDuringPostOptimalSimulationRun => ResourceManager.GetString("AspenUtilitiesModelFailedDuringPostOptimalSimulationRun", Culture);
 
@@ -166,11 +170,15 @@ namespace AOLLocalization.Properties
 
         public static string Client0RunTerminatedWithError => ResourceManager.GetString("Client0RunTerminatedWithError", Culture);
 
+        public static string ClientEncounteredErrorLoadingModelExecution => ResourceManager.GetString("ClientEncounteredErrorLoadingModelExecution", Culture);
+
         public static string ClientErrorCreatingEstimationExperiment => ResourceManager.GetString("ClientErrorCreatingEstimationExperiment", Culture);
 
         public static string ClientErrorOccurredDuringSetUpOfEstimationProblem => ResourceManager.GetString("ClientErrorOccurredDuringSetUpOfEstimationProblem", Culture);
 
         public static string ClientErrorSubmittingMeasurementFor => ResourceManager.GetString("ClientErrorSubmittingMeasurementFor", Culture);
+
+        public static string ClientFinishedRunningModelSuccessfully => ResourceManager.GetString("ClientFinishedRunningModelSuccessfully", Culture);
 
         public static string ClientFinishesRunningModel => ResourceManager.GetString("ClientFinishesRunningModel", Culture);
 
@@ -180,9 +188,13 @@ namespace AOLLocalization.Properties
 
         public static string ClientRunTerminatedWithError => ResourceManager.GetString("ClientRunTerminatedWithError", Culture);
 
+        public static string ClientStartedAspenUtilitiesOptimizationRunOfModel => ResourceManager.GetString("ClientStartedAspenUtilitiesOptimizationRunOfModel", Culture);
+
         public static string ClientStartedEstimationRunOfModel => ResourceManager.GetString("ClientStartedEstimationRunOfModel", Culture);
 
         public static string ClientStartedOptimizationRunOfModel => ResourceManager.GetString("ClientStartedOptimizationRunOfModel", Culture);
+
+        public static string ClientStartedSteadyStateSimulationOfModel => ResourceManager.GetString("ClientStartedSteadyStateSimulationOfModel", Culture);
 
         public static string ClientStartsRunningModel => ResourceManager.GetString("ClientStartsRunningModel", Culture);
 
@@ -303,6 +315,8 @@ namespace AOLLocalization.Properties
         public static string DoesNotContainTagName => ResourceManager.GetString("DoesNotContainTagName", Culture);
 
         public static string DueToCaseFailure => ResourceManager.GetString("DueToCaseFailure", Culture);
+
+        public static string DynamicsRunsAreNotCurrentlySupported => ResourceManager.GetString("DynamicsRunsAreNotCurrentlySupported", Culture);
 
         public static string EOCaseCollectionHasNotBeenCreatedYet => ResourceManager.GetString("EOCaseCollectionHasNotBeenCreatedYet", Culture);
 
@@ -510,6 +524,10 @@ namespace AOLLocalization.Properties
 
         public static string ErrorDoesNotExist => ResourceManager.GetString("ErrorDoesNotExist", Culture);
 
+        public static string ErrorEncounteredDuringModelExecution => ResourceManager.GetString("ErrorEncounteredDuringModelExecution", Culture);
+
+        public static string ErrorEncounteredForVariable => ResourceManager.GetString("ErrorEncounteredForVariable", Culture);
+
         public static string ErrorEncounteredLocationDescription => ResourceManager.GetString("ErrorEncounteredLocationDescription", Culture);
 
         public static string ErrorEncounteredWhileAddingTagToLST_EXIOWRReturnedCode => ResourceManager.GetString("ErrorEncounteredWhileAddingTagToLST_EXIOWRReturnedCode", Culture);
@@ -535,6 +553,8 @@ namespace AOLLocalization.Properties
         public static string ErrorEncounteredWhileRunning => ResourceManager.GetString("ErrorEncounteredWhileRunning", Culture);
 
         public static string ErrorEncounteredWhileSendingMessageToClient => ResourceManager.GetString("ErrorEncounteredWhileSendingMessageToClient", Culture);
+
+        public static string ErrorEncounteredWhileSettingValueForAVariable => ResourceManager.GetString("ErrorEncounteredWhileSettingValueForAVariable", Culture);
 
         public static string ErrorEncounteredWhileWriting => ResourceManager.GetString("ErrorEncounteredWhileWriting", Culture);
 
@@ -572,9 +592,13 @@ namespace AOLLocalization.Properties
 
         public static string ErrorInitializingSignalIOWriteListReturnedCode => ResourceManager.GetString("ErrorInitializingSignalIOWriteListReturnedCode", Culture);
 
+        public static string ErrorInvalidRunTypeSelected => ResourceManager.GetString("ErrorInvalidRunTypeSelected", Culture);
+
         public static string ErrorInvokingHISTORYDEVICECommand => ResourceManager.GetString("ErrorInvokingHISTORYDEVICECommand", Culture);
 
         public static string ErrorInvokingInitializationScript => ResourceManager.GetString("ErrorInvokingInitializationScript", Culture);
+
+        public static string ErrorLoadingPleaseCheckThatIsCorrectlyInstalled => ResourceManager.GetString("ErrorLoadingPleaseCheckThatIsCorrectlyInstalled", Culture);
 
         public static string ErrorOccurredDuringSetUpOfEstimationProblem => ResourceManager.GetString("ErrorOccurredDuringSetUpOfEstimationProblem", Culture);
 
@@ -644,6 +668,8 @@ namespace AOLLocalization.Properties
 
         public static string ErrorSubmittingMeasurementFor => ResourceManager.GetString("ErrorSubmittingMeasurementFor", Culture);
 
+        public static string ErrorUnknownRunTypeSelected => ResourceManager.GetString("ErrorUnknownRunTypeSelected", Culture);
+
         public static string ErrorWritingOutputListReturnedCode => ResourceManager.GetString("ErrorWritingOutputListReturnedCode", Culture);
 
         public static string ErrorXSPECFlag => ResourceManager.GetString("ErrorXSPECFlag", Culture);
@@ -690,6 +716,8 @@ namespace AOLLocalization.Properties
 
         public static string FailedToConvertToAnInteger => ResourceManager.GetString("FailedToConvertToAnInteger", Culture);
 
+        public static string FailedToConvertValueForTag => ResourceManager.GetString("FailedToConvertValueForTag", Culture);
+
         public static string FailedToCopyTo => ResourceManager.GetString("FailedToCopyTo", Culture);
 
         public static string FailedToCreateAPConnectAPEngConnectObjectMakeSureAspenPlusAreFunctionalOnTheServerMachine => ResourceManager.GetString("FailedToCreateAPConnectAPEngConnectObjectMakeSureAspenPlusAreFunctionalOnTheServerMachine", Culture);
@@ -711,6 +739,8 @@ namespace AOLLocalization.Properties
         public static string FailedToRetrieveFileContentBeforeAppending => ResourceManager.GetString("FailedToRetrieveFileContentBeforeAppending", Culture);
 
         public static string FailedToRetrieveInputFileContent => ResourceManager.GetString("FailedToRetrieveInputFileContent", Culture);
+
+        public static string FailedToSetTagObjectForTag => ResourceManager.GetString("FailedToSetTagObjectForTag", Culture);
 
         public static string FalseConvergence => ResourceManager.GetString("FalseConvergence", Culture);
 
@@ -800,6 +830,8 @@ namespace AOLLocalization.Properties
 
         public static string InitialUpperBoundValueBadFor => ResourceManager.GetString("InitialUpperBoundValueBadFor", Culture);
 
+        public static string InitializationRunsAreNotCurrentlySupported => ResourceManager.GetString("InitializationRunsAreNotCurrentlySupported", Culture);
+
         public static string InitializeEOFailedToLoadFile => ResourceManager.GetString("InitializeEOFailedToLoadFile", Culture);
 
         public static string InitializeEOPos20 => ResourceManager.GetString("InitializeEOPos20", Culture);
@@ -869,6 +901,8 @@ namespace AOLLocalization.Properties
         public static string LimitViolationDetectedOnVariable => ResourceManager.GetString("LimitViolationDetectedOnVariable", Culture);
 
         public static string LineDoesnTContainAnEqualSignIgnored => ResourceManager.GetString("LineDoesnTContainAnEqualSignIgnored", Culture);
+
+        public static string LineHasFewerThan2Fields => ResourceManager.GetString("LineHasFewerThan2Fields", Culture);
 
         public static string ListFailedToResolveViaCIMIOAndProcessDataCannotBeUsedAsBackup => ResourceManager.GetString("ListFailedToResolveViaCIMIOAndProcessDataCannotBeUsedAsBackup", Culture);
 
@@ -940,9 +974,17 @@ namespace AOLLocalization.Properties
 
         public static string ModelPostOptimalSimulationCompleted => ResourceManager.GetString("ModelPostOptimalSimulationCompleted", Culture);
 
+        public static string ModelRunSuccessfully => ResourceManager.GetString("ModelRunSuccessfully", Culture);
+
         public static string ModelSteadyStateEstimationCompleted => ResourceManager.GetString("ModelSteadyStateEstimationCompleted", Culture);
 
+        public static string ModelSteadyStateEstimationFailure => ResourceManager.GetString("ModelSteadyStateEstimationFailure", Culture);
+
         public static string ModelSteadyStateEstimationPhaseCompleted => ResourceManager.GetString("ModelSteadyStateEstimationPhaseCompleted", Culture);
+
+        public static string ModelSteadyStateSimulationCompleted => ResourceManager.GetString("ModelSteadyStateSimulationCompleted", Culture);
+
+        public static string ModelSteadyStateSimulationFailure => ResourceManager.GetString("ModelSteadyStateSimulationFailure", Culture);
 
         public static string ModelSuccessfullyOpened => ResourceManager.GetString("ModelSuccessfullyOpened", Culture);
 
@@ -1057,6 +1099,8 @@ namespace AOLLocalization.Properties
         public static string OptimStatus => ResourceManager.GetString("OptimStatus", Culture);
 
         public static string OptimizationCase => ResourceManager.GetString("OptimizationCase", Culture);
+
+        public static string OptimizationRunsAreNotCurrentlySupported => ResourceManager.GetString("OptimizationRunsAreNotCurrentlySupported", Culture);
 
         public static string OptimizationSolutionMoveReport => ResourceManager.GetString("OptimizationSolutionMoveReport", Culture);
 
@@ -1358,6 +1402,8 @@ namespace AOLLocalization.Properties
 
         public static string StartedSolvingHYSYSEOSubflowsheet => ResourceManager.GetString("StartedSolvingHYSYSEOSubflowsheet", Culture);
 
+        public static string StartingAspenUtilitiesOptimizationRun => ResourceManager.GetString("StartingAspenUtilitiesOptimizationRun", Culture);
+
         public static string StartingCalibrationRunFor => ResourceManager.GetString("StartingCalibrationRunFor", Culture);
 
         public static string StartingCase => ResourceManager.GetString("StartingCase", Culture);
@@ -1410,6 +1456,8 @@ namespace AOLLocalization.Properties
 
         public static string SteadyStateDetectionFailed => ResourceManager.GetString("SteadyStateDetectionFailed", Culture);
 
+        public static string SteadyStateRunUpdatingMappedInputVariables => ResourceManager.GetString("SteadyStateRunUpdatingMappedInputVariables", Culture);
+
         public static string StepBound => ResourceManager.GetString("StepBound", Culture);
 
         public static string StepBoundForSetTo00 => ResourceManager.GetString("StepBoundForSetTo00", Culture);
@@ -1441,6 +1489,8 @@ namespace AOLLocalization.Properties
         public static string TagDictionaryDoesNotContainTID => ResourceManager.GetString("TagDictionaryDoesNotContainTID", Culture);
 
         public static string TagDisplayValue => ResourceManager.GetString("TagDisplayValue", Culture);
+
+        public static string TagExistsInLocalValueFileButNotInTheRunningSystem => ResourceManager.GetString("TagExistsInLocalValueFileButNotInTheRunningSystem", Culture);
 
         public static string TagIDDoesNotExistInTagDictionary => ResourceManager.GetString("TagIDDoesNotExistInTagDictionary", Culture);
 
@@ -1520,6 +1570,8 @@ namespace AOLLocalization.Properties
 
         public static string ThisOperationIsOnlyApplicableWhenAnAspenPlusOrAspenHYSYSModelIsRunningInRTOModeAndRTOCyclBBB => ResourceManager.GetString("ThisOperationIsOnlyApplicableWhenAnAspenPlusOrAspenHYSYSModelIsRunningInRTOModeAndRTOCyclBBB", Culture);
 
+        public static string ThisRunOptionIsNotSupportedBy => ResourceManager.GetString("ThisRunOptionIsNotSupportedBy", Culture);
+
         public static string TimeStamp => ResourceManager.GetString("TimeStamp", Culture);
 
         public static string TotalConstrainedRampPoints => ResourceManager.GetString("TotalConstrainedRampPoints", Culture);
@@ -1531,6 +1583,8 @@ namespace AOLLocalization.Properties
         public static string TotalOfVars => ResourceManager.GetString("TotalOfVars", Culture);
 
         public static string TotalScanPoints => ResourceManager.GetString("TotalScanPoints", Culture);
+
+        public static string UOM2 => ResourceManager.GetString("UOM2", Culture);
 
         public static string UnableToCreatePlantDataJournalFileNoCaseJournalFileSpecified => ResourceManager.GetString("UnableToCreatePlantDataJournalFileNoCaseJournalFileSpecified", Culture);
 
@@ -1595,6 +1649,8 @@ namespace AOLLocalization.Properties
         public static string VariableName => ResourceManager.GetString("VariableName", Culture);
 
         public static string VariableNameAlternativeSourceTagName => ResourceManager.GetString("VariableNameAlternativeSourceTagName", Culture);
+
+        public static string VariableNameArg => ResourceManager.GetString("VariableNameArg", Culture);
 
         public static string VariableNameNameOfOverrideTagForAlternativeSourceTag => ResourceManager.GetString("VariableNameNameOfOverrideTagForAlternativeSourceTag", Culture);
 
