@@ -71,7 +71,7 @@ namespace AOLEngineDLL
                         return;
                     }
                 }
-                else if (xModel.ModelType == ModelTypeEnum.RTO_3G || xModel.ModelType == ModelTypeEnum.RTO_4G)
+                else if ((ModelTypeEnum)xModel.ModelType == ModelTypeEnum.RTO_3G || (ModelTypeEnum)xModel.ModelType == ModelTypeEnum.RTO_4G)
                 {
                     sInputFileNameBase = Path.GetFileNameWithoutExtension(sInputFileName);
                     sInputFileType = Path.GetExtension(sInputFileName);
@@ -244,7 +244,7 @@ namespace AOLEngineDLL
                         }
                         return;
                     }
-                    else if (xModel.ModelType == ModelTypeEnum.RTO_3G || xModel.ModelType == ModelTypeEnum.RTO_4G)
+                    else if ((ModelTypeEnum)xModel.ModelType == ModelTypeEnum.RTO_3G || (ModelTypeEnum)xModel.ModelType == ModelTypeEnum.RTO_4G)
                     {
                         sOutputFileNameBase = Path.GetFileNameWithoutExtension(sOutputFileName);
                         sSubExt = Path.GetExtension(sOutputFileName);

@@ -93,7 +93,7 @@ namespace AOLEngineDLL
                 // earlier pass stays in effect for later passes of this loop.
                 m_RWSup = (short)WriteSupressFlagEnum.Read;
                 // In RTOWatch mode no wait is done and the routine returns at once with ostat 0.
-                if (m_AOLRunType == (short)AOLRunTypeEnum.RTOWatch)
+                if (m_AOLRunType == (short)AOLDUtilM.AOLRunTypeEnum.AOLRunType.RTOWatch)
                 {
                     goto Quit_here;
                 }

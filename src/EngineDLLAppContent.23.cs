@@ -87,11 +87,11 @@ namespace AOLEngineDLL
 							// Only the first logged line carries need_descriptors.yes, so the
 							// column descriptors appear once in the output.
 							if (bIsFirstLine) {
-								AppContentBase.WriteRunLog(ref lstLineForFileOutput, sClientID, sAPIDRef, xTagInEngSet.Name, 0, "", "", (short)need_descriptors.yes, "", sCharVal);
+								WriteRunLog(ref lstLineForFileOutput, sClientID, sAPIDRef, xTagInEngSet.Name, 0, "", "", (short)need_descriptors.yes, "", sCharVal);
 								bIsFirstLine = false;
 							}
 							else
-								AppContentBase.WriteRunLog(ref lstLineForFileOutput, sClientID, sAPIDRef, xTagInEngSet.Name, 0, "", "", (short)need_descriptors.no, "", sCharVal);
+								WriteRunLog(ref lstLineForFileOutput, sClientID, sAPIDRef, xTagInEngSet.Name, 0, "", "", (short)need_descriptors.no, "", sCharVal);
 
 							xValueObject.CharVal = sCharVal;
 						}
@@ -162,11 +162,11 @@ namespace AOLEngineDLL
 					// The value is logged before the checks below, so a mismatched variable still
 					// shows in the log with its read value.
 					if (bIsFirstLine) {
-						AppContentBase.WriteRunLog(ref lstLineForFileOutput, sClientID, sAPIDRef, xTagInEngSet.Name, dVarValue, sUnitsGet, sErrorMsg, (short)need_descriptors.yes);
+						WriteRunLog(ref lstLineForFileOutput, sClientID, sAPIDRef, xTagInEngSet.Name, dVarValue, sUnitsGet, sErrorMsg, (short)need_descriptors.yes);
 						bIsFirstLine=false;
 					}
 					else
-                        AppContentBase.WriteRunLog(ref lstLineForFileOutput, sClientID, sAPIDRef, xTagInEngSet.Name, dVarValue, sUnitsGet, sErrorMsg);
+                        WriteRunLog(ref lstLineForFileOutput, sClientID, sAPIDRef, xTagInEngSet.Name, dVarValue, sUnitsGet, sErrorMsg);
                     //line below added for mantis 10642: Error converting value from KPA to KILOBAR During ModelDLL Execution."if source and target are not the same units"
                     if (iVarUnitsFromTag != iVarUnitsFromModel)
                     {

@@ -164,13 +164,13 @@ namespace AOLEngineDLL
                 // items below are added to lists that were not reset here.
                 if ( m_ST_Status == 0)
                 {
-                      ostr =  StartCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS, m_IMPLRD_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORResettingIOReadList + " " + AOLLocalization.Properties.Resources.ReturnedCode0, ref m_IMPLRD_SL_Failed, ref m_IMPLRD_RL_Failed, out stat);
+                      ostr =  StartCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS, m_IMPLRD_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORResettingIOReadList + " " + AOLLocalization.Properties.Resources.ReturnedCode0, ref m_IMPLRD_SL_Failed, ref m_IMPLRD_RL_Failed, out stat);
                        // A nonzero status from resetting either list gives -62. A non-empty ostr
                        // alone aborts without changing ostat and is then thrown.
                        if (stat != 0) ostat = -62;
                        if (ostr != "" || stat != 0) goto l_Error;
 
-                        ostr =  StartCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS, m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORResettingIOWriteList + " " + AOLLocalization.Properties.Resources.ReturnedCode0, ref m_IMPLWR_SL_Failed, ref m_IMPLWR_RL_Failed, out stat);
+                        ostr =  StartCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS, m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORResettingIOWriteList + " " + AOLLocalization.Properties.Resources.ReturnedCode0, ref m_IMPLWR_SL_Failed, ref m_IMPLWR_RL_Failed, out stat);
                        if (stat != 0) ostat = -62;
                        if (ostr != "" || stat != 0) goto l_Error;
 
@@ -189,7 +189,7 @@ namespace AOLEngineDLL
                     //the current value goes into the read list
                     if (Var.StartPos > 0)
                     {
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                     //v3.2: native; StartPos is FloatPV
                                                     Var.StartPos,
                                                      Var.DisplayName,
@@ -198,7 +198,7 @@ namespace AOLEngineDLL
                     }
 
                     //v3.2: native; RTOResultsValue is FloatPV
-                    ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                    ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                 Var.RTOResultsValue,
                                                  Var.DisplayName,
                                                 m_IMPLRD_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingTargetToInputListFor + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLRD_SL_Failed, ref m_IMPLRD_AI_Failed, ref m_IMPLRD_RL_Failed, out stat);
@@ -215,7 +215,7 @@ namespace AOLEngineDLL
                         // outputOnly is always 0 here, so the read branch always runs.
                         if (outputOnly == 0)
                         {
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                         //v3.2: native Int, only calc is active is native float
                                                         d,
                                                          Var.DisplayName,
@@ -223,7 +223,7 @@ namespace AOLEngineDLL
                             if (ostr != "" || stat != 0) goto l_Error;
                         }
 
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                     //v3.2: native Int
                                                     d,
                                                      Var.DisplayName,
@@ -233,7 +233,7 @@ namespace AOLEngineDLL
                     if (Var.DMCHigh > 0)
                     {
                         //v3.2: native; all DMC's are int
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                     Var.DMCHigh,
                                                      Var.DisplayName,
                                                     m_IMPLRD_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingSetpointHighToInputListFor + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLRD_SL_Failed, ref m_IMPLRD_AI_Failed, ref m_IMPLRD_RL_Failed, out stat);
@@ -244,7 +244,7 @@ namespace AOLEngineDLL
                         if (rampVar.RampType != (int)RampVarRampType.setpoint)
                         {
                             //v3.2: native
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                         Var.DMCHigh,
                                                          Var.DisplayName,
                                                         m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingSetpointHighToOutputListFor + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLWR_SL_Failed, ref m_IMPLWR_AI_Failed, ref m_IMPLWR_RL_Failed, out stat);
@@ -254,7 +254,7 @@ namespace AOLEngineDLL
                     if (Var.DMCLow > 0)
                     {
                         //native v3.2: next all DMC's are int
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                     Var.DMCLow,
                                                      Var.DisplayName,
                                                     m_IMPLRD_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingSetpointLowToInputListFor + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLRD_SL_Failed, ref m_IMPLRD_AI_Failed, ref m_IMPLRD_RL_Failed, out stat);
@@ -265,7 +265,7 @@ namespace AOLEngineDLL
                         if (rampVar.RampType != (int)RampVarRampType.setpoint)
                         {
                             //v3.2: next is native
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                         Var.DMCLow,
                                                          Var.DisplayName,
                                                         m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingSetpointLowToOutputListFor + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLWR_SL_Failed, ref m_IMPLWR_AI_Failed, ref m_IMPLWR_RL_Failed, out stat);
@@ -276,7 +276,7 @@ namespace AOLEngineDLL
                     //v3.2: native
                     if (Var.OptDV > 0)
                     {
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                     Var.OptDV,
                                                     Var.DisplayName,
                                                     m_IMPLRD_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingOptimizationStatusDVToInputListFor + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLRD_SL_Failed, ref m_IMPLRD_AI_Failed, ref m_IMPLRD_RL_Failed, out stat);
@@ -297,7 +297,7 @@ namespace AOLEngineDLL
 
                         if (d > 0)
                         {
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                         d,
                                                         Var.DisplayName,
                                                         m_IMPLRD_PDBackupStatus, string.Format(AOLLocalization.Properties.Resources.ERRORAddingControlStatusDVToInputList, k.ToString(), "{0}") + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLRD_SL_Failed, ref m_IMPLRD_AI_Failed, ref m_IMPLRD_RL_Failed, out stat);
@@ -310,7 +310,7 @@ namespace AOLEngineDLL
                     if (rampVar.StepBoundTID > 0)
                     {
                         //v3.2: native for both tag types
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                     //v3.2: StepBoundTID is FloatPV
                                                     rampVar.StepBoundTID,
                                                      Var.DisplayName,
@@ -320,7 +320,7 @@ namespace AOLEngineDLL
                     }
 
                     //v3.2: native; move is floatPV
-                    ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                    ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                 Var.RTOResultsMove,
                                                  Var.DisplayName,
                                                 m_IMPLRD_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingMoveToInputListFor + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLRD_SL_Failed, ref m_IMPLRD_AI_Failed, ref m_IMPLRD_RL_Failed, out stat);
@@ -338,7 +338,7 @@ namespace AOLEngineDLL
 
                         if (d > 0)
                         {
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                         //v3.2: this var is FloatPV
                                                         d,
                                                         Var.DisplayName,
@@ -352,7 +352,7 @@ namespace AOLEngineDLL
 
                         if (d > 0)
                         {
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                         //v3.2: this var is FloatPV
                                                         d,
                                                         Var.DisplayName,
@@ -366,7 +366,7 @@ namespace AOLEngineDLL
 
                     if (Var.ImplFlag > 0)
                     {//v3.2: native
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                     Var.ImplFlag,
                                                      Var.DisplayName,
                                                     m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingNoRampFlagToOutputListFor + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLWR_SL_Failed, ref m_IMPLWR_AI_Failed, ref m_IMPLWR_RL_Failed, out stat);
@@ -375,7 +375,7 @@ namespace AOLEngineDLL
                     }
                     if (Var.ImplMove > 0)
                     {//v3.2: native
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                     Var.ImplMove,
                                                      Var.DisplayName,
                                                     m_IMPLWR_PDBackupStatus,
@@ -386,7 +386,7 @@ namespace AOLEngineDLL
 
                     if (Var.ImplTarget > 0)
                     {//v3.2: native; ImplTarget is FloatPV
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                     Var.ImplTarget,
                                                      Var.DisplayName,
                                                     m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingRampTargetToOutputListFor + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLWR_SL_Failed, ref m_IMPLWR_AI_Failed, ref m_IMPLWR_RL_Failed, out stat);
@@ -405,7 +405,7 @@ namespace AOLEngineDLL
 
                         if (rampVar.RT1ID > 0)
                         {
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                         //v3.2: this var is FloatPV
                                                         rampVar.RT1ID,
                                                         Var.DisplayName,
@@ -415,7 +415,7 @@ namespace AOLEngineDLL
                         }
                         if (rampVar.RT2ID > 0)
                         {
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS,
                                                         //v3.2: this var is FloatPV
                                                         rampVar.RT2ID,
                                                         Var.DisplayName,
@@ -426,7 +426,7 @@ namespace AOLEngineDLL
                         if (rampVar.UT1ID > 0)
                         {
                             //v3.2: this var is IntPV
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                         rampVar.UT1ID,
                                                         Var.DisplayName,
                                                         m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingLoopUpdateTimeStamp1For + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLWR_SL_Failed, ref m_IMPLWR_AI_Failed, ref m_IMPLWR_RL_Failed, out stat);
@@ -436,7 +436,7 @@ namespace AOLEngineDLL
                         if (rampVar.UT2ID > 0)
                         {
                             //v3.2: this var is IntPV
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                         rampVar.UT2ID,
                                                         Var.DisplayName,
                                                         m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORAddingLoopUpdateTimeStamp2For + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLWR_SL_Failed, ref m_IMPLWR_AI_Failed, ref m_IMPLWR_RL_Failed, out stat);
@@ -449,7 +449,7 @@ namespace AOLEngineDLL
                         // The update flag is optional and is added only when defined.
                         if (Var.DMCPUpdateFlag > 0)
                         {
-                            ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                            ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                         //v3.2: this var is IntPV
                                                         Var.DMCPUpdateFlag,
                                                         Var.DisplayName,
@@ -478,7 +478,7 @@ namespace AOLEngineDLL
                         TagInEng tagInEng = AppContentBase.m_dicTIDTagInEng[strKey];
 
                         //v3.2: all math formula outputs are native
-                        ostr = AddItemToCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
+                        ostr = AddItemToCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS,
                                                     TID,
                                                     tagInEng.Name,
                                                     m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ErrorEncounteredWhileAddingTagToLST_IMPLWRReturnedCode, m_IMPLWR_SL_Failed, ref m_IMPLWR_AI_Failed, ref m_IMPLWR_RL_Failed, out stat);
@@ -509,7 +509,7 @@ namespace AOLEngineDLL
 
                 //then resolve the CIM-IO read and write lists; a nonzero status alone is nonfatal
 
-                    ostr = ResolveCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS, m_IMPLRD_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORResolvingInputList + " " + AOLLocalization.Properties.Resources.ReturnedCode1, AOLLocalization.Properties.Resources.NonfatalERRORResolvingInputList + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLRD_SL_Failed, ref m_IMPLRD_RL_Failed, out stat);
+                    ostr = ResolveCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_READ_NO_SPEC_IDS, m_IMPLRD_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORResolvingInputList + " " + AOLLocalization.Properties.Resources.ReturnedCode1, AOLLocalization.Properties.Resources.NonfatalERRORResolvingInputList + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLRD_SL_Failed, ref m_IMPLRD_RL_Failed, out stat);
                     // A nonzero resolve status is treated as nonfatal. It sets ostat to -41 but
                     // the method carries on. Only a non-empty ostr aborts, so the method can
                     // return normally with ostat -41.
@@ -518,7 +518,7 @@ namespace AOLEngineDLL
                     if (ostr != "")
                         goto l_Error;
 
-                    ostr = ResolveCIMIOList((long)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS, m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORResolvingOutputList + " " + AOLLocalization.Properties.Resources.ReturnedCode1, AOLLocalization.Properties.Resources.NonfatalERRORResolvingOutputList + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLWR_SL_Failed, ref m_IMPLWR_RL_Failed, out stat);
+                    ostr = ResolveCIMIOList((int)CIMIO.EngineTagManage.CALL_IS_WRITE_NO_SPEC_IDS, m_IMPLWR_PDBackupStatus, AOLLocalization.Properties.Resources.ERRORResolvingOutputList + " " + AOLLocalization.Properties.Resources.ReturnedCode1, AOLLocalization.Properties.Resources.NonfatalERRORResolvingOutputList + " " + AOLLocalization.Properties.Resources.ReturnedCode1, m_IMPLWR_SL_Failed, ref m_IMPLWR_RL_Failed, out stat);
                     // The write list resolves under the same nonfatal rule as the read list. It
                     // runs even after a nonfatal read-list status.
                     if (stat != 0)

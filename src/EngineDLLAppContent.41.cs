@@ -148,7 +148,7 @@ namespace AOLEngineDLL
                 int stat;
                 foreach (int TID in hsTID)
                 {
-                    error = AddItemToCIMIOList(PDBackupStatusEnum.PDBackupStatusEngineCrashPDUpdateComplete, TID, AppContentBase.m_dicTIDTagInEng[TID.ToString()].Name,
+                    error = AddItemToCIMIOList((int)PDBackupStatusEnum.PDBackupStatusEngineCrashPDUpdateComplete, TID, AppContentBase.m_dicTIDTagInEng[TID.ToString()].Name,
                     EngineDLLAppContent.m_EXIOWREO_PDBackupStatus, AOLLocalization.Properties.Resources.ErrorAddingTagToOutputListReturnedCode,
                     EngineDLLAppContent.m_EXIOWREO_SL_Failed, ref EngineDLLAppContent.m_EXIOWREO_RL_Failed, ref EngineDLLAppContent.m_EXIOWREO_AI_Failed, out stat);
                     if (error != "" || stat != 0)
@@ -226,7 +226,7 @@ namespace AOLEngineDLL
                 if (error != "") goto L0;
                 if (m_ST_Status == 0)
                 {
-                    error = EngineDLLAppContent.StartCIMIOList(PDBackupStatusEnum.PDBackupStatusEngineCrashPDUpdateComplete, EngineDLLAppContent.m_EXIOWREO_PDBackupStatus, AOLLocalization.Properties.Resources.ErrorResettingIOWriteListReturnedCode,
+                    error = EngineDLLAppContent.StartCIMIOList((int)PDBackupStatusEnum.PDBackupStatusEngineCrashPDUpdateComplete, EngineDLLAppContent.m_EXIOWREO_PDBackupStatus, AOLLocalization.Properties.Resources.ErrorResettingIOWriteListReturnedCode,
                         ref EngineDLLAppContent.m_EXIOWREO_SL_Failed, ref EngineDLLAppContent.m_EXIOWREO_RL_Failed, out stat);
                     if (stat != 0)
                         stat = -62;
@@ -260,14 +260,14 @@ namespace AOLEngineDLL
                         stat = -60;
                     goto L0;
                 }
-                error = EngineDLLAppContent.ResolveCIMIOList(PDBackupStatusEnum.PDBackupStatusEngineCrashPDUpdateComplete, EngineDLLAppContent.m_EXIOWREO_PDBackupStatus, AOLLocalization.Properties.Resources.ErrorResolvingIOReadListReturnedCode,
+                error = EngineDLLAppContent.ResolveCIMIOList((int)PDBackupStatusEnum.PDBackupStatusEngineCrashPDUpdateComplete, EngineDLLAppContent.m_EXIOWREO_PDBackupStatus, AOLLocalization.Properties.Resources.ErrorResolvingIOReadListReturnedCode,
                     AOLLocalization.Properties.Resources.NonfatalErrorResolvingIOReadListReturnedCode, EngineDLLAppContent.m_EXIOWREO_SL_Failed, ref EngineDLLAppContent.m_EXIOWREO_RL_Failed, out stat);
                 if (stat != 0)
                     stat = -68;
                 if (error != "") goto L0;
                 // The put is the step that sends the queued values. It runs only after the tags
                 // are added, flagged and resolved.
-                error = EngineDLLAppContent.PutCIMIOList(PDBackupStatusEnum.PDBackupStatusEngineCrashPDUpdateComplete, EngineDLLAppContent.m_EXIOWREO_PDBackupStatus, m_dicDSNameUTagNameUTagPDIOEXIOWREO,
+                error = EngineDLLAppContent.PutCIMIOList((int)PDBackupStatusEnum.PDBackupStatusEngineCrashPDUpdateComplete, EngineDLLAppContent.m_EXIOWREO_PDBackupStatus, m_dicDSNameUTagNameUTagPDIOEXIOWREO,
                     AOLLocalization.Properties.Resources.ImpPutErrorPuttingDataForWriteListReturnedCode, AOLLocalization.Properties.Resources.ThereWasErrorResolvingOutputList,
                     EngineDLLAppContent.m_EXIOWREO_RL_Failed, out stat);
                 if (error != "" || stat != 0)

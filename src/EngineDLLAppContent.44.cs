@@ -48,8 +48,8 @@ namespace AOLEngineDLL
                         // A tag whose data type does not match its parameter type is only logged
                         // and keeps its earlier check decision. The phase-3 InputBefore filters
                         // below are not applied to it.
-                        if (xTag.ValueDataType != TagDataType.CEChar && xTag.ParamDataType == ParamTypeConst.CEString) sHeader = Properties.Resources.NumericTagConnectedToStringParameter;
-                        if (xTag.ValueDataType == TagDataType.CEChar && xTag.ParamDataType != ParamTypeConst.CEString) sHeader = Properties.Resources.StringTagConnectedToNumericParameter;
+                        if (xTag.ValueDataType != (short)TagDataType.CEChar && xTag.ParamDataType == ParamTypeConst.CEString) sHeader = Properties.Resources.NumericTagConnectedToStringParameter;
+                        if (xTag.ValueDataType == (short)TagDataType.CEChar && xTag.ParamDataType != ParamTypeConst.CEString) sHeader = Properties.Resources.StringTagConnectedToNumericParameter;
                         if (sHeader != "")
                         {
                             sHeader = sHeader + "\r\n" + Properties.Resources.TagName + "=" + xTag.Name;
@@ -527,7 +527,7 @@ namespace AOLEngineDLL
                         xValue.Status = xIO.ValQual;
                         // Real tags take the numeric value and every other type takes the
                         // character value. The quality status is copied in both cases.
-                        if (xTag.ValueDataType == TagDataType.CEReal)
+                        if (xTag.ValueDataType == (short)TagDataType.CEReal)
                             xValue.Value = (double)xIO.Value;
                         else
                             xValue.CharVal = xIO.CharVal;

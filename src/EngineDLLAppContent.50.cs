@@ -277,7 +277,7 @@ namespace AOLEngineDLL
                 fs.Close();
                 fs = null;
 
-                iOSSolution sol;
+                SolutionStatistics sol;
                 // -- first do written count
                 if (iFlag == StatisticsUpdateFlagEnum.all || iFlag == StatisticsUpdateFlagEnum.onlySolutionWritten)
                 {

@@ -248,7 +248,6 @@ namespace AOLEngineDLL
 
         public static bool m_HasArranged = false;
         public static int m_NumTasks = 0;
-        private static short m_SchedulerSaveFlag = 0;
         private static int m_APServerType = 0;
         private static int m_APServerVersion = 0;
 
@@ -557,7 +556,6 @@ namespace AOLEngineDLL
         /// <summary>
         /// Clients are keyed by string. A Dictionary does not allow two clients with the same key.
         /// </summary>
-        private static Dictionary<string, AOLUtils.IAOLClientForEngine> m_dicClient = new Dictionary<string, AOLUtils.IAOLClientForEngine>();
 
         private static short m_NumberOfRampLoopOn = 0;
 

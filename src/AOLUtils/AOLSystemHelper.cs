@@ -8,14 +8,14 @@ namespace AOLUtils
     /// <summary>One field of a configuration table: name, SQL type, flags and default.</summary>
     public class AOLFieldInfo
     {
-        public string Name;
-        public string FieldType;
+        internal string Name;
+        internal string FieldType;
         /// <summary>1 = part of the key, 0 = plain field.</summary>
-        public short Flag;
+        internal short Flag;
         /// <summary>The default as text ("" = none).</summary>
         public string StringDefault = "";
 
-        public AOLFieldInfo(string sName, string sFieldType, short iFlag, string sDefault)
+        internal AOLFieldInfo(string sName, string sFieldType, short iFlag, string sDefault)
         {
             Name = sName;
             FieldType = sFieldType;
@@ -39,19 +39,19 @@ namespace AOLUtils
     /// <summary>A configuration table: its ID, name and fields in column order.</summary>
     public class AOLTableInfo
     {
-        public int TableID;
-        public string Name;
-        public List<AOLFieldInfo> lstAOLFieldInfo = new List<AOLFieldInfo>();
+        internal int TableID;
+        internal string Name;
+        internal List<AOLFieldInfo> lstAOLFieldInfo = new List<AOLFieldInfo>();
         /// <summary>Fields keyed by upper-case name.</summary>
         public Dictionary<string, AOLFieldInfo> dicAOLFieldInfo = new Dictionary<string, AOLFieldInfo>();
 
-        public AOLTableInfo(int iTableID, string sName)
+        internal AOLTableInfo(int iTableID, string sName)
         {
             TableID = iTableID;
             Name = sName;
         }
 
-        public AOLTableInfo Add(string sName, string sFieldType, short iFlag, string sDefault)
+        internal AOLTableInfo Add(string sName, string sFieldType, short iFlag, string sDefault)
         {
             AOLFieldInfo x = new AOLFieldInfo(sName, sFieldType, iFlag, sDefault);
             lstAOLFieldInfo.Add(x);
@@ -66,9 +66,9 @@ namespace AOLUtils
     /// </summary>
     public static class AOLSystemHelper
     {
-        public const int TABLEID_SETUP = 1;
-        public const int TABLEID_MODELS = 2;
-        public const int TABLEID_FORMS = 29;
+        private const int TABLEID_SETUP = 1;
+        private const int TABLEID_MODELS = 2;
+        private const int TABLEID_FORMS = 29;
 
         /// <summary>Tables keyed by upper-case table name.</summary>
         public static Dictionary<string, AOLTableInfo> dicAOLTableInfo = new Dictionary<string, AOLTableInfo>();
@@ -122,16 +122,15 @@ namespace AOLUtils
                 m_dicTableIDTableInfo.Clear();
 
                 AddTable(new AOLTableInfo(TABLEID_SETUP, "Setup")
-                    .Add("RunSequenceInterval", "float", 0, "5")
-                    .Add("RunSequenceIntervalUnits", "int", 0, "2"));   // 2 = minutes
+                    .Add("RunSequenceInterval", "float", 0, "1")
+                    .Add("RunSequenceIntervalUnits", "int", 0, "1"));   // 1 = hours
 
                 AddTable(new AOLTableInfo(TABLEID_MODELS, "Models")
                     .Add("HEOCase1SolMode", "nvarchar", 0, "1")        // parameter estimation
                     .Add("HEOCase2SolMode", "nvarchar", 0, "3"));      // optimization
 
                 AddTable(new AOLTableInfo(TABLEID_FORMS, "Forms")
-                    .Add("FormName", "nvarchar", 1, "")
-                    .Add("FormContent", "nvarchar", 0, ""));
+                    .Add("FormName", "nvarchar", 1, ""));
                 return "";
             }
             catch (Exception ex)

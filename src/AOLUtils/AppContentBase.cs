@@ -19,7 +19,7 @@ namespace AOLUtils
 		/// <summary>The message level at which every message is logged.</summary>
 		public const short ALL_MSG_LEVEL = 5;
 
-		public const string UNDEF = "UNDEF";
+		public const double UNDEF = 1e+35;
 
 		// project
 		public static string ProjectName = "";

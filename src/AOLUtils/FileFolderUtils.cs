@@ -10,6 +10,12 @@ namespace AOLUtils
     /// <summary>File and folder helpers: reading and writing files, the names of a model's files, clean-up.</summary>
     public static class FileFolderUtils
     {
+        /// <summary>
+        /// The project's custom settings (ProcessCustomConfig), keyed by upper-case name, e.g.
+        /// "MODELS PLANT.BKP INCLUDESPECWHENLOADXFILEFORFULLCASE"; a whole number is kept as int.
+        /// </summary>
+        public static Dictionary<string, object> m_dicCustomConfig = new Dictionary<string, object>();
+
         private static string Routine(MethodBase m)
         {
             return "\r\nRoutine=" + m.DeclaringType.Name + "." + m.Name;
@@ -343,29 +349,60 @@ namespace AOLUtils
         }
 
         /// <summary>
-        /// Applies the project's custom configuration file (CustomConfig.txt in the project folder)
-        /// when there is one: its lines "name=value" are logged to the engine log as the settings in
-        /// effect. No file, nothing to do. Returns "" on success.
+        /// Reads the project's custom configuration file (CustomConfig.txt in the project folder)
+        /// into m_dicCustomConfig: one "name = value" a line, '#' starts a comment. Each setting is
+        /// logged to the engine log. No file, no settings. Returns "" on success.
         /// </summary>
         public static string ProcessCustomConfig(string fnEngine, ref ICallBackAgent oCallbackAgent)
         {
             try
             {
+                m_dicCustomConfig.Clear();
                 string sFile = Path.Combine(AppContentBase.ProjectTopDir ?? "", "CustomConfig.txt");
                 if (!File.Exists(sFile))
                     return "";
                 foreach (string sLine in File.ReadAllLines(sFile))
                 {
                     string s = sLine.Trim();
-                    if (s.Length == 0 || s.StartsWith("#") || s.IndexOf('=') < 0)
+                    int iEq = s.IndexOf('=');
+                    if (s.Length == 0 || s.StartsWith("#") || iEq <= 0)
                         continue;
-                    MessageUtils.LogMessageToEngineLog(fnEngine, "Custom configuration: " + s, true);
+                    string sName = s.Substring(0, iEq).Trim().ToUpper();
+                    string sValue = s.Substring(iEq + 1).Trim();
+                    int i;
+                    if (int.TryParse(sValue, out i))
+                        m_dicCustomConfig[sName] = i;
+                    else
+                        m_dicCustomConfig[sName] = sValue;
+                    MessageUtils.LogMessageToEngineLog(fnEngine, "Custom configuration: " + sName + " = " + sValue, true);
                 }
                 return "";
             }
             catch (Exception ex)
             {
                 return ex.Message + Routine(MethodBase.GetCurrentMethod());
+            }
+        }
+
+        /// <summary>
+        /// The base name (without extension) of the equation-oriented solver's save files in a
+        /// folder (the first "*.atslv" there); "" when there is none.
+        /// </summary>
+        public static string GetAPTempFileName(string sFolder)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(sFolder) || !Directory.Exists(sFolder))
+                    return "";
+                string[] arr = Directory.GetFiles(sFolder, "*.atslv");
+                if (arr.Length == 0)
+                    return "";
+                Array.Sort(arr, StringComparer.OrdinalIgnoreCase);
+                return Path.GetFileNameWithoutExtension(arr[0]);
+            }
+            catch (Exception)
+            {
+                return "";
             }
         }
     }

@@ -14,7 +14,7 @@ namespace AOLUtils
         private static FormulaSheet m_Sheet = null;
 
         /// <summary>The running spreadsheet program (null before LoadExcel).</summary>
-        public static FormulaSheet Sheet
+        internal static FormulaSheet Sheet
         {
             get { lock (m_Lock) { return m_Sheet; } }
         }

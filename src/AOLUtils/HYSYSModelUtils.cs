@@ -269,5 +269,37 @@ namespace AOLUtils
             }
             return "";
         }
+
+        /// <summary>
+        /// Ends the simulator processes that have the model file open (on their command line);
+        /// lstSessionID lists them.
+        /// </summary>
+        public static void CleanHYSYSProcess(string sModelPathName, out List<string> lstSessionID)
+        {
+            lstSessionID = new List<string>();
+            try
+            {
+                int iSelf = System.Diagnostics.Process.GetCurrentProcess().Id;
+                foreach (System.Diagnostics.Process p in System.Diagnostics.Process.GetProcessesByName(FileNames.ASPENHYSYS))
+                {
+                    if (p.Id == iSelf)
+                        continue;
+                    string sCmdLine = "";
+                    string sFile = "/proc/" + p.Id.ToString() + "/cmdline";
+                    if (System.IO.File.Exists(sFile))
+                        sCmdLine = System.IO.File.ReadAllText(sFile).Replace('\0', ' ');
+                    if (sCmdLine.IndexOf(sModelPathName ?? "", StringComparison.OrdinalIgnoreCase) < 0)
+                        continue;
+                    bool bKilled;
+                    AppUtils.TerminateAnAOLProcess(p.Id, out bKilled);
+                    if (bKilled)
+                        lstSessionID.Add(p.Id.ToString());
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageUtils.LogMessageToEngineLog(AppContentBase.m_fnEngine, ex.Message + Routine(MethodBase.GetCurrentMethod()), true);
+            }
+        }
     }
 }

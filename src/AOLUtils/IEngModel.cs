@@ -13,7 +13,8 @@ namespace AOLUtils
 	public interface IEngModel
 	{
 		short AcmRunType { get; set; }
-		object AMFlowsheet { get; set; }
+		/// <summary>APModel keeps it as object; dynamic here lets the runners call the modeler flowsheet late-bound.</summary>
+		dynamic AMFlowsheet { get; set; }
 		AspenUtilities AMObj { get; set; }
 		APConnect.APEngConnect APEOCom { get; set; }
 		short ApRunType { get; set; }

@@ -84,7 +84,7 @@ namespace AOLUtils
         }
 
         /// <summary>
-        /// Rolls the file over when it is larger than maxSize kilobytes (Setup.MaxLogFileSize): the file
+        /// Rolls the file over when it is larger than maxSize bytes (Setup.MaxLogFileSize): the file
         /// is moved to "name_old.ext" (replacing an older one) and a new one starts empty.
         /// maxSize &lt;= 0 means no limit.
         /// </summary>
@@ -99,7 +99,7 @@ namespace AOLUtils
                 lock (m_LogLock)
                 {
                     FileInfo fi = new FileInfo(sFile);
-                    if (fi.Length > (long)maxSize * 1024L)
+                    if (fi.Length > maxSize)
                     {
                         string sOld = Path.Combine(fi.DirectoryName, Path.GetFileNameWithoutExtension(sFile) + "_old" + fi.Extension);
                         if (File.Exists(sOld))

@@ -9,7 +9,7 @@ namespace AOLUtils
     public static class NameUtils
     {
         /// <summary>Separator between a variable's prefix and its name.</summary>
-        public const char PrefixSeparator = ':';
+        internal const char PrefixSeparator = ':';
 
         /// <summary>
         /// The equation-oriented name (without the subflowsheet prefix) of a variable: the part after

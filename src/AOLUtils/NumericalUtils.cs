@@ -8,7 +8,7 @@ namespace AOLUtils
         /// <summary>
         /// The value the equation-oriented servers and solver cases report for a missing number.
         /// </summary>
-        public const double RMiss = 1.0E+35;
+        internal const double RMiss = 1.0E+35;
 
         /// <summary>True when d is the missing-value marker (within a relative 1e-6).</summary>
         public static bool EqualsToRMiss(double d)

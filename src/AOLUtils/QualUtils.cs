@@ -9,10 +9,10 @@ namespace AOLUtils
     /// </summary>
     public static class QualUtils
     {
-        public const short QUAL_GOOD = 0;
-        public const short QUAL_BAD = 1;
-        public const short QUAL_SUSPECT = 2;
-        public const short QUAL_LIMITS = 3;
+        internal const short QUAL_GOOD = 0;
+        internal const short QUAL_BAD = 1;
+        internal const short QUAL_SUSPECT = 2;
+        internal const short QUAL_LIMITS = 3;
 
         /// <summary>1 when the quality lets the value be used (good or suspect), else 0.</summary>
         public static int GoodQual(int iQual)

@@ -13,7 +13,7 @@ namespace AOLUtils
         public const string DigitalFormat = "#,##0.##";
 
         /// <summary>Placeholder that stands for a line break in texts kept in one database field.</summary>
-        public const string NewLineReplacement = "<NL>";
+        internal const string NewLineReplacement = "<NL>";
 
         private static string Routine(MethodBase m)
         {
@@ -164,6 +164,36 @@ namespace AOLUtils
                     continue;
                 lst.Add(x);
             }
+            return "";
+        }
+
+        /// <summary>
+        /// The file that keeps a model's run history list in the history root: the model's folder
+        /// name (ModelNameToModelFolderName) + ".dat". Returns "" on success.
+        /// </summary>
+        public static string ModelNameToHistDatFileName(string sModelName, out string sFileName)
+        {
+            sFileName = "";
+            string sFolder;
+            string s = ModelNameToModelFolderName(sModelName, out sFolder);
+            if (s != "")
+                return s;
+            sFileName = sFolder + ".dat";
+            return "";
+        }
+
+        /// <summary>
+        /// s with the first occurrence of sOld (case ignored) replaced by sNew; s unchanged when it
+        /// has none. Returns "" on success.
+        /// </summary>
+        public static string ReplaceOnce(string s, string sOld, string sNew, out string sResult)
+        {
+            sResult = s ?? "";
+            if (string.IsNullOrEmpty(sOld))
+                return "";
+            int i = sResult.IndexOf(sOld, StringComparison.OrdinalIgnoreCase);
+            if (i >= 0)
+                sResult = sResult.Substring(0, i) + (sNew ?? "") + sResult.Substring(i + sOld.Length);
             return "";
         }
     }

@@ -201,23 +201,34 @@ namespace AOLUtils
 		/// <summary>A tag value (the tag's source units) in the variable's units. "" on success.</summary>
 		public string UnitConversion(TagInEng xTag, AOLVar xVar, float fIn, out float fOut)
 		{
-			return Convert(xTag.UnitType, xTag.SourceUnits, xVar.VarUnitsType, xVar.VariableUnits, fIn, out fOut);
+			double dOut;
+			string sMsg = Convert(xTag.UnitType, xTag.SourceUnits, xVar.VarUnitsType, xVar.VariableUnits, fIn, out dOut);
+			fOut = (float)dOut;
+			return sMsg;
+		}
+
+		public string UnitConversion(TagInEng xTag, AOLVar xVar, double dIn, out double dOut)
+		{
+			return Convert(xTag.UnitType, xTag.SourceUnits, xVar.VarUnitsType, xVar.VariableUnits, dIn, out dOut);
 		}
 
 		/// <summary>A variable value (the variable's units) in the tag's source units. "" on success.</summary>
 		public string UnitConversion(AOLVar xVar, TagInEng xTag, float fIn, out float fOut)
 		{
-			return Convert(xVar.VarUnitsType, xVar.VariableUnits, xTag.UnitType, xTag.SourceUnits, fIn, out fOut);
+			double dOut;
+			string sMsg = Convert(xVar.VarUnitsType, xVar.VariableUnits, xTag.UnitType, xTag.SourceUnits, fIn, out dOut);
+			fOut = (float)dOut;
+			return sMsg;
 		}
 
 		/// <summary>
 		/// Converts between two units of one type. Values pass unconverted when either side has no
 		/// unit type, the no-unit type, or any unit (VariableUnits.AOL_ANY / cNotApplicable).
 		/// </summary>
-		private string Convert(int iTypeFrom, int iUnitFrom, int iTypeTo, int iUnitTo, float fIn, out float fOut)
+		private string Convert(int iTypeFrom, int iUnitFrom, int iTypeTo, int iUnitTo, double dIn, out double dOut)
 		{
 			string sMsg = "";
-			fOut = fIn;
+			dOut = dIn;
 			try
 			{
 				if (iTypeFrom <= 0 || iTypeTo <= 0 || iTypeFrom == NoUnitType || iTypeTo == NoUnitType)
@@ -230,7 +241,7 @@ namespace AOLUtils
 					sMsg = AOLLocalization.Properties.Resources.PhysicalTypeMismatchPleaseFixUnitMismatchBetweenTagsAndVariablesThatAreLinked;
 					goto Done;
 				}
-				fOut = (float)dicUnitType[iTypeFrom.ToString()].UnitsConversion(fIn, iUnitFrom, iUnitTo);
+				dOut = dicUnitType[iTypeFrom.ToString()].UnitsConversion(dIn, iUnitFrom, iUnitTo);
 			}
 			catch (Exception e)
 			{
