@@ -21,7 +21,13 @@ namespace AOLServiceDLL
 
         public TheAOLDCOM()
         {
-            m_ServerUICulture = CultureInfo.CurrentUICulture;
+            // A copy whose date-time names are read once, so that Mono's serializer sends them whole
+            // to the engine across remoting (it sends the lazily filled fields as they stand).
+            m_ServerUICulture = (CultureInfo)CultureInfo.CurrentUICulture.Clone();
+            DateTimeFormatInfo d = m_ServerUICulture.DateTimeFormat;
+            object o = d.AbbreviatedDayNames; o = d.DayNames; o = d.MonthNames; o = d.AbbreviatedMonthNames;
+            o = d.MonthGenitiveNames; o = d.AbbreviatedMonthGenitiveNames;
+            o = d.ShortDatePattern + d.LongTimePattern + d.AMDesignator + d.PMDesignator + d.FullDateTimePattern + d.LongDatePattern + d.ShortTimePattern;
         }
 
         /// <summary>The host's side: sProjectTopDir is the folder of project sProjectName.</summary>

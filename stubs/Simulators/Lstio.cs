@@ -45,7 +45,6 @@ namespace AspenTech.AO.DUtils
         private const int STAG_ValInPort = 109;
         private const int STag_ValuesCVS = 110;
         private const short CHAR_DATA_TYPE = 4;
-        private static bool m_bInitialised = false;
         private static int m_iIgnoreWriteFails = 0;
         private static Dictionary<int, List<ListItem>> m_dicList = new Dictionary<int, List<ListItem>>();
         private static Dictionary<int, int> m_dicWriteFlag = new Dictionary<int, int>();
@@ -64,12 +63,7 @@ namespace AspenTech.AO.DUtils
             {
                 if (op == 1)
                 {
-                    m_bInitialised = true;
-                    return;
-                }
-                if (!m_bInitialised)
-                {
-                    status = -1;
+                    // The device needs no set-up.
                     return;
                 }
                 if (op == 2)
@@ -81,7 +75,8 @@ namespace AspenTech.AO.DUtils
                 {
                     if (!m_dicList.ContainsKey(listId))
                     {
-                        status = -2;
+                        // Reading a list that was never started reads nothing.
+                        status = op == 5 ? 0 : -2;
                         return;
                     }
                 }

@@ -1,0 +1,3 @@
+-- Variable list of the model Reactor.aum (applied over src/Schema/VarList.sql; the Offline-to-Online
+-- step makes it for a real project). No rows: the model has no sub-flowsheets, its variables sit
+-- on the top flowsheet and keep their names.
