@@ -129,56 +129,33 @@ namespace Host
             }
         }
 
+        /// <summary>What the host sets up for the engine: the engine bound to the host's objects and the service served on loopback.</summary>
+        public class HostSetup
+        {
+            public TheEngine Engine;
+            public AOLDataServer DataServer;
+            public TheAOLDCOM DCOM;
+            public TcpChannel Channel;
+            public int Port;
+            public string TopDir;
+        }
+
         private static int Run(string sModelName, List<string> lstInput, string sWorkDir)
         {
-            string sRepo = FindRepoRoot();
-            string sErr = StartSqlServer(sRepo);
+            HostSetup x;
+            string sErr = Setup(sWorkDir, out x);
             if (sErr != "")
             {
-                Console.WriteLine("SQL Server replacement: " + sErr);
+                Console.WriteLine(sErr);
                 return 1;
             }
+            TheEngine xEngine = x.Engine;
+            AOLDataServer xDataServer = x.DataServer;
+            TheAOLDCOM xDCOM = x.DCOM;
+            TcpChannel xChannel = x.Channel;
+            int iPort = x.Port;
             Console.WriteLine("SQL Server replacement at " + Environment.GetEnvironmentVariable(SQLDBUtils.ServerSettingName));
-
-            // the machine's work folder of the engine (AOLSettings database, process lists)
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(AppContentBase.SysWorkDirSettingName)))
-                Environment.SetEnvironmentVariable(AppContentBase.SysWorkDirSettingName, Path.Combine(sWorkDir, "SysWork"));
-
-            // the engine, bound to the host as the service binds it
-            TheEngine xEngine = new TheEngine();
-            AOLDataServer xDataServer = new AOLDataServer();
-            xEngine.ProjectName = ProjectName;
-            xEngine.ProjectPath = Path.Combine(sWorkDir, "Projects", ProjectName);
-            xEngine.RunType = 1;
-            xEngine.DataServer = xDataServer;
-            xEngine.ExeAgent = new AOLExeAgent();
-            xEngine.SetHostName("", "127.0.0.1");
-
-            // the working copy of the sample project and its databases
-            string sTopDir = AppContentBase.ProjectTopDir;
-            sErr = PrepareProject(Path.Combine(sRepo, "examples", "Project"), sTopDir, Path.Combine(sRepo, "src", "Schema"));
-            if (sErr == "")
-                sErr = PrepareSettingsDB(AppContentBase.AOLSysWorkDir);
-            if (sErr != "")
-            {
-                Console.WriteLine("Preparing the project: " + sErr);
-                return 1;
-            }
-            Console.WriteLine("Project " + ProjectName + " in " + sTopDir);
-
-            // the service object on loopback, and the engine registered with it
-            Hashtable hProps = new Hashtable();
-            hProps["name"] = "AOLHost";
-            hProps["port"] = 0;
-            hProps["bindTo"] = "127.0.0.1";
-            BinaryServerFormatterSinkProvider xServerSink = new BinaryServerFormatterSinkProvider();
-            xServerSink.TypeFilterLevel = TypeFilterLevel.Full;
-            TcpChannel xChannel = new TcpChannel(hProps, new BinaryClientFormatterSinkProvider(), xServerSink);
-            ChannelServices.RegisterChannel(xChannel, false);
-            TheAOLDCOM xDCOM = new TheAOLDCOM();
-            xDCOM.SetProjectDir(ProjectName, sTopDir);
-            RemotingServices.Marshal(xDCOM, "AOLService");
-            int iPort = new Uri(((ChannelDataStore)xChannel.ChannelData).ChannelUris[0]).Port;
+            Console.WriteLine("Project " + ProjectName + " in " + x.TopDir);
 
             object oEngObj = xEngine;
             Report("SendEngObjToSvc (port " + iPort + ")", xEngine.SendEngObjToSvc(iPort, ProjectName, ref oEngObj));
@@ -230,6 +207,62 @@ namespace Host
             RemotingServices.Disconnect(xDCOM);
             ChannelServices.UnregisterChannel(xChannel);
             return iRet;
+        }
+
+        /// <summary>
+        /// Starts the SQL Server replacement, creates the engine and binds it as the service does,
+        /// builds the working copy of the sample project and serves the service object on loopback.
+        /// </summary>
+        public static string Setup(string sWorkDir, out HostSetup x)
+        {
+            x = new HostSetup();
+            string sRepo = FindRepoRoot();
+            string sErr = StartSqlServer(sRepo);
+            if (sErr != "")
+                return "SQL Server replacement: " + sErr;
+
+            // the machine's work folder of the engine (AOLSettings database, process lists)
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(AppContentBase.SysWorkDirSettingName)))
+                Environment.SetEnvironmentVariable(AppContentBase.SysWorkDirSettingName, Path.Combine(sWorkDir, "SysWork"));
+
+            // the engine, bound to the host as the service binds it
+            TheEngine xEngine = new TheEngine();
+            AOLDataServer xDataServer = new AOLDataServer();
+            xEngine.ProjectName = ProjectName;
+            xEngine.ProjectPath = Path.Combine(sWorkDir, "Projects", ProjectName);
+            xEngine.RunType = 1;
+            xEngine.DataServer = xDataServer;
+            xEngine.ExeAgent = new AOLExeAgent();
+            xEngine.SetHostName("", "127.0.0.1");
+
+            // the working copy of the sample project and its databases
+            string sTopDir = AppContentBase.ProjectTopDir;
+            sErr = PrepareProject(Path.Combine(sRepo, "examples", "Project"), sTopDir, Path.Combine(sRepo, "src", "Schema"));
+            if (sErr == "")
+                sErr = PrepareSettingsDB(AppContentBase.AOLSysWorkDir);
+            if (sErr != "")
+                return "Preparing the project: " + sErr;
+
+            // the service object on loopback
+            Hashtable hProps = new Hashtable();
+            hProps["name"] = "AOLHost";
+            hProps["port"] = 0;
+            hProps["bindTo"] = "127.0.0.1";
+            BinaryServerFormatterSinkProvider xServerSink = new BinaryServerFormatterSinkProvider();
+            xServerSink.TypeFilterLevel = TypeFilterLevel.Full;
+            TcpChannel xChannel = new TcpChannel(hProps, new BinaryClientFormatterSinkProvider(), xServerSink);
+            ChannelServices.RegisterChannel(xChannel, false);
+            TheAOLDCOM xDCOM = new TheAOLDCOM();
+            xDCOM.SetProjectDir(ProjectName, sTopDir);
+            RemotingServices.Marshal(xDCOM, "AOLService");
+
+            x.Engine = xEngine;
+            x.DataServer = xDataServer;
+            x.DCOM = xDCOM;
+            x.Channel = xChannel;
+            x.Port = new Uri(((ChannelDataStore)xChannel.ChannelData).ChannelUris[0]).Port;
+            x.TopDir = sTopDir;
+            return "";
         }
 
         /// <summary>
