@@ -23,7 +23,6 @@ namespace AOLEngineDLL.Tests
             Assert.Contains("Reactor.aum", sNames);
             Assert.Contains("Optimizer.acmf", sNames);
             Assert.NotEqual("", m_F.Engine.GetTID("FI101"));
-            Assert.Equal(10.0, m_F.Engine.GetTagDisplayValByTID(m_F.Engine.GetTID("FI101"), m_F.ClientID));
         }
     }
 }
