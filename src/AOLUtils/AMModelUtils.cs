@@ -66,21 +66,6 @@ namespace AOLUtils
             return "";
         }
 
-        /// <summary>The command line of a process ("" when it cannot be read).</summary>
-        private static string GetCommandLine(int iPID)
-        {
-            try
-            {
-                string sFile = "/proc/" + iPID.ToString() + "/cmdline";
-                if (File.Exists(sFile))
-                    return File.ReadAllText(sFile).Replace('\0', ' ');
-            }
-            catch (Exception)
-            {
-            }
-            return "";
-        }
-
         /// <summary>
         /// Ends the modeler processes that have the model file open (on their command line) before
         /// it is opened again; lstProcessNames tells which were ended.
@@ -93,7 +78,7 @@ namespace AOLUtils
                 int iSelf = Process.GetCurrentProcess().Id;
                 foreach (Process p in Process.GetProcessesByName(FileNames.ASPENMODELER))
                 {
-                    if (p.Id == iSelf || GetCommandLine(p.Id).IndexOf(sModelFilePathName ?? "", StringComparison.OrdinalIgnoreCase) < 0)
+                    if (p.Id == iSelf || ModelUtils.GetCommandLine(p.Id).IndexOf(sModelFilePathName ?? "", StringComparison.OrdinalIgnoreCase) < 0)
                         continue;
                     bool bKilled;
                     AppUtils.TerminateAnAOLProcess(p.Id, out bKilled);

@@ -14,7 +14,7 @@ namespace AOLUtils
     public static class ModelUtils
     {
         /// <summary>The command line of a process ("" when it cannot be read).</summary>
-        private static string GetCommandLine(int iPID)
+        internal static string GetCommandLine(int iPID)
         {
             try
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using APSERVERDLLLib;
 using ASCClassLib380;
 
@@ -15,11 +14,6 @@ namespace SimulatorUtils
     /// </summary>
     public static class APEOUtils
     {
-        // Parameter type codes returned by InqEBSParamTypeForAPEO (the engine compares with them).
-        private const short PARAM_TYPE_UNDEFINED = 0;
-        private const short PARAM_TYPE_STRING = 2;
-        private const short PARAM_TYPE_REAL = 3;
-
         // SetVarAttr attribute code that sets the value of a variable.
         private const int SET_ESTIMATE = 5;
 
@@ -30,31 +24,16 @@ namespace SimulatorUtils
         /// </summary>
         public static string ExecuteScriptCommandForAPEO(ASCSimulation xSimEng, string sCommand)
         {
-            string sErrMsg = "";
-            try
+            return SimCall.Run(nameof(APEOUtils), () =>
             {
                 if (xSimEng == null)
                 {
-                    sErrMsg = "No simulation to run the command: " + sCommand;
-                    goto Cleanup;
+                    return "No simulation to run the command: " + sCommand;
                 }
                 // the simulation answers "" when the command ran, else the error text
                 string sRet = ((dynamic)xSimEng).ExecuteScriptCommand(sCommand);
-                if (!string.IsNullOrEmpty(sRet))
-                {
-                    sErrMsg = sCommand + "\r\n" + sRet;
-                }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = sCommand + "\r\n" + ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                return string.IsNullOrEmpty(sRet) ? "" : sCommand + "\r\n" + sRet;
+            }, sCommand + "\r\n");
         }
         #endregion
 
@@ -65,30 +44,16 @@ namespace SimulatorUtils
         /// </summary>
         public static string InvokeScriptSlvrForAPEO(ASCSimulation xSimEng, string sScriptFile)
         {
-            string sErrMsg = "";
-            try
+            string sProblem = string.Format(AOLLocalization.Properties.Resources.ProblemExecutingScript, sScriptFile) + "\r\n";
+            return SimCall.Run(nameof(APEOUtils), () =>
             {
                 if (xSimEng == null)
                 {
-                    sErrMsg = "No simulation to run the script: " + sScriptFile;
-                    goto Cleanup;
+                    return "No simulation to run the script: " + sScriptFile;
                 }
                 string sRet = ((dynamic)xSimEng).InvokeScriptFile(sScriptFile.Trim());
-                if (!string.IsNullOrEmpty(sRet))
-                {
-                    sErrMsg = string.Format(AOLLocalization.Properties.Resources.ProblemExecutingScript, sScriptFile) + "\r\n" + sRet;
-                }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = string.Format(AOLLocalization.Properties.Resources.ProblemExecutingScript, sScriptFile) + "\r\n" + ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                return string.IsNullOrEmpty(sRet) ? "" : sProblem + sRet;
+            }, sProblem);
         }
         #endregion
 
@@ -103,76 +68,22 @@ namespace SimulatorUtils
         public static void InvokeScriptDrvrForAPEO(IAPServerRte xAPServer, ASCSimulation xSimEng, string sDir, string sScriptFile,
             string sMsgTextParamName, string sMsgFlagParamName, string sLogFilePathName, ref int iStatus)
         {
-            string sErrMsg = "";
-            iStatus = 0;
-            try
+            int iFlag = 0;
+            string sErrMsg = SimCall.Run(nameof(APEOUtils), () =>
             {
                 string sPathName = Path.Combine(sDir, sScriptFile.Trim());
                 if (!File.Exists(sPathName))
                 {
-                    sErrMsg = string.Format(AOLLocalization.Properties.Resources.InformationFileDoesNotExist, sPathName);
-                    goto Cleanup;
+                    return string.Format(AOLLocalization.Properties.Resources.InformationFileDoesNotExist, sPathName);
                 }
-
-                bool bHasFlag = !string.IsNullOrWhiteSpace(sMsgFlagParamName);
-                if (bHasFlag)
-                {
-                    sErrMsg = SetEBSIntParamForAPEO(xAPServer, sMsgFlagParamName, 0, sScriptFile);
-                    if (sErrMsg != "")
-                    {
-                        goto Cleanup;
-                    }
-                }
-
-                foreach (string sLine in File.ReadAllLines(sPathName))
-                {
-                    if (sLine.Trim() == "")
-                    {
-                        continue;
-                    }
-                    sErrMsg = ExecuteScriptCommandForAPEO(xSimEng, sLine.Trim());
-                    if (sErrMsg != "")
-                    {
-                        sErrMsg = string.Format(AOLLocalization.Properties.Resources.ProblemExecutingScript, sPathName) + "\r\n" + sErrMsg;
-                        goto Cleanup;
-                    }
-                }
-
-                if (bHasFlag)
-                {
-                    short iFlag = 0;
-                    sErrMsg = GetEBSIntParamForAPEO(xAPServer, sMsgFlagParamName, ref iFlag);
-                    if (sErrMsg != "")
-                    {
-                        goto Cleanup;
-                    }
-                    if (iFlag != 0)
-                    {
-                        iStatus = iFlag;
-                        if (!string.IsNullOrWhiteSpace(sMsgTextParamName))
-                        {
-                            string sText = "";
-                            sErrMsg = GetEBSStringParamForAPEO(xAPServer, sMsgTextParamName, ref sText, 0);
-                            if (sErrMsg != "")
-                            {
-                                goto Cleanup;
-                            }
-                            SimLog.Log(sLogFilePathName, sScriptFile + ": " + sMsgFlagParamName + " = " + iFlag.ToString() + " " + sText);
-                        }
-                    }
-                }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                iStatus = -1;
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-                SimLog.Log(sLogFilePathName, sErrMsg);
-            }
+                return SimCall.RunScriptWithFlag(() => SimCall.RunScriptLines(sPathName, sLine => ExecuteScriptCommandForAPEO(xSimEng, sLine)),
+                    (sName, iValue) => SetEBSIntParamForAPEO(xAPServer, sName, iValue, sScriptFile),
+                    (string sName, ref short iValue) => GetEBSIntParamForAPEO(xAPServer, sName, ref iValue),
+                    (string sName, ref string sValue) => GetEBSStringParamForAPEO(xAPServer, sName, ref sValue, 0),
+                    sMsgTextParamName, sMsgFlagParamName, sLogFilePathName, sScriptFile + ": ", ref iFlag);
+            });
+            iStatus = sErrMsg == "" ? iFlag : -1;
+            SimLog.Log(sLogFilePathName, sErrMsg);
         }
         #endregion
 
@@ -209,34 +120,14 @@ namespace SimulatorUtils
         /// </summary>
         public static string InqEBSParamTypeForAPEO(IAPServerRte xAPServer, string sParamName, ref short iParamType)
         {
-            string sErrMsg = "";
-            iParamType = PARAM_TYPE_UNDEFINED;
-            try
+            iParamType = SimCall.PARAM_TYPE_UNDEFINED;
+            return SimCall.Run(nameof(APEOUtils), ref iParamType, (ref short iType) =>
             {
                 string sText = ParamText(xAPServer, sParamName);
                 double d;
-                if (sText == "")
-                {
-                    iParamType = PARAM_TYPE_UNDEFINED;
-                }
-                else if (TryParseReal(sText, out d))
-                {
-                    iParamType = PARAM_TYPE_REAL;
-                }
-                else
-                {
-                    iParamType = PARAM_TYPE_STRING;
-                }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                iType = sText == "" ? SimCall.PARAM_TYPE_UNDEFINED : TryParseReal(sText, out d) ? SimCall.PARAM_TYPE_REAL : SimCall.PARAM_TYPE_STRING;
+                return "";
+            });
         }
         #endregion
 
@@ -247,30 +138,18 @@ namespace SimulatorUtils
         /// </summary>
         public static string GetEBSRealParamForAPEO(IAPServerRte xAPServer, string sParamName, ref double dValue, ref string sUnits, int iUnitsLength)
         {
-            string sErrMsg = "";
-            try
+            string sUOM = sUnits;
+            string sErrMsg = SimCall.Run(nameof(APEOUtils), ref dValue, (ref double d) =>
             {
                 string sText = ParamText(xAPServer, sParamName);
-                if (!TryParseReal(sText, out dValue))
+                if (!TryParseReal(sText, out d))
                 {
-                    sErrMsg = AOLLocalization.Properties.Resources.ErrorREADINGTypeRealParameterValue + ": " + sParamName + " = \"" + sText + "\"";
-                    goto Cleanup;
+                    return AOLLocalization.Properties.Resources.ErrorREADINGTypeRealParameterValue + ": " + sParamName + " = \"" + sText + "\"";
                 }
-                sUnits = ParamText(xAPServer, sParamName + ".UOM").Trim();
-                if (iUnitsLength > 0 && sUnits.Length > iUnitsLength)
-                {
-                    sUnits = sUnits.Substring(0, iUnitsLength);
-                }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
+                sUOM = SimCall.Cut(ParamText(xAPServer, sParamName + ".UOM").Trim(), iUnitsLength);
+                return "";
+            });
+            sUnits = sUOM;
             return sErrMsg;
         }
         #endregion
@@ -281,28 +160,17 @@ namespace SimulatorUtils
         /// </summary>
         public static string GetEBSIntParamForAPEO(IAPServerRte xAPServer, string sParamName, ref short iValue)
         {
-            string sErrMsg = "";
-            try
+            return SimCall.Run(nameof(APEOUtils), ref iValue, (ref short i) =>
             {
                 string sText = ParamText(xAPServer, sParamName);
                 double d;
                 if (!TryParseReal(sText, out d))
                 {
-                    sErrMsg = AOLLocalization.Properties.Resources.ErrorREADINGTypeIntegerParameterValue + ": " + sParamName + " = \"" + sText + "\"";
-                    goto Cleanup;
+                    return AOLLocalization.Properties.Resources.ErrorREADINGTypeIntegerParameterValue + ": " + sParamName + " = \"" + sText + "\"";
                 }
-                iValue = Convert.ToInt16(Math.Truncate(d));
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                i = Convert.ToInt16(Math.Truncate(d));
+                return "";
+            });
         }
         #endregion
 
@@ -312,24 +180,11 @@ namespace SimulatorUtils
         /// </summary>
         public static string GetEBSStringParamForAPEO(IAPServerRte xAPServer, string sParamName, ref string sValue, int iMaxLength)
         {
-            string sErrMsg = "";
-            try
+            return SimCall.Run(nameof(APEOUtils), ref sValue, (ref string s) =>
             {
-                sValue = ParamText(xAPServer, sParamName);
-                if (iMaxLength > 0 && sValue.Length > iMaxLength)
-                {
-                    sValue = sValue.Substring(0, iMaxLength);
-                }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                s = SimCall.Cut(ParamText(xAPServer, sParamName), iMaxLength);
+                return "";
+            });
         }
         #endregion
 
@@ -340,20 +195,7 @@ namespace SimulatorUtils
         /// </summary>
         public static string SetEBSRealParamForAPEO(IAPServerRte xAPServer, string sParamName, double dValue, string sUnits, string sComment)
         {
-            string sErrMsg = "";
-            try
-            {
-                sErrMsg = SetNumber(xAPServer, sParamName, dValue, sComment);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+            return SimCall.Run(nameof(APEOUtils), () => SetNumber(xAPServer, sParamName, dValue, sComment));
         }
         #endregion
 
@@ -363,20 +205,7 @@ namespace SimulatorUtils
         /// </summary>
         public static string SetEBSIntParamForAPEO(IAPServerRte xAPServer, string sParamName, short iValue, string sComment)
         {
-            string sErrMsg = "";
-            try
-            {
-                sErrMsg = SetNumber(xAPServer, sParamName, iValue, sComment);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+            return SimCall.Run(nameof(APEOUtils), () => SetNumber(xAPServer, sParamName, iValue, sComment));
         }
         #endregion
 
@@ -386,24 +215,11 @@ namespace SimulatorUtils
         /// </summary>
         public static string SetEBSStringParamForAPEO(IAPServerRte xAPServer, string sParamName, string sValue, string sComment)
         {
-            string sErrMsg = "";
-            try
+            return SimCall.Run(nameof(APEOUtils), () =>
             {
                 int iRet = ((dynamic)xAPServer).SetParamStringValue(sParamName, sValue ?? "");
-                if (iRet != 0)
-                {
-                    sErrMsg = AOLLocalization.Properties.Resources.ErrorSettingParameterValue + ": " + sParamName + " (" + sComment + "), status " + iRet.ToString();
-                }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                return iRet == 0 ? "" : AOLLocalization.Properties.Resources.ErrorSettingParameterValue + ": " + sParamName + " (" + sComment + "), status " + iRet.ToString();
+            });
         }
         #endregion
     }

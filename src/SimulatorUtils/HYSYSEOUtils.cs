@@ -24,11 +24,6 @@ namespace SimulatorUtils
         private const string SolutionModeAttribute = "SolutionMode";
         private const string RunModeAttribute = "RunMode";
 
-        // parameter type codes, as InqEBSParamTypeForAPEO gives them
-        private const short PARAM_TYPE_UNDEFINED = 0;
-        private const short PARAM_TYPE_STRING = 2;
-        private const short PARAM_TYPE_REAL = 3;
-
         private static string SubflowsheetPath(string sTopLevelEOSubflowsheet)
         {
             return CxsPath.CombinePaths(PathToUnitOps, sTopLevelEOSubflowsheet.Trim());
@@ -48,11 +43,19 @@ namespace SimulatorUtils
 
         #region ExecuteScriptCommand
         /// <summary>
-        /// Sends one script command to a top-level EO subflowsheet.
+        /// Sends one script command to a top-level EO subflowsheet; gives "" or the error text.
         /// </summary>
-        private static void ExecuteScriptCommand(CxsCase xCxsCase, string sTopLevelEOSubflowsheet, string sCommand)
+        private static string ExecuteScriptCommand(CxsCase xCxsCase, string sTopLevelEOSubflowsheet, string sCommand)
         {
-            xCxsCase.InvokeAction(SubflowsheetPath(sTopLevelEOSubflowsheet), "SendMessageFS", new object[] { "ExecuteScriptCXS " + sCommand });
+            try
+            {
+                xCxsCase.InvokeAction(SubflowsheetPath(sTopLevelEOSubflowsheet), "SendMessageFS", new object[] { "ExecuteScriptCXS " + sCommand });
+            }
+            catch (Exception ex2)
+            {
+                return sTopLevelEOSubflowsheet + ": " + sCommand + "\r\n" + ex2.Message;
+            }
+            return "";
         }
         #endregion
 
@@ -165,42 +168,7 @@ namespace SimulatorUtils
         /// </summary>
         public static string InvokeScriptSlvrForHYSYSEO(CxsCase xCxsCase, string sTopLevelEOSubflowsheet, string sScriptFile)
         {
-            string sErrMsg = "";
-            try
-            {
-                if (!File.Exists(sScriptFile))
-                {
-                    sErrMsg = string.Format(AOLLocalization.Properties.Resources.InformationFileDoesNotExist, sScriptFile);
-                    goto Cleanup;
-                }
-                foreach (string sLine in File.ReadAllLines(sScriptFile))
-                {
-                    if (sLine.Trim() == "")
-                    {
-                        continue;
-                    }
-                    try
-                    {
-                        ExecuteScriptCommand(xCxsCase, sTopLevelEOSubflowsheet, sLine.Trim());
-                    }
-                    catch (Exception ex2)
-                    {
-                        sErrMsg = string.Format(AOLLocalization.Properties.Resources.ProblemExecutingScript, sScriptFile) + "\r\n" +
-                            sTopLevelEOSubflowsheet + ": " + sLine.Trim() + "\r\n" + ex2.Message;
-                        goto Cleanup;
-                    }
-                }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+            return SimCall.Run(nameof(HYSYSEOUtils), () => SimCall.RunScriptLines(sScriptFile, sLine => ExecuteScriptCommand(xCxsCase, sTopLevelEOSubflowsheet, sLine)));
         }
         #endregion
 
@@ -216,66 +184,24 @@ namespace SimulatorUtils
             List<string> lstHEOTopLevelSubflowsheetName, List<string> lstScriptFile,
             string sMsgTextParamName, string sMsgFlagParamName, string sLogFilePathName, ref int iStatus)
         {
-            string sErrMsg = "";
-            iStatus = 0;
-            try
+            int iFlag = 0;
+            string sErrMsg = SimCall.Run(nameof(HYSYSEOUtils), () =>
             {
-                bool bHasFlag = !string.IsNullOrWhiteSpace(sMsgFlagParamName);
-                for (int i = 0; i < lstHEOTopLevelSubflowsheetName.Count; i++)
+                string sErr = "";
+                for (int i = 0; i < lstHEOTopLevelSubflowsheetName.Count && sErr == "" && iFlag == 0; i++)
                 {
-                    string sName = lstHEOTopLevelSubflowsheetName[i];
-                    if (bHasFlag)
-                    {
-                        sErrMsg = SetEBSIntParamForHYSYSEO(xCxsCase, sName, sMsgFlagParamName, 0, sScriptFileNameSpec);
-                        if (sErrMsg != "")
-                        {
-                            goto Cleanup;
-                        }
-                    }
-
-                    sErrMsg = InvokeScriptSlvrForHYSYSEO(xCxsCase, sName, Path.Combine(sDir, lstScriptFile[i]));
-                    if (sErrMsg != "")
-                    {
-                        goto Cleanup;
-                    }
-
-                    if (bHasFlag)
-                    {
-                        short iFlag = 0;
-                        sErrMsg = GetEBSIntParamForHYSYSEO(xCxsCase, sName, sMsgFlagParamName, ref iFlag);
-                        if (sErrMsg != "")
-                        {
-                            goto Cleanup;
-                        }
-                        if (iFlag != 0)
-                        {
-                            iStatus = iFlag;
-                            if (!string.IsNullOrWhiteSpace(sMsgTextParamName))
-                            {
-                                string sText = "";
-                                sErrMsg = GetEBSStringParamForHYSYSEO(xCxsCase, sName, sMsgTextParamName, ref sText, 0);
-                                if (sErrMsg != "")
-                                {
-                                    goto Cleanup;
-                                }
-                                SimLog.Log(sLogFilePathName, sName + ": " + lstScriptFile[i] + ": " + sMsgFlagParamName + " = " + iFlag.ToString() + " " + sText);
-                            }
-                            goto Cleanup;
-                        }
-                    }
+                    string sTop = lstHEOTopLevelSubflowsheetName[i];
+                    string sScriptFile = lstScriptFile[i];
+                    sErr = SimCall.RunScriptWithFlag(() => InvokeScriptSlvrForHYSYSEO(xCxsCase, sTop, Path.Combine(sDir, sScriptFile)),
+                        (sName, iValue) => SetEBSIntParamForHYSYSEO(xCxsCase, sTop, sName, iValue, sScriptFileNameSpec),
+                        (string sName, ref short iValue) => GetEBSIntParamForHYSYSEO(xCxsCase, sTop, sName, ref iValue),
+                        (string sName, ref string sValue) => GetEBSStringParamForHYSYSEO(xCxsCase, sTop, sName, ref sValue, 0),
+                        sMsgTextParamName, sMsgFlagParamName, sLogFilePathName, sTop + ": " + sScriptFile + ": ", ref iFlag);
                 }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                iStatus = -1;
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-                SimLog.Log(sLogFilePathName, sErrMsg);
-            }
+                return sErr;
+            });
+            iStatus = sErrMsg == "" ? iFlag : -1;
+            SimLog.Log(sLogFilePathName, sErrMsg);
         }
         #endregion
 
@@ -285,21 +211,12 @@ namespace SimulatorUtils
         /// </summary>
         public static string JournalCommentForHYSYSEO(CxsCase xCxsCase, string sTopLevelEOSubflowsheet, string sComment)
         {
-            string sErrMsg = "";
-            try
+            return SimCall.Run(nameof(HYSYSEOUtils), () =>
             {
                 SetValue(xCxsCase, CxsPath.CombinePaths(CxsPath.CombinePaths(SubflowsheetPath(sTopLevelEOSubflowsheet), Variables), EO_Journal_Line),
                     "value", "", sComment);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = sTopLevelEOSubflowsheet + ": " + ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                return "";
+            }, sTopLevelEOSubflowsheet + ": ");
         }
         #endregion
 
@@ -310,23 +227,14 @@ namespace SimulatorUtils
         /// </summary>
         public static string SetSolutionModeForHEOSubflowsheet(CxsCase xCxsCase, string sTopLevelEOSubflowsheet, int iSolutionMode, string sRunMode)
         {
-            string sErrMsg = "";
-            try
+            return SimCall.Run(nameof(HYSYSEOUtils), () =>
             {
                 CxsBatchRequestData xCxsBatchRequestData = new CxsBatchRequestData();
                 xCxsBatchRequestData.AddRequest(SubflowsheetPath(sTopLevelEOSubflowsheet), SolutionModeAttribute, "", (double)iSolutionMode);
                 xCxsBatchRequestData.AddRequest(SubflowsheetPath(sTopLevelEOSubflowsheet), RunModeAttribute, "", sRunMode);
                 xCxsCase.BatchSet(xCxsBatchRequestData);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = sTopLevelEOSubflowsheet + ": " + ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                return "";
+            }, sTopLevelEOSubflowsheet + ": ");
         }
         #endregion
 
@@ -336,20 +244,11 @@ namespace SimulatorUtils
         /// </summary>
         public static string SetEORunModeForHEOSubflowsheet(CxsCase xCxsCase, string sTopLevelEOSubflowsheet, string sRunMode)
         {
-            string sErrMsg = "";
-            try
+            return SimCall.Run(nameof(HYSYSEOUtils), () =>
             {
                 SetValue(xCxsCase, SubflowsheetPath(sTopLevelEOSubflowsheet), RunModeAttribute, "", sRunMode);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = sTopLevelEOSubflowsheet + ": " + ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                return "";
+            }, sTopLevelEOSubflowsheet + ": ");
         }
         #endregion
 
@@ -378,54 +277,19 @@ namespace SimulatorUtils
         {
             return xCxsCase.BatchGet(ParamPath(sBlockName, sVarName), "value", "");
         }
-
-        private static string Cut(string s, int iMaxLength)
-        {
-            if (iMaxLength > 0 && s.Length > iMaxLength)
-            {
-                return s.Substring(0, iMaxLength);
-            }
-            return s;
-        }
         #endregion
 
         #region SetEBSStringParamForHYSYSEO
         public static string SetEBSStringParamForHYSYSEO(CxsCase xCxsCase, string sBlockName, string sVarName, string sValue, string sTagName)
         {
-            string sErrMsg = "";
-            try
-            {
-                sErrMsg = SetParam(xCxsCase, sBlockName, sVarName, "", sValue ?? "", sTagName);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+            return SimCall.Run(nameof(HYSYSEOUtils), () => SetParam(xCxsCase, sBlockName, sVarName, "", sValue ?? "", sTagName));
         }
         #endregion
 
         #region SetEBSIntParamForHYSYSEO
         public static string SetEBSIntParamForHYSYSEO(CxsCase xCxsCase, string sBlockName, string sVarName, short iValue, string sComment)
         {
-            string sErrMsg = "";
-            try
-            {
-                sErrMsg = SetParam(xCxsCase, sBlockName, sVarName, "", (double)iValue, sComment);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+            return SimCall.Run(nameof(HYSYSEOUtils), () => SetParam(xCxsCase, sBlockName, sVarName, "", (double)iValue, sComment));
         }
         #endregion
 
@@ -435,20 +299,7 @@ namespace SimulatorUtils
         /// </summary>
         public static string SetEBSRealParamForHYSYSEO(CxsCase xCxsCase, string sBlockName, string sVarName, double dValue, string sUOM, string sTagName)
         {
-            string sErrMsg = "";
-            try
-            {
-                sErrMsg = SetParam(xCxsCase, sBlockName, sVarName, sUOM ?? "", dValue, sTagName);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+            return SimCall.Run(nameof(HYSYSEOUtils), () => SetParam(xCxsCase, sBlockName, sVarName, sUOM ?? "", dValue, sTagName));
         }
         #endregion
 
@@ -458,27 +309,16 @@ namespace SimulatorUtils
         /// </summary>
         public static string GetEBSStringParamForHYSYSEO(CxsCase xCxsCase, string sBlockName, string sVarName, ref string sResult, short iMaxResultSize)
         {
-            string sErrMsg = "";
-            try
+            return SimCall.Run(nameof(HYSYSEOUtils), ref sResult, (ref string s) =>
             {
                 object oVal = GetParam(xCxsCase, sBlockName, sVarName);
                 if (oVal == null)
                 {
-                    sErrMsg = AOLLocalization.Properties.Resources.ErrorREADINGTypeStringParameterValue + ": " + ParamPath(sBlockName, sVarName);
-                    goto Cleanup;
+                    return AOLLocalization.Properties.Resources.ErrorREADINGTypeStringParameterValue + ": " + ParamPath(sBlockName, sVarName);
                 }
-                sResult = Cut(Convert.ToString(oVal, System.Globalization.CultureInfo.InvariantCulture), iMaxResultSize);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                s = SimCall.Cut(Convert.ToString(oVal, System.Globalization.CultureInfo.InvariantCulture), iMaxResultSize);
+                return "";
+            });
         }
         #endregion
 
@@ -488,27 +328,16 @@ namespace SimulatorUtils
         /// </summary>
         public static string GetEBSIntParamForHYSYSEO(CxsCase xCxsCase, string sBlockName, string sVarName, ref short iResult)
         {
-            string sErrMsg = "";
-            try
+            return SimCall.Run(nameof(HYSYSEOUtils), ref iResult, (ref short i) =>
             {
                 double? dVal = CxsConverter.ValueToDouble(GetParam(xCxsCase, sBlockName, sVarName));
                 if (dVal == null)
                 {
-                    sErrMsg = AOLLocalization.Properties.Resources.ErrorREADINGTypeIntegerParameterValue + ": " + ParamPath(sBlockName, sVarName);
-                    goto Cleanup;
+                    return AOLLocalization.Properties.Resources.ErrorREADINGTypeIntegerParameterValue + ": " + ParamPath(sBlockName, sVarName);
                 }
-                iResult = Convert.ToInt16(Math.Truncate(dVal.Value));
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                i = Convert.ToInt16(Math.Truncate(dVal.Value));
+                return "";
+            });
         }
         #endregion
 
@@ -519,28 +348,20 @@ namespace SimulatorUtils
         /// </summary>
         public static string GetEBSRealParamForHYSYSEO(CxsCase xCxsCase, string sBlockName, string sVarName, ref double dResult, ref string sUOM, short iUOMLength)
         {
-            string sErrMsg = "";
-            try
+            string sUnits = sUOM;
+            string sErrMsg = SimCall.Run(nameof(HYSYSEOUtils), ref dResult, (ref double d) =>
             {
                 double? dVal = CxsConverter.ValueToDouble(GetParam(xCxsCase, sBlockName, sVarName));
                 if (dVal == null)
                 {
-                    sErrMsg = AOLLocalization.Properties.Resources.ErrorREADINGTypeRealParameterValue + ": " + ParamPath(sBlockName, sVarName);
-                    goto Cleanup;
+                    return AOLLocalization.Properties.Resources.ErrorREADINGTypeRealParameterValue + ": " + ParamPath(sBlockName, sVarName);
                 }
-                dResult = dVal.Value;
+                d = dVal.Value;
                 object oUnits = xCxsCase.BatchGet(ParamPath(sBlockName, sVarName), "UOM", "");
-                sUOM = Cut(oUnits == null ? "" : oUnits.ToString().Trim(), iUOMLength);
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-        Cleanup:
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
+                sUnits = SimCall.Cut(oUnits == null ? "" : oUnits.ToString().Trim(), iUOMLength);
+                return "";
+            });
+            sUOM = sUnits;
             return sErrMsg;
         }
         #endregion
@@ -551,33 +372,13 @@ namespace SimulatorUtils
         /// </summary>
         public static string InqEBSParamTypeForHYSYSEO(CxsCase xCxsCase, string sBlockName, string sVarName, ref short iResult)
         {
-            string sErrMsg = "";
-            iResult = PARAM_TYPE_UNDEFINED;
-            try
+            iResult = SimCall.PARAM_TYPE_UNDEFINED;
+            return SimCall.Run(nameof(HYSYSEOUtils), ref iResult, (ref short iType) =>
             {
                 object oVal = GetParam(xCxsCase, sBlockName, sVarName);
-                if (oVal == null)
-                {
-                    iResult = PARAM_TYPE_UNDEFINED;
-                }
-                else if (oVal is string)
-                {
-                    iResult = PARAM_TYPE_STRING;
-                }
-                else
-                {
-                    iResult = PARAM_TYPE_REAL;
-                }
-            }
-            catch (Exception ex1)
-            {
-                sErrMsg = ex1.Message + "\r\n" + ex1.StackTrace;
-            }
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg += "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+                iType = oVal == null ? SimCall.PARAM_TYPE_UNDEFINED : oVal is string ? SimCall.PARAM_TYPE_STRING : SimCall.PARAM_TYPE_REAL;
+                return "";
+            });
         }
         #endregion
     }

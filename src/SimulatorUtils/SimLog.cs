@@ -4,7 +4,8 @@ using System.IO;
 namespace SimulatorUtils
 {
     /// <summary>
-    /// Appends a time-stamped line to a log file (the engine log the callers pass in).
+    /// Appends a time-stamped line to a log file (the engine log the callers pass in); an empty
+    /// message writes nothing.
     /// </summary>
     internal static class SimLog
     {
@@ -12,7 +13,7 @@ namespace SimulatorUtils
 
         public static void Log(string sFile, string sMessage)
         {
-            if (string.IsNullOrEmpty(sFile))
+            if (string.IsNullOrEmpty(sFile) || string.IsNullOrEmpty(sMessage))
             {
                 return;
             }
