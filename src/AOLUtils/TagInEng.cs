@@ -267,7 +267,8 @@ namespace AOLUtils
 	/// <summary>
 	/// One value slot of a tag: value (in the tag's source units), quality, text value and
 	/// whether it was set. A client's slot reads the engine's slot until the client sets a value
-	/// of its own.
+	/// of its own: GetRunTimeInfo refreshes the engine's slot and then reads the client's, and a
+	/// client's run takes every input from the client's slots, its what-if values and the rest.
 	/// </summary>
 	public class ValueObject
 	{
@@ -324,7 +325,7 @@ namespace AOLUtils
 
 		public bool IsSet
 		{
-			get { return m_IsSet; }
+			get { return ReadsEngineSlot ? m_EngineSlot.IsSet : m_IsSet; }
 		}
 
 		/// <summary>The value in the tag's display units.</summary>
@@ -352,7 +353,7 @@ namespace AOLUtils
 		public void SetQuality(short iQuality) { m_Status = iQuality; }
 		public string GetCharVal() { return CharVal; }
 		public void SetCharVal(string sCharVal) { m_CharVal = sCharVal; }
-		public bool GetIsSet() { return m_IsSet; }
+		public bool GetIsSet() { return IsSet; }
 		public void SetIsSet(bool bIsSet) { m_IsSet = bIsSet; }
 	}
 }

@@ -182,7 +182,8 @@ namespace AOLServiceDLL
                     fValues[i] = rec.m_Value;
                     iQualities[i] = rec.m_Qual;
                     fAvgValues[i] = rec.Avg;
-                    iAvgQualities[i] = rec.m_Qual;
+                    // 5: the tag is not averaged, the engine takes its present value
+                    iAvgQualities[i] = 5;
                     sOtherVals[i] = rec.m_CharVal;
                     arrIsSet[i] = rec.m_IsSet.ToString();
                     if (bGetSSDInfo)
