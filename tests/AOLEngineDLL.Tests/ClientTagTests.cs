@@ -123,6 +123,8 @@ namespace AOLEngineDLL.Tests
                 Assert.Equal("", m_E.LoadLocalValue(c2.ClientID, "WhatIfPC"));
                 Assert.Equal(7, m_E.GetTagDisplayValByTID("102", c2.ClientID));
                 Assert.True(m_E.IsTagValueSetByTID("102", c2.ClientID));
+                m_E.SetTagDisplayCharValByTID("101", c2.ClientID, "text");
+                Assert.Equal("text", m_E.GetTagDisplayCharValByTID("101", c2.ClientID));
 
                 // Product.Flow = [Feed1.Flow]*2+[Feed2.Flow], FI101 = 10
                 IModelRunCallBackAgent xAgent = new global::Host.RunCallBack();
