@@ -2,8 +2,9 @@
 // It starts the SQL Server replacement when AOL_SQLSERVER is not set, puts a working copy of the
 // sample project (examples/Project) into a work folder and builds its databases there from
 // src/Schema plus the project's SQL rows, creates TheEngine as the service does, serves the
-// service object on loopback, asks for the licence, loads the project, registers a console
-// client, runs the model named on the command line and unloads.
+// service object on loopback, asks for the licence, loads the project, tries to start it (no
+// cycle starts without the licence), registers a console client, runs the model named on the
+// command line, stops and unloads.
 //
 //   mono Host.exe [model file name] [TAG=value ...] [--work folder]
 //
@@ -156,15 +157,19 @@ namespace Host
             int iPort = x.Port;
             Console.WriteLine("SQL Server replacement at " + Environment.GetEnvironmentVariable(SQLDBUtils.ServerSettingName));
             Console.WriteLine("Project " + ProjectName + " in " + x.TopDir);
+            Console.WriteLine("Run type " + xEngine.RunType + ", save after run " + xEngine.SaveAfterRun + ", process " + xEngine.GetProcInfo + ", busy " + xEngine.IsBusy);
 
             object oEngObj = xEngine;
             Report("SendEngObjToSvc (port " + iPort + ")", xEngine.SendEngObjToSvc(iPort, ProjectName, ref oEngObj));
+            Console.WriteLine("The service holds the engine: " + (xDCOM.GetEngObj(ProjectName) == xEngine) + ", UI culture \"" + Thread.CurrentThread.CurrentUICulture.Name + "\" as the service's \"" + xDCOM.ServerUICulture.Name + "\"");
 
             bool bHasLic = xEngine.HasLic;
             Console.WriteLine("HasLic: " + bHasLic + (bHasLic ? "" : ", " + xEngine.LicErrMsg));
 
             string sLoad = xEngine.LoadEngine();
             Report("LoadEngine", sLoad);
+            Report("StartEngine", xEngine.StartEngine());
+            Console.WriteLine("EngineLoaded: " + xEngine.EngineLoaded + ", EngineRunning: " + xEngine.EngineRunning);
 
             // a console client; interactive, so that it may set what-if inputs
             xDataServer.UpdateUGUIInteractiveFlag("Console", true);
@@ -201,7 +206,13 @@ namespace Host
             }
 
             xEngine.RemoveClient(sClientID);
+            Report("StopEngine", xEngine.StopEngine());
             Report("UnLoadEngine", xEngine.UnLoadEngine());
+            int nLoaded = 0;
+            foreach (string s in sModelNames.Split(new string[] { AOLConstants.StringSemicolon }, StringSplitOptions.RemoveEmptyEntries))
+                if (xEngine.GetModel(s) != null)
+                    nLoaded++;
+            Console.WriteLine("After unloading: clients " + xEngine.NumberOfClient + ", models loaded " + nLoaded);
             Console.WriteLine("Engine log: " + AppContentBase.m_fnEngine);
 
             RemotingServices.Disconnect(xDCOM);
