@@ -1,8 +1,8 @@
 // Stand-in for the host's data server (the object the host hands to the engine as its
 // IAOLDataServer). It keeps the engine's tags in memory by TID: value, quality, char value,
 // whether a value was given, the process values that RestoreFromProcVals puts back, and the
-// running average and deviation of the values each tag has held. It also keeps the signals,
-// the interactive flag of each client and the model information the engine pushes.
+// running average and deviation of the values each tag has held. It also keeps the interactive
+// flag of each client and the model information the engine pushes.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -55,7 +55,6 @@ namespace AOLServiceDLL
 
         private readonly object m_Lock = new object();
         private readonly Dictionary<string, TagRec> m_dicTag = new Dictionary<string, TagRec>();
-        private readonly Dictionary<string, float> m_dicSig = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, bool> m_dicUGUIInteractive = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Cycle B's interval in milliseconds; a setting of the host.</summary>
@@ -278,25 +277,9 @@ namespace AOLServiceDLL
             return sErr;
         }
 
-        /// <summary>Reads a signal; a signal that was never written leaves fValue as it is.</summary>
+        /// <summary>Reads a signal; this host raises none, so fValue stays as it is.</summary>
         public string ReadSig(string sSigName, ref float fValue)
         {
-            lock (m_Lock)
-            {
-                float f;
-                if (m_dicSig.TryGetValue(sSigName, out f))
-                    fValue = f;
-            }
-            return "";
-        }
-
-        /// <summary>The host's side of the signals (e.g. SigApoWakeUp = 1 wakes a waiting model).</summary>
-        public string WriteSig(string sSigName, float fValue)
-        {
-            lock (m_Lock)
-            {
-                m_dicSig[sSigName] = fValue;
-            }
             return "";
         }
 
