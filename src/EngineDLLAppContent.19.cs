@@ -285,7 +285,7 @@ namespace AOLEngineDLL
         // ReleaseComObject returns the remaining reference count, so looping to zero drops every
         // wrapper reference to the modeler instance. Otherwise a stray count can keep the COM
         // server process alive after Quit.
-        while (Marshal.ReleaseComObject(xModel.AMObj) != 0)
+        while (Marshal.IsComObject(xModel.AMObj) && Marshal.ReleaseComObject(xModel.AMObj) != 0)
         {
         }
         xModel.AMObj = null;
