@@ -765,6 +765,7 @@ namespace AOLEngineDLL
                 {
                     modelName = tr["ModelName"].ToString();
                     retryinterval = (Int16)tr["RetryAfter"];
+                    int iFirstSlot = lstST.Count;
 
 
                     if ((bool)tr["UseFixTime"] == true)
@@ -828,6 +829,10 @@ namespace AOLEngineDLL
                             t2 = t2 + t3 / 1440;
                         }
                     }
+
+                    // The model's earliest slot of the day is its first schedule (read by NextScheduleAt).
+                    if (lstST.Count > iFirstSlot)
+                        ((APModel)m_ModelCol[modelName]).MHistory.FirstSchedule = System.Linq.Enumerable.Min(lstST.GetRange(iFirstSlot, lstST.Count - iFirstSlot));
 
 
 

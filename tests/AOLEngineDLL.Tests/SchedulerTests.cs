@@ -1,0 +1,103 @@
+using System;
+using System.Data.SqlClient;
+using System.Threading;
+using AOLUtils;
+using Xunit;
+
+namespace AOLEngineDLL.Tests
+{
+    /// <summary>
+    /// Scheduled runs behind the refused licence: the steps of EngineManager's cycle B called as it
+    /// calls them, on the test's own Models rows (put back to the sample's hourly schedule after).
+    /// </summary>
+    [Collection("Engine")]
+    public class SchedulerTests : IDisposable
+    {
+        private const double Tolerance10Min = 0.00694444446708076;
+        private readonly EngineFixture m_F;
+        private readonly int m_TodayInBook = EngineDLLAppContent.m_TodayInBook;
+
+        public SchedulerTests(EngineFixture f)
+        {
+            m_F = f;
+        }
+
+        public void Dispose()
+        {
+            Exec("UPDATE Models SET UseFixInterval = 1, ExecutionInterval = 60, StartAt = '2000-01-01 00:00:00', UseFixTime = 0, NFixTime = 0, RetryAfter = 0", null);
+            EngineDLLAppContent.GenScheduleList();
+            EngineDLLAppContent.m_TodayInBook = m_TodayInBook;
+        }
+
+        private static void Exec(string sSQL, object oTime)
+        {
+            lock (EngineDLLAppContent.m_cnEngRTCfgDBSQLLockObject)
+            {
+                SqlCommand cmd = new SqlCommand(sSQL, EngineDLLAppContent.GetEngRTCfgDBCn());
+                if (oTime != null)
+                    cmd.Parameters.AddWithValue("@t", oTime);
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Schedules only the Mixer model (MID 1) two seconds from now, builds the list, waits until
+        /// the slot is due and finds it as cycle B does (m_TodayInBook today, time of day less 10 min).
+        /// </summary>
+        private static AOLTask FindMixerDue(string sSet, out double dTimeOfDay)
+        {
+            DateTime dtAt = DateTime.Now.AddSeconds(2);
+            Exec("UPDATE Models SET UseFixInterval = 0, UseFixTime = 0", null);
+            Exec("UPDATE Models SET " + sSet + " WHERE MID = 1", dtAt);
+            Assert.Equal("", EngineDLLAppContent.GenScheduleList());
+            EngineDLLAppContent.m_TodayInBook = (int)DateTime.Now.ToOADate();
+            while (DateTime.Now < dtAt)
+                Thread.Sleep(100);
+
+            dTimeOfDay = DateTime.Now.ToOADate() - EngineDLLAppContent.m_TodayInBook;
+            int n1, n;
+            EngineDLLAppContent.FindTheNextTaskToRun(dTimeOfDay - Tolerance10Min, out n1, out n);
+            Assert.Equal(-1, n);
+            AOLTask xTask = (AOLTask)EngineDLLAppContent.m_ScheduleList[n1];
+            Assert.Equal("Mixer.apwn", xTask.ModelName);
+            Assert.False(xTask.HasRunToday);
+            Assert.InRange(dTimeOfDay - xTask.RunAt, 0.0, Tolerance10Min);
+            return xTask;
+        }
+
+        private static string RunAsScheduler(AOLTask xTask)
+        {
+            string sRet = "";
+            IModelRunCallBackAgent cbAgent = null;
+            Assert.True(ModelRunLock.ObtainLock());
+            try
+            {
+                ((APModel)EngineDLLAppContent.m_ModelCol[xTask.ModelName]).RunModel("0", ref cbAgent, ref sRet);
+            }
+            finally
+            {
+                ModelRunLock.UnLock();
+            }
+            xTask.DayOfLastRun = EngineDLLAppContent.m_TodayInBook;
+            return sRet;
+        }
+
+        [Fact]
+        public void DueFixedIntervalModelRunsAsTheScheduler()
+        {
+            double dTimeOfDay;
+            AOLTask xTask = FindMixerDue("UseFixInterval = 1, ExecutionInterval = 720, StartAt = @t", out dTimeOfDay);
+            DateTime dtBefore = m_F.Engine.LastRunFinished("Mixer.apwn");
+
+            Assert.Equal("", RunAsScheduler(xTask));
+
+            Assert.True(m_F.Engine.LastRunFinished("Mixer.apwn") > dtBefore);
+            Assert.Equal(0, m_F.Engine.LastRunStatus("Mixer.apwn"));
+            Assert.Equal(0, m_F.Engine.LastRunTakes("Mixer.apwn"));
+            Assert.True(xTask.HasRunToday);
+            // With no later slot recorded, the next run is the first slot of tomorrow.
+            DateTime dtNext = m_F.Engine.NextScheduleAt("Mixer.apwn");
+            Assert.Equal(DateTime.FromOADate(EngineDLLAppContent.m_TodayInBook + 1 + xTask.RunAt), dtNext, TimeSpan.FromSeconds(1));
+        }
+    }
+}
