@@ -830,9 +830,8 @@ namespace AOLEngineDLL
                         }
                     }
 
-                    // The model's earliest slot of the day is its first schedule (read by NextScheduleAt).
-                    if (lstST.Count > iFirstSlot)
-                        ((APModel)m_ModelCol[modelName]).MHistory.FirstSchedule = System.Linq.Enumerable.Min(lstST.GetRange(iFirstSlot, lstST.Count - iFirstSlot));
+                    // The model's earliest slot of the day is its first schedule (0 = none), read by NextScheduleAt.
+                    ((APModel)m_ModelCol[modelName]).MHistory.FirstSchedule = lstST.Count > iFirstSlot ? System.Linq.Enumerable.Min(lstST.GetRange(iFirstSlot, lstST.Count - iFirstSlot)) : 0;
 
 
 

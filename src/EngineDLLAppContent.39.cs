@@ -621,7 +621,6 @@ namespace AOLEngineDLL
                 des.RunAt = src.RunAt;
                 des.RetryAfter = src.RetryAfter;
                 des.Removable = src.Removable;
-                des.DayOfLastRun = src.DayOfLastRun;
                 des.ScheduleType = src.ScheduleType;
             }
             catch (Exception exc)

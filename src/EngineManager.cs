@@ -702,7 +702,6 @@ namespace AOLEngineDLL
 
                                             if (NewRunAt < 1.0d)
                                             {
-                                                NewRunAt -= 1.0d;
                                                 AOLTask ttask = new AOLTask();
 
                                                 EngineDLLAppContent.CopyAPOTask(task, ref ttask);

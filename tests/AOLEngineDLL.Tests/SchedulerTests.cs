@@ -99,5 +99,64 @@ namespace AOLEngineDLL.Tests
             DateTime dtNext = m_F.Engine.NextScheduleAt("Mixer.apwn");
             Assert.Equal(DateTime.FromOADate(EngineDLLAppContent.m_TodayInBook + 1 + xTask.RunAt), dtNext, TimeSpan.FromSeconds(1));
         }
+
+        [Fact]
+        public void FailedScheduledRunQueuesARunnableRetry()
+        {
+            // Data validation is required and the critical variable's tag (FI101, 10) is over its
+            // limit, so the run fails its gross error check.
+            Exec("UPDATE Tags SET UpperLimit = 5 WHERE TID = 101", null);
+            Exec("UPDATE Variables SET Critical = 1 WHERE VarID = 1", null);
+            Exec("UPDATE Models SET DataValidationRequired = 1 WHERE MID = 1", null);
+            int iStat;
+            try
+            {
+                EngineDLLAppContent.ReloadRTCfg(out iStat);
+                double dTimeOfDay;
+                AOLTask xTask = FindMixerDue("UseFixTime = 1, NFixTime = 1, FixTime1 = @t, RetryAfter = 5", out dTimeOfDay);
+                Assert.Equal(AOLLocalization.Properties.Resources.GrossErrorDetectionFailed, RunAsScheduler(xTask));
+
+                // Cycle B queues a removable copy RetryAfter minutes on.
+                AOLTask xRetry = new AOLTask();
+                EngineDLLAppContent.CopyAPOTask(xTask, ref xRetry);
+                xRetry.RunAt = dTimeOfDay + 6.94444446708076E-04 * xTask.RetryAfter;
+                xRetry.Removable = 1;
+                EngineDLLAppContent.AddToScheduleList(ref xRetry);
+
+                int n1, n;
+                EngineDLLAppContent.FindTheNextTaskToRun(dTimeOfDay, out n1, out n);
+                Assert.Equal(-1, n);
+                Assert.Same(xRetry, EngineDLLAppContent.m_ScheduleList[n1]);
+                Assert.Equal("Mixer.apwn", xRetry.ModelName);
+            }
+            finally
+            {
+                Exec("UPDATE Tags SET UpperLimit = 1000 WHERE TID = 101", null);
+                Exec("UPDATE Variables SET Critical = 0 WHERE VarID = 1", null);
+                Exec("UPDATE Models SET DataValidationRequired = 0 WHERE MID = 1", null);
+                EngineDLLAppContent.ReloadRTCfg(out iStat);
+            }
+        }
+
+        [Fact]
+        public void NextScheduleAtFailsForAModelWithNoSchedule()
+        {
+            Exec("UPDATE Models SET UseFixInterval = 0 WHERE MID = 2", null);
+            Assert.Equal("", EngineDLLAppContent.GenScheduleList());
+            Assert.Throws<InvalidOperationException>(() => m_F.Engine.NextScheduleAt("Reactor.aum"));
+        }
+
+        [Fact]
+        public void CheckModelRunTerminatesARunPastItsEndTime()
+        {
+            string sMisc = "";
+            EngineDLLAppContent.m_RunningModelName = "Mixer.apwn";
+            EngineDLLAppContent.m_ModelRunEndTime = DateTime.Now.AddMinutes(1).ToOADate();
+            Assert.Equal("", m_F.Engine.CheckModelRun(ref sMisc));
+
+            EngineDLLAppContent.m_ModelRunEndTime = DateTime.Now.AddMinutes(-1).ToOADate();
+            Assert.StartsWith(AOLLocalization.Properties.Resources.TerminatedDueToTimeOut, m_F.Engine.CheckModelRun(ref sMisc));
+            Assert.Equal("", EngineDLLAppContent.m_RunningModelName);
+        }
     }
 }
