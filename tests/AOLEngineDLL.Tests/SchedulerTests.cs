@@ -139,6 +139,29 @@ namespace AOLEngineDLL.Tests
         }
 
         [Fact]
+        public void ProjectWideSequencePicksModelsInRunOrder()
+        {
+            Exec("UPDATE Setup SET UseProjectWideSchedule = 1", null);
+            Exec("UPDATE Models SET RunOrder = 3 - MID WHERE MID < 3", null);
+            int iStat;
+            try
+            {
+                EngineDLLAppContent.ReloadRTCfg(out iStat);
+                string sFirst, sSecond;
+                EngineDLLAppContent.GetNextModelToRun(out sFirst);
+                EngineDLLAppContent.GetNextModelToRun(out sSecond);
+                Assert.Equal("Reactor.aum", sFirst);
+                Assert.Equal("Mixer.apwn", sSecond);
+            }
+            finally
+            {
+                Exec("UPDATE Setup SET UseProjectWideSchedule = 0", null);
+                Exec("UPDATE Models SET RunOrder = 0", null);
+                EngineDLLAppContent.ReloadRTCfg(out iStat);
+            }
+        }
+
+        [Fact]
         public void NextScheduleAtFailsForAModelWithNoSchedule()
         {
             Exec("UPDATE Models SET UseFixInterval = 0 WHERE MID = 2", null);
