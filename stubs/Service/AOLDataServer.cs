@@ -182,7 +182,8 @@ namespace AOLServiceDLL
                     fValues[i] = rec.m_Value;
                     iQualities[i] = rec.m_Qual;
                     fAvgValues[i] = rec.Avg;
-                    iAvgQualities[i] = rec.m_Qual;
+                    // no tag is averaged over a period here: quality 5 tells the engine to take the present value
+                    iAvgQualities[i] = 5;
                     sOtherVals[i] = rec.m_CharVal;
                     arrIsSet[i] = rec.m_IsSet.ToString();
                     if (bGetSSDInfo)
