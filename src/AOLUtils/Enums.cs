@@ -569,8 +569,9 @@ namespace AOLUtils
 
 	public static class EnumDataSourceCategory
 	{
-		public const short DSCMRead = 1;
-		public const short DSCMWrite = 2;
+		// the ids of the plant read and write lists that SetIOForSM builds
+		public const short DSCMRead = 7;
+		public const short DSCMWrite = 8;
 	}
 
 	public static class EnumTaskNumber
