@@ -148,10 +148,10 @@ namespace AOLEngineDLL
 
                 string sClientName = "Engineer";
                 // The client name is looked up in the client dictionary only when the run did not
-                // come from Envoy and at least one client is registered.
+                // come from Envoy and the ID is a registered client (not "0", the scheduled run).
                 if (ClientID == ModelDblRunEnum.FROM_ENVOY.ToString("d"))
                     sClientName = "Envoy";
-                else if (AppContentBase.m_dicClient.Count > 0)
+                else if (AppContentBase.m_dicClient.ContainsKey(ClientID))
                     sClientName = EngineDLLAppContent.m_dicClient[ClientID].ClientName;
 
                 EngineDLLAppContent.m_InitTimeOut = xModel.InitTimeOut;
