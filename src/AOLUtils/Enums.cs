@@ -78,13 +78,16 @@ namespace AOLUtils
 		public const short CEString = 2;
 	}
 
-	/// <summary>Tag types of the engine's GUI tag lists.</summary>
+	/// <summary>
+	/// Tag types as the plant I/O lists see them (Tags.TagType): plant inputs, and the types kept
+	/// off the plant lists (5 and 7 as CheckPDBackupReadinessForEXIORDSMEXIOWRSM leaves them out).
+	/// </summary>
 	public enum TagTypeEnum : short
 	{
 		eTagInDCS = 1,
-		eTagInAI = 2,
-		eTagOutLimitConstraint = 3,
-		eTagOutFixedValueConstraint = 4,
+		eTagInAI = 5,
+		eTagOutLimitConstraint = 6,
+		eTagOutFixedValueConstraint = 7,
 	}
 
 	/// <summary>What to do when an input tag is not good (Tags.IfNotGood).</summary>
