@@ -564,6 +564,9 @@ namespace AOLUtils
             eCompletion = APSMInputCompletionStatusEnum.Complete;
             try
             {
+                // a case the engine opened itself is recorded from this check on, which comes
+                // before its run, so that GetAPConvergenceStatus sees the run's outcome
+                TrackRuns(xCase);
                 double? d = CxsConverter.ValueToDouble(xCase.BatchGet("Top", "InputComplete", ""));
                 if (d != null && d.Value == 0d)
                     eCompletion = APSMInputCompletionStatusEnum.Incomplete;
