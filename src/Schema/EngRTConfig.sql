@@ -333,3 +333,12 @@ CREATE TABLE Variables (
 CREATE TABLE Forms (
     FormName nvarchar(255) NOT NULL PRIMARY KEY
 );
+
+CREATE TABLE CustomUnits (
+    UnitType int NOT NULL,
+    UnitTypeName nvarchar(255) NOT NULL,
+    UnitID int NOT NULL,
+    UnitName nvarchar(255) NOT NULL,
+    Factor float NOT NULL DEFAULT 1,
+    Offset float NOT NULL DEFAULT 0
+);
