@@ -83,8 +83,8 @@ namespace AOLUtils
             "SigApoElapTime", "SigAutoAcceptReject", "SigFullDate", "SigFullTime", "SigImplCurMon", "SigImplLast24",
             "SigImplLastMon", "SigLastImplStat", "SigLoopNotOpt", "SigLoopOffCtl", "SigLoopOffOpt", "SigLoopOnCtl",
             "SigLoopOnOpt", "SigLoopOpt", "SigLoopTotal", "SigNewSetpointsAlarm", "SigOperAcceptReject", "SigOptDate",
-            "SigOptTime", "SigProcCase2", "SigProcRamp", "SigRmpDate", "SigRmpForceSS", "SigRmpOnOff", "SigRmpPrint",
-            "SigRmpSSDetect", "SigRmpTime", "SigScanAlt", "SigScanBad", "SigScanClamp", "SigScanOvr", "SigScanTotal",
+            "SigOptTime", "SigProcCase2", "SigProcRamp", "SigRmpDate", "SigRmpOnOff",
+            "SigRmpTime", "SigScanAlt", "SigScanBad", "SigScanClamp", "SigScanOvr", "SigScanTotal",
             "SigSolCurMon", "SigSolLast24", "SigSolLastMon", "SigStartCycle"
         };
 

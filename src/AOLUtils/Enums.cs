@@ -280,11 +280,12 @@ namespace AOLUtils
 		public const short SOMax = AMSolutionMode.Optimization;
 	}
 
+	/// <summary>Case phases: ModeMainCMat is ExIO's put phase (6), AcqProdCatSend the failure-script phase (11).</summary>
 	public static class ModelCasePhaseType
 	{
 		public const short NullPhase = 0;
-		public const short ModeMainCMat = 1;
-		public const short AcqProdCatSend = 2;
+		public const short ModeMainCMat = 6;
+		public const short AcqProdCatSend = 11;
 	}
 
 	public static class ModelFilesFolderType
@@ -368,7 +369,7 @@ namespace AOLUtils
 
 	public static class Phase
 	{
-		public const short ini = 1;
+		public const short ini = 12;	// ImplementSolution's initialisation phase
 	}
 
 	public static class DynamicParams
@@ -529,13 +530,14 @@ namespace AOLUtils
 		APW_VAR_APPLY_DONE = 2,
 	}
 
-	/// <summary>Plant I/O list calls (CIMIO list functions).</summary>
+	/// <summary>Plant I/O list calls (CIMIO list functions): the implementation's read and write lists
+	/// (ids 3 and 4, which ImpGet and ImpPut read and send).</summary>
 	public static class CIMIO
 	{
 		public enum EngineTagManage
 		{
-			CALL_IS_READ_NO_SPEC_IDS = 1,
-			CALL_IS_WRITE_NO_SPEC_IDS = 2,
+			CALL_IS_READ_NO_SPEC_IDS = 3,
+			CALL_IS_WRITE_NO_SPEC_IDS = 4,
 		}
 	}
 
@@ -565,9 +567,10 @@ namespace AOLUtils
 		public const short VarDataTypeString = 4;
 	}
 
+	/// <summary>Access to the current-value table: 1 read and write (on-line run), 2 read only.</summary>
 	public static class EnumCVTBAccess
 	{
-		public const short EnumCVTBAccessReadOnly = 1;
+		public const short EnumCVTBAccessReadOnly = 2;
 	}
 
 	public static class EnumDataSourceCategory
