@@ -792,7 +792,7 @@ namespace AOLEngineDLL
                 }
                 else
                 {
-                    s2Ret = UpdateVariablesFromSnapshotFile(xModel, fName, arrEOVMask);
+                    s2Ret = SaveASnapshot(xModel, fName);
                     if (s2Ret != "")
                     {
                         //  Ignore error.
