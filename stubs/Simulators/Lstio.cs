@@ -6,8 +6,10 @@
 //   of items without an address), 5 read (each item's device value is handed in through the
 //   callback with quality "G"; an address never written reads with quality "B"; status = number
 //   of bad items), 6 write (each item whose write flag is set, or only TID when TID != 0, hands its
-//   value out through the callback and the device keeps it; status = number of failed writes unless
+//   value out through the callback, the device keeps it and hands it back in; status = number of failed writes unless
 //   apo_ignwrfails(1)). status 0 = good; a negative status means the call could not be made.
+//   With plant I/O disabled (the engine's set-up value SVNDisableCimio, asked through the callback)
+//   a read hands nothing in, so tags keep the values the engine gave them.
 //   apo_lstwfl(TID, flag) sets a tag's write flag, apo_lstwflcl() clears all of them.
 using System;
 using System.Collections.Generic;
@@ -32,6 +34,8 @@ namespace AspenTech.AO.DUtils
 
         // Callback task and attribute numbers, as the engine's EnumTaskNumber / EnumVariableNumber
         // give them; quality is handed in as "G" (good) or "B" (bad).
+        private const int STSetup = 1;
+        private const int SVNDisableCimio = 4;
         private const int STCfg = 2;
         private const int STVal = 3;
         private const int STLstIOLogEntry = 6;
@@ -90,6 +94,7 @@ namespace AspenTech.AO.DUtils
                             if (x.Address == "") status++;
                         break;
                     case 5:
+                        if (Convert.ToInt32(Ask(GetAValue, STSetup, SVNDisableCimio, 0) ?? 0) != 0) break;
                         foreach (ListItem x in m_dicList[listId])
                             if (!x.IgnoreRead && !ReadItem(x, GetAValue)) status++;
                         break;
@@ -185,6 +190,11 @@ namespace AspenTech.AO.DUtils
             object oVal = Ask(GetAValue, STVal, x.IsText ? STag_ValuesCVS : STAG_ValInPort, x.TID);
             if (oVal == null) return false;
             m_dicDevice[x.Address] = x.IsText ? (object)Convert.ToString(oVal) : (object)Convert.ToSingle(oVal);
+            // the value sent is handed back in, so the current-value table holds what the device has
+            if (x.IsText)
+                Tell(GetAValue, STag_ValuesCVS, x.TID, 0, Convert.ToString(oVal));
+            else
+                Tell(GetAValue, STAG_ValInPort, x.TID, Convert.ToSingle(oVal), "");
             return true;
         }
 
