@@ -56,3 +56,24 @@ INSERT INTO Variables (VarID, MID, Name, SourceTag, SourceTagType, TargetTag, RT
 (7, 3, 'Product.Meas', 302, 1, 0, 0, -1, 0),
 (8, 3, 'Eff', 0, 0, 305, 0, -1, 0),
 (9, 3, 'Profit', 0, 0, 0, 306, -1, 0);
+
+-- RTO implementation of Optimizer.acmf: Feed.Flow's set point FC301_SP is ramped toward the optimum
+-- FC301_OPT (which starts at the set point) within the bounds FC301_HI/FC301_LO while its loop is on
+-- (FC301_CTL 1); FC301_MOVE takes the optimiser's move. The signals the cycle reads: optimizer on,
+-- plant steady, no forced steady state, no ramp print, and the model's closed loop (ramping on).
+-- A negative RampOffset implements at once instead of waiting for the next ramp period.
+INSERT INTO Tags (TID, TagName, TagType, ValueDataType, OutputToIMD, Description, LowLimit, UpperLimit, TestValue, TestValueStatus, CIMIODevice, CIMIOSource) VALUES
+(307, 'FC301_HI', 1, 2, 0, 'Optimizer feed flow set point upper bound', 0, 1000, 80, 1, 'IODEV', 'FC301_HI'),
+(308, 'FC301_LO', 1, 2, 0, 'Optimizer feed flow set point lower bound', 0, 1000, 20, 1, 'IODEV', 'FC301_LO'),
+(309, 'FC301_CTL', 1, 2, 0, 'Optimizer feed flow loop control status', 0, 1, 1, 1, 'IODEV', 'FC301_CTL'),
+(310, 'FC301_MOVE', 2, 2, 0, 'Optimizer feed flow move', -1000, 1000, 0, 1, 'IODEV', 'FC301_MOVE'),
+(903, 'APO_ONOFF', 2, 2, 0, 'Signal: optimizer on', 0, 1, 1, 1, 'IODEV', 'APO_ONOFF'),
+(904, 'RMP_SSD', 2, 2, 0, 'Signal: plant steady for implementation', 0, 1, 1, 1, 'IODEV', 'RMP_SSD'),
+(905, 'RMP_FORCESS', 2, 2, 0, 'Signal: force steady state for implementation', 0, 1, 0, 1, 'IODEV', 'RMP_FORCESS'),
+(906, 'RMP_PRINT', 2, 2, 0, 'Signal: print ramp details', 0, 1, 0, 1, 'IODEV', 'RMP_PRINT'),
+(911, 'RMP_ONOFF', 2, 2, 0, 'Signal: Optimizer.acmf closed loop (ramping on)', 0, 1, 1, 1, 'IODEV', 'RMP_ONOFF');
+UPDATE Tags SET TestValue = 50, TestValueStatus = 1 WHERE TID = 304;
+INSERT INTO SigTIDs (SigName, TID) VALUES ('SigApoOnOff', 903), ('SigRmpSSDetect', 904), ('SigRmpForceSS', 905), ('SigRmpPrint', 906);
+INSERT INTO SigTIDMIDs (MID, SigName, TID) VALUES (3, 'SigRmpOnOff', 911);
+UPDATE Models SET RampOffset = -1 WHERE MID = 3;
+UPDATE Variables SET BoundsUpper1Tag = 307, BoundsLower1Tag = 308, CtrlDV1 = 309, RTOResultsMove = 310 WHERE VarID = 6;

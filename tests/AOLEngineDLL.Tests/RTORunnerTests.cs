@@ -1,0 +1,67 @@
+using System;
+using AOLUtils;
+using Xunit;
+
+namespace AOLEngineDLL.Tests
+{
+    /// <summary>
+    /// Optimizer.acmf (custom-modeler document in RTO mode) through RTORunner: estimation of Eff
+    /// from FI301/FI302, optimisation of Feed.Flow up to its upper bound (80), the set point
+    /// FC301_SP ramped toward the optimum, the cycle's history entry.
+    /// </summary>
+    [Collection("Engine")]
+    public class RTORunnerTests
+    {
+        private readonly EngineFixture m_F;
+
+        public RTORunnerTests(EngineFixture f)
+        {
+            m_F = f;
+        }
+
+        private static double Val(string sTID)
+        {
+            return AppContentBase.m_dicTIDTagInEng[sTID].ValueObjects["0"].Value;
+        }
+
+        [Fact]
+        public void OneScheduledCycleWritesOptimumRampsSetPointAndKeepsHistory()
+        {
+            IEngModel xModel = m_F.Engine.GetModel("Optimizer.acmf");
+            IModelRunCallBackAgent xAgent = null;
+            string sErr = "", sHist;
+            try
+            {
+                // client "0" is the schedule, as cycle B runs it; a client is registered (the fixture's)
+                ((APModel)xModel).RunModel("0", ref xAgent, ref sErr);
+                Assert.Equal("", sErr);
+                Assert.Equal(0, m_F.Engine.LastRunStatus("Optimizer.acmf"));
+                Assert.Equal(44.0 / 50.0, Val("305"), 4);                   // EFF301: estimated yield
+                Assert.Equal(80.0, Val("304"), 4);                          // FC301_OPT: optimum
+                Assert.Equal(80.0 * 0.88 * 2 - 80.0, Val("306"), 3);        // PROFIT301 at the optimum
+                Assert.InRange(Val("303"), 50.0 + 1e-3, 80.0 + 1e-3);       // FC301_SP moved from 50 toward 80
+                Assert.Equal("", m_F.Engine.GetHList(out sHist));
+                Assert.Contains("Optimizer.acmf", sHist);
+            }
+            finally
+            {
+                // the sample's values of the set point and the optimum
+                m_F.Host.DataServer.SetTagValue("303", 50f);
+                m_F.Host.DataServer.SetTagValue("304", 50f);
+                AppContentBase.m_dicTIDTagInEng["303"].Value = 50f;
+                AppContentBase.m_dicTIDTagInEng["304"].Value = 50f;
+            }
+        }
+
+        [Fact]
+        public void OnDemandRunOfRTOModelIsRefusedAndReleasesTheRunLock()
+        {
+            IEngModel xModel = m_F.Engine.GetModel("Optimizer.acmf");
+            IModelRunCallBackAgent xAgent = null;
+            string sErr = "";
+            ((APModel)xModel).RunModel(m_F.ClientID, ref xAgent, ref sErr);
+            Assert.Equal(AOLLocalization.Properties.Resources.OnDemandModelRunIsNotAllowedWhenTheProjectRunsInRTOMode, sErr);
+            Assert.False(m_F.Engine.IsBusy);
+        }
+    }
+}
