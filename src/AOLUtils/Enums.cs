@@ -148,13 +148,14 @@ namespace AOLUtils
 		InputIncomplete = 6,
 	}
 
+	/// <summary>UpdateStatistics' request: 1 refreshes both counters, 2 bumps solutions written, 3 solutions implemented.</summary>
 	public enum StatisticsUpdateFlagEnum : short
 	{
-		all = 0,
+		all = 1,
 		Normal = 1,
-		onlySolutionImplemented = 2,
-		onlySolutionWritten = 3,
-		StatFlagCalcTimes_ValidResultsInDynMdlDataOnly = 4,
+		onlySolutionWritten = 2,
+		onlySolutionImplemented = 3,
+		StatFlagCalcTimes_ValidResultsInDynMdlDataOnly = 3,	// ImplementSolution's request after a successful implementation
 	}
 
 	/// <summary>Backup state of one process-data list (plant I/O with the data source as backup).</summary>
@@ -683,7 +684,7 @@ namespace AOLUtils
 
 		public static class RWSupEnum
 		{
-			public const short DCSReadRW = WriteSupressFlagEnum.Read;
+			public const short DCSReadRW = WriteSupressFlagEnum.Both;	// read suppression (WaitSS sets Both)
 		}
 
 		public static class SolutionImplementFlagEnum
