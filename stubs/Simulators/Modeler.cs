@@ -398,7 +398,8 @@ namespace WelviNor
     }
 
     /// <summary>
-    /// The document's results: snapshots of the variable map, each with a description.
+    /// The document's results: snapshots of the variable map, each with a description, and the
+    /// snapshot files of the document's folder.
     /// </summary>
     public class ModelerResults
     {
@@ -413,8 +414,15 @@ namespace WelviNor
         public int SnapshotCount { get { return m_lstSnapshot.Count; } }
         public int ResultCount { get { return m_lstSnapshot.Count; } }
 
+        /// <summary>
+        /// Adds the snapshot files (.asnp) of the document's folder that the list does not hold yet.
+        /// </summary>
         public void Refresh()
         {
+            string sDir = Path.GetDirectoryName(m_Doc.Data.FilePath ?? "");
+            if (sDir == "" || !Directory.Exists(sDir)) return;
+            foreach (string f in Directory.GetFiles(sDir, "*.asnp"))
+                if (!m_lstSnapshot.Exists(x => string.Compare(x.Description, Path.GetFileNameWithoutExtension(f), true) == 0)) Import(f);
         }
 
         public ModelerSnapshot GetSnapshot(int i) { return m_lstSnapshot[i]; }
