@@ -75,5 +75,36 @@ INSERT INTO Tags (TID, TagName, TagType, ValueDataType, OutputToIMD, Description
 UPDATE Tags SET TestValue = 50, TestValueStatus = 1 WHERE TID = 304;
 INSERT INTO SigTIDs (SigName, TID) VALUES ('SigApoOnOff', 903), ('SigRmpSSDetect', 904), ('SigRmpForceSS', 905), ('SigRmpPrint', 906);
 INSERT INTO SigTIDMIDs (MID, SigName, TID) VALUES (3, 'SigRmpOnOff', 911);
-UPDATE Models SET RampOffset = -1 WHERE MID = 3;
+UPDATE Models SET RampOffset = -1, FullCaseFlag = 2 WHERE MID = 3;
 UPDATE Variables SET BoundsUpper1Tag = 307, BoundsLower1Tag = 308, CtrlDV1 = 309, RTOResultsMove = 310 WHERE VarID = 6;
+-- The optimisation case saves its plant-data file, which the full case starts from.
+INSERT INTO XFiles (ID, MID, Name, Case1, Case2, FullCase) VALUES (1, 3, 'DCS', 1, 1, NULL);
+-- The model's statistics and time-stamp signals, which the cycle writes (tags named as the signals
+-- without "Sig").
+INSERT INTO Tags (TID, TagName, TagType, ValueDataType, OutputToIMD, Description, LowLimit, UpperLimit, TestValue, TestValueStatus, CIMIODevice, CIMIOSource) VALUES
+(921, 'ApoElapTime', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'ApoElapTime'),
+(922, 'FullDate', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'FullDate'),
+(923, 'FullTime', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'FullTime'),
+(924, 'LoopNotOpt', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'LoopNotOpt'),
+(925, 'LoopOffCtl', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'LoopOffCtl'),
+(926, 'LoopOffOpt', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'LoopOffOpt'),
+(927, 'LoopOnCtl', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'LoopOnCtl'),
+(928, 'LoopOnOpt', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'LoopOnOpt'),
+(929, 'LoopOpt', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'LoopOpt'),
+(930, 'LoopTotal', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'LoopTotal'),
+(931, 'OptDate', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'OptDate'),
+(932, 'OptTime', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'OptTime'),
+(933, 'RmpDate', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'RmpDate'),
+(934, 'RmpTime', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'RmpTime'),
+(935, 'ScanAlt', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'ScanAlt'),
+(936, 'ScanBad', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'ScanBad'),
+(937, 'ScanClamp', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'ScanClamp'),
+(938, 'ScanOvr', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'ScanOvr'),
+(939, 'ScanTotal', 2, 2, 0, 'Signal of Optimizer.acmf', -1E10, 1E10, 0, 0, 'IODEV', 'ScanTotal');
+INSERT INTO SigTIDMIDs (MID, SigName, TID) VALUES
+(3, 'SigApoElapTime', 921), (3, 'SigFullDate', 922), (3, 'SigFullTime', 923),
+(3, 'SigLoopNotOpt', 924), (3, 'SigLoopOffCtl', 925), (3, 'SigLoopOffOpt', 926),
+(3, 'SigLoopOnCtl', 927), (3, 'SigLoopOnOpt', 928), (3, 'SigLoopOpt', 929), (3, 'SigLoopTotal', 930),
+(3, 'SigOptDate', 931), (3, 'SigOptTime', 932), (3, 'SigRmpDate', 933), (3, 'SigRmpTime', 934),
+(3, 'SigScanAlt', 935), (3, 'SigScanBad', 936), (3, 'SigScanClamp', 937), (3, 'SigScanOvr', 938),
+(3, 'SigScanTotal', 939);
