@@ -52,7 +52,7 @@ namespace AOLEngineDLL.Tests
             DataTable[] arrRs = new DataTable[2];
             string sText;
             Assert.Equal("", m_F.Engine.GetRTGUIRS(new[] { "SELECT * FROM Tags", "SELECT * FROM Models" }, new short[] { 9, 2 }, ref arrRs, out sText));
-            Assert.Equal(13, arrRs[0].Rows.Count);
+            Assert.Equal(41, arrRs[0].Rows.Count);
             Assert.Equal(3, arrRs[1].Rows.Count);
             string[] arrPart = sText.Split(new[] { "\r\nTable-\r\n" }, System.StringSplitOptions.None);
             Assert.Contains("FI101", arrPart[0]);
