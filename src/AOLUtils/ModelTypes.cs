@@ -181,7 +181,7 @@ namespace AOLUtils
 	}
 
 	/// <summary>
-	/// Convergence of a solver run. The HYSYS check (CONVERGED*), the run-status code
+	/// Convergence of a solver run. The process-simulator check (CONVERGED*), the run-status code
 	/// (ExecutionCompleted*) and APModel.SetModelRunStatusToSuccessful (Full/PartialConvergence)
 	/// name the same three results: full convergence, convergence with warnings, none.
 	/// </summary>
