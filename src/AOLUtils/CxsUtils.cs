@@ -154,14 +154,19 @@ namespace AOLUtils
             return s == "" ? "" : s + Routine(m);
         }
 
+        private static string GetAttribute(IEngModel xModel, AOLVar xVar, string sAttribute, ref double dValue, MethodBase m)
+        {
+            double d;
+            string s = GetVarAttribute(xModel, xVar, sAttribute, out d);
+            if (s == "")
+                dValue = d;
+            return WithRoutine(s, m);
+        }
+
         /// <summary>The value of a model variable. Returns "" on success.</summary>
         public static string GetVariableValue(IEngModel xModel, AOLVar xVar, ref double dValue)
         {
-            double d;
-            string s = GetVarAttribute(xModel, xVar, "value", out d);
-            if (s == "")
-                dValue = d;
-            return WithRoutine(s, MethodBase.GetCurrentMethod());
+            return GetAttribute(xModel, xVar, "value", ref dValue, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>The value of a model variable. Returns "" on success.</summary>
@@ -177,37 +182,25 @@ namespace AOLUtils
         /// <summary>The upper bound of an EO variable. Returns "" on success.</summary>
         public static string GetHEOVarUpperBound(IEngModel xModel, AOLVar xVar, ref double dValue)
         {
-            double d;
-            string s = GetVarAttribute(xModel, xVar, "UPPER", out d);
-            if (s == "") dValue = d;
-            return WithRoutine(s, MethodBase.GetCurrentMethod());
+            return GetAttribute(xModel, xVar, "UPPER", ref dValue, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>The lower bound of an EO variable. Returns "" on success.</summary>
         public static string GetHEOVarLowerBound(IEngModel xModel, AOLVar xVar, ref double dValue)
         {
-            double d;
-            string s = GetVarAttribute(xModel, xVar, "LOWER", out d);
-            if (s == "") dValue = d;
-            return WithRoutine(s, MethodBase.GetCurrentMethod());
+            return GetAttribute(xModel, xVar, "LOWER", ref dValue, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>The step bound of an EO variable. Returns "" on success.</summary>
         public static string GetHEOVarStepBound(IEngModel xModel, AOLVar xVar, ref double dValue)
         {
-            double d;
-            string s = GetVarAttribute(xModel, xVar, "STEP", out d);
-            if (s == "") dValue = d;
-            return WithRoutine(s, MethodBase.GetCurrentMethod());
+            return GetAttribute(xModel, xVar, "STEP", ref dValue, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>The shadow price of an EO variable. Returns "" on success.</summary>
         public static string GetHEOVarShadowPrice(IEngModel xModel, AOLVar xVar, ref double dValue)
         {
-            double d;
-            string s = GetVarAttribute(xModel, xVar, "SHADOW", out d);
-            if (s == "") dValue = d;
-            return WithRoutine(s, MethodBase.GetCurrentMethod());
+            return GetAttribute(xModel, xVar, "SHADOW", ref dValue, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>The active bound (ASCActiveBound code) of an EO variable; 0 when it has none. Returns "" on success.</summary>

@@ -128,20 +128,30 @@ namespace AOLUtils
         /// </summary>
         public static string AttachDB(string sDBName, string sDataFile, string sLogFile)
         {
+            string sSQL = "CREATE DATABASE [" + sDBName.Replace("]", "]]") + "] ON (FILENAME = N'" + sDataFile.Replace("'", "''") + "')"
+                + " LOG ON (FILENAME = N'" + sLogFile.Replace("'", "''") + "')";
+            if (File.Exists(sDataFile))
+            {
+                sSQL += " FOR ATTACH";
+            }
+            return ExecuteOnMaster(sSQL, null, MethodBase.GetCurrentMethod());
+        }
+
+        /// <summary>Runs sSQL on the server's master database; sName, when given, is its @Name.</summary>
+        private static string ExecuteOnMaster(string sSQL, string sName, MethodBase m)
+        {
             string sErrMsg = "";
             SqlConnection cn = null;
             try
             {
-                string sSQL = "CREATE DATABASE [" + sDBName.Replace("]", "]]") + "] ON (FILENAME = N'" + sDataFile.Replace("'", "''") + "')"
-                    + " LOG ON (FILENAME = N'" + sLogFile.Replace("'", "''") + "')";
-                if (File.Exists(sDataFile))
-                {
-                    sSQL += " FOR ATTACH";
-                }
                 cn = new SqlConnection(GetMasterConnectionString());
                 cn.Open();
                 using (SqlCommand cmd = new SqlCommand(sSQL, cn))
                 {
+                    if (sName != null)
+                    {
+                        cmd.Parameters.AddWithValue("@Name", sName);
+                    }
                     cmd.ExecuteNonQuery();
                 }
             }
@@ -152,7 +162,7 @@ namespace AOLUtils
             CloseDBConnection(ref cn, true);
             if (sErrMsg.Length > 0)
             {
-                sErrMsg = sErrMsg + "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
+                sErrMsg = sErrMsg + "\r\nRoutine=" + m.DeclaringType.Name + "." + m.Name;
             }
             return sErrMsg;
         }
@@ -162,28 +172,7 @@ namespace AOLUtils
         /// </summary>
         internal static string DetachDB(string sDBName)
         {
-            string sErrMsg = "";
-            SqlConnection cn = null;
-            try
-            {
-                cn = new SqlConnection(GetMasterConnectionString());
-                cn.Open();
-                using (SqlCommand cmd = new SqlCommand("EXEC sp_detach_db @dbname = @Name", cn))
-                {
-                    cmd.Parameters.AddWithValue("@Name", sDBName);
-                    cmd.ExecuteNonQuery();
-                }
-            }
-            catch (Exception ex)
-            {
-                sErrMsg = ex.Message;
-            }
-            CloseDBConnection(ref cn, true);
-            if (sErrMsg.Length > 0)
-            {
-                sErrMsg = sErrMsg + "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErrMsg;
+            return ExecuteOnMaster("EXEC sp_detach_db @dbname = @Name", sDBName, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>

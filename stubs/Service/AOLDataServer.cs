@@ -238,44 +238,38 @@ namespace AOLServiceDLL
             return sErr;
         }
 
-        public string SetTagValue(string sTID, float fValue)
+        /// <summary>Does act on the record of tag sTID under the lock; an error when the data server has no such tag.</summary>
+        private string OnTag(string sTID, Action<TagRec> act, MethodBase m)
         {
             string sErr = "";
             lock (m_Lock)
             {
                 TagRec rec;
                 if (m_dicTag.TryGetValue(sTID, out rec))
-                    rec.SetValue(fValue);
+                    act(rec);
                 else
                     sErr = "Tag TID " + sTID + " is not on the data server.";
             }
             if (sErr != "")
             {
-                sErr = sErr + "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
+                sErr = sErr + "\r\nRoutine=" + m.DeclaringType.Name + "." + m.Name;
             }
             return sErr;
         }
 
+        public string SetTagValue(string sTID, float fValue)
+        {
+            return OnTag(sTID, rec => rec.SetValue(fValue), MethodBase.GetCurrentMethod());
+        }
+
         public string SetTagCharVal(string sTID, string sCharVal)
         {
-            string sErr = "";
-            lock (m_Lock)
+            return OnTag(sTID, rec =>
             {
-                TagRec rec;
-                if (m_dicTag.TryGetValue(sTID, out rec))
-                {
-                    rec.m_CharVal = sCharVal ?? "";
-                    rec.m_Qual = (short)AOLConstants.msc_lng_DATA_QUAL_GOOD;
-                    rec.m_IsSet = true;
-                }
-                else
-                    sErr = "Tag TID " + sTID + " is not on the data server.";
-            }
-            if (sErr != "")
-            {
-                sErr = sErr + "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErr;
+                rec.m_CharVal = sCharVal ?? "";
+                rec.m_Qual = (short)AOLConstants.msc_lng_DATA_QUAL_GOOD;
+                rec.m_IsSet = true;
+            }, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>Reads a signal; this host raises none, so fValue stays as it is.</summary>
@@ -287,23 +281,12 @@ namespace AOLServiceDLL
         /// <summary>Fills the value and quality of the tag whose TID the tag info holds.</summary>
         public string GetTagInfo(ref ITagInfo tagInfo)
         {
-            string sErr = "";
-            lock (m_Lock)
+            ITagInfo x = tagInfo;
+            return OnTag(x.TID, rec =>
             {
-                TagRec rec;
-                if (m_dicTag.TryGetValue(tagInfo.TID, out rec))
-                {
-                    tagInfo.FValue = rec.m_Value;
-                    tagInfo.Qual = rec.m_Qual;
-                }
-                else
-                    sErr = "Tag TID " + tagInfo.TID + " is not on the data server.";
-            }
-            if (sErr != "")
-            {
-                sErr = sErr + "\r\nRoutine=" + MethodBase.GetCurrentMethod().DeclaringType.Name + "." + MethodBase.GetCurrentMethod().Name;
-            }
-            return sErr;
+                x.FValue = rec.m_Value;
+                x.Qual = rec.m_Qual;
+            }, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>Puts every tag's process value back in place of the value the engine set.</summary>
