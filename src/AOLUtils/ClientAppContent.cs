@@ -69,10 +69,6 @@ namespace AOLUtils
 
 		private string m_Pw = "";
 
-		public ClientAppContent()
-		{
-		}
-
 		/// <summary>The project password the host hands in.</summary>
 		public string Pw
 		{

@@ -62,7 +62,6 @@ namespace AOLUtils
 	/// <summary>Tag value data types, as plain numbers.</summary>
 	public static class TagDataEnum
 	{
-		public const short SP_REAL = 2;
 		public const short SP_CHAR = 4;
 	}
 
@@ -476,7 +475,6 @@ namespace AOLUtils
 	{
 		public static class SigIOCmd
 		{
-			public const short READ = AOLSigIOEnum.AOLASIREAD;
 			public const short WRITE = AOLSigIOEnum.AOLASIRSET;
 		}
 	}

@@ -2,7 +2,7 @@
 // IAOLDataServer). It keeps the engine's tags in memory by TID: value, quality, char value,
 // whether a value was given, the process values that RestoreFromProcVals puts back, and the
 // running average and deviation of the values each tag has held. It also keeps the interactive
-// flag of each client and the model information the engine pushes.
+// flag of each client.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -59,13 +59,6 @@ namespace AOLServiceDLL
 
         /// <summary>Cycle B's interval in milliseconds; a setting of the host.</summary>
         public int m_EngineCycleInterval = 2000;
-
-        // Model information pushed by the engine for the RTO watch model.
-        public short m_EOModelType;
-        public short m_Case1SolutionMode;
-        public short m_Case2SolutionMode;
-        public string m_HEOCase1SolutionMode = "";
-        public string m_HEOCase2SolutionMode = "";
 
         public int EngineCycleInterval
         {
@@ -135,16 +128,9 @@ namespace AOLServiceDLL
             return "";
         }
 
+        /// <summary>Nothing in this host reads the model information the engine pushes, so it is not kept.</summary>
         public string PushEOModelInfoToDataServer(short iEOModelType, short iCase1SolutionMode, short iCase2SolutionMode, string sHEOCase1SolutionMode, string sHEOCase2SolutionMode)
         {
-            lock (m_Lock)
-            {
-                m_EOModelType = iEOModelType;
-                m_Case1SolutionMode = iCase1SolutionMode;
-                m_Case2SolutionMode = iCase2SolutionMode;
-                m_HEOCase1SolutionMode = sHEOCase1SolutionMode;
-                m_HEOCase2SolutionMode = sHEOCase2SolutionMode;
-            }
             return "";
         }
 

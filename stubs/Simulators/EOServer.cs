@@ -223,10 +223,6 @@ namespace ASCClassLib380
         ASC_BOUND_SHUTIL
     }
 
-    public enum enumAPStringPropID : short { enumOptimizationConvergenceReason = 1 }
-
-    public enum enumAPServerOptimConvergence { enumAPServerOptimConvergeInProgress = 0 }
-
     /// <summary>
     /// Data type and units codes, as the engine's tags and variables carry them.
     /// </summary>
@@ -234,7 +230,6 @@ namespace ASCClassLib380
     {
         public static class TagDataType
         {
-            public const int DATATYPE_REAL = 2;
             public const int DATATYPE_CHARSTRING = 4;
         }
 

@@ -176,7 +176,6 @@ namespace WelviNor
         }
 
         public ModelData Data { get; private set; }
-        public string LastError { get; private set; } = "";
 
         public object Application { get { return m_App; } }
         public dynamic Flowsheet { get { return new ModelerNode(this, ""); } }
@@ -209,7 +208,6 @@ namespace WelviNor
                 sErr = Estimate();
             if (sErr == "")
                 sErr = Data.Evaluate(true, sMode);
-            LastError = sErr;
             Successful = sErr == "";
             if (string.Compare(sMode, "Estimation", true) == 0)
                 EstimationRunState = (short)(sErr == "" ? 1 : 8);
