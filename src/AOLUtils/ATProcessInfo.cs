@@ -140,15 +140,40 @@ namespace AOLUtils
 			return sMsg;
 		}
 
-		/// <summary>Reads the online PID file, lets edit change the list and writes it back when edit says so. "" on success.</summary>
-		private static string EditPIDFile(Func<List<int>, bool> edit, MethodBase m)
+		/// <summary>Adds the processes' PIDs to the online PID file. "" on success.</summary>
+		public static string AddProcessInfoToFile(Dictionary<int, ATProcessInfo> dicATProcessInfo)
 		{
 			string sMsg = "";
 			try
 			{
 				string sFile = GetOnlineModelPIDFilePathName();
 				List<int> lst = ReadPIDFile(sFile);
-				if (edit(lst))
+				int iOwn = Process.GetCurrentProcess().Id;
+				foreach (int iPID in dicATProcessInfo.Keys)
+				{
+					if (iPID > 0 && iPID != iOwn && !lst.Contains(iPID))
+						lst.Add(iPID);
+				}
+				WritePIDFile(sFile, lst);
+			}
+			catch (Exception e)
+			{
+				sMsg = e.Message + "\r\n" + e.StackTrace;
+			}
+			if (sMsg.Length > 0)
+				sMsg = sMsg + Routine(MethodBase.GetCurrentMethod());
+			return sMsg;
+		}
+
+		/// <summary>Removes a PID from the online PID file. "" on success.</summary>
+		public static string RemoveAPID(int iPID)
+		{
+			string sMsg = "";
+			try
+			{
+				string sFile = GetOnlineModelPIDFilePathName();
+				List<int> lst = ReadPIDFile(sFile);
+				if (lst.Remove(iPID))
 					WritePIDFile(sFile, lst);
 			}
 			catch (Exception e)
@@ -156,29 +181,8 @@ namespace AOLUtils
 				sMsg = e.Message + "\r\n" + e.StackTrace;
 			}
 			if (sMsg.Length > 0)
-				sMsg = sMsg + Routine(m);
+				sMsg = sMsg + Routine(MethodBase.GetCurrentMethod());
 			return sMsg;
-		}
-
-		/// <summary>Adds the processes' PIDs to the online PID file. "" on success.</summary>
-		public static string AddProcessInfoToFile(Dictionary<int, ATProcessInfo> dicATProcessInfo)
-		{
-			return EditPIDFile(lst =>
-			{
-				int iOwn = Process.GetCurrentProcess().Id;
-				foreach (int iPID in dicATProcessInfo.Keys)
-				{
-					if (iPID > 0 && iPID != iOwn && !lst.Contains(iPID))
-						lst.Add(iPID);
-				}
-				return true;
-			}, MethodBase.GetCurrentMethod());
-		}
-
-		/// <summary>Removes a PID from the online PID file. "" on success.</summary>
-		public static string RemoveAPID(int iPID)
-		{
-			return EditPIDFile(lst => lst.Remove(iPID), MethodBase.GetCurrentMethod());
 		}
 
 		/// <summary>
