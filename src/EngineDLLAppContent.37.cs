@@ -832,6 +832,8 @@ namespace AOLEngineDLL
 
                     // The model's earliest slot of the day is its first schedule (0 = none), read by NextScheduleAt.
                     ((APModel)m_ModelCol[modelName]).MHistory.FirstSchedule = lstST.Count > iFirstSlot ? System.Linq.Enumerable.Min(lstST.GetRange(iFirstSlot, lstST.Count - iFirstSlot)) : 0;
+                    // Its next slot today is the first one after the current time of day.
+                    SetNextRunScheduled(modelName, dicSQ.Values, curday);
 
 
 

@@ -787,6 +787,36 @@ namespace AOLEngineDLL
                 MessageUtils.LogMessageToEngineLog(m_fnEngine, sReturn);
             }
         } // FindTheNextTaskToRun
+
+        /// <summary>
+        /// Sets the model's NextRunScheduled to the earliest of its tasks that has not run on day
+        /// iDay (its RunAt as a time of day), or to DateTime.FromOADate(0) when none is left.
+        /// </summary>
+        public static void SetNextRunScheduled(string sModelName, System.Collections.IEnumerable tasks, int iDay)
+        {
+            string sReturn = "";
+            double dNext = 0;
+            try
+            {
+                foreach (AOLTask xTask in tasks)
+                {
+                    if (xTask.DayOfLastRun != iDay && string.Compare(xTask.ModelName, sModelName, true) == 0 && (dNext == 0 || xTask.RunAt < dNext))
+                        dNext = xTask.RunAt;
+                }
+                ((APModel)m_ModelCol[sModelName]).MHistory.NextRunScheduled = DateTime.FromOADate(dNext);
+            }
+            catch (Exception exc)
+            {
+                sReturn = exc.Message + "\r\n" + exc.StackTrace;
+            }
+
+            if (sReturn.Length > 0)
+            {
+                sReturn += "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name
+                        + "." + MethodBase.GetCurrentMethod().ToString();
+                MessageUtils.LogMessageToEngineLog(m_fnEngine, sReturn);
+            }
+        } // SetNextRunScheduled
         #endregion Task Properties
 
         #region Xvar Properties

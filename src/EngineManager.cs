@@ -686,6 +686,7 @@ namespace AOLEngineDLL
                                             else
                                             {
                                                 task.DayOfLastRun = EngineDLLAppContent.m_TodayInBook;
+                                                EngineDLLAppContent.SetNextRunScheduled(task.ModelName, EngineDLLAppContent.m_ScheduleList, EngineDLLAppContent.m_TodayInBook);
                                             }
 
                                             // A successful run ends this pass, so only one task

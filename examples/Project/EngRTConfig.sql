@@ -36,12 +36,12 @@ INSERT INTO SigTIDs (SigName, TID) VALUES ('SigApoStatus', 901), ('SigResolveSS'
 -- direct run) goes to CxsRunner, .aum (modeler document) to AURunner (AcmRunType 1 = steady
 -- state), .acmf (custom-modeler document) in RTO mode to RTORunner with three cases:
 -- estimation (Case1SolMode 2), optimisation (Case2SolMode 3) and the full case.
--- Every model is scheduled hourly from midnight (UseFixInterval, ExecutionInterval in minutes).
+-- Every model is scheduled hourly from 00:30 (UseFixInterval, ExecutionInterval in minutes).
 INSERT INTO Models (MID, ModelName, ModelPath, OnLinePath, HistoryRoot, ApRunType, AcmRunType, RunModelInRTOMode, Ncases,
     CaseFlag1, Case1SolMode, CaseFlag2, Case2SolMode, FullCaseFlag, UseFixInterval, ExecutionInterval, StartAt) VALUES
-(1, 'Mixer.apwn', @OnLinePath, @OnLinePath, @HistoryRoot, 1, 1, 0, 1, 1, 0, 0, 0, 0, 1, 60, '2000-01-01 00:00:00'),
-(2, 'Reactor.aum', @OnLinePath, @OnLinePath, @HistoryRoot, 0, 1, 0, 1, 1, 0, 0, 0, 0, 1, 60, '2000-01-01 00:00:00'),
-(3, 'Optimizer.acmf', @OnLinePath, @OnLinePath, @HistoryRoot, 0, 5, 1, 3, 1, 2, 1, 3, 1, 1, 60, '2000-01-01 00:00:00');
+(1, 'Mixer.apwn', @OnLinePath, @OnLinePath, @HistoryRoot, 1, 1, 0, 1, 1, 0, 0, 0, 0, 1, 60, '2000-01-01 00:30:00'),
+(2, 'Reactor.aum', @OnLinePath, @OnLinePath, @HistoryRoot, 0, 1, 0, 1, 1, 0, 0, 0, 0, 1, 60, '2000-01-01 00:30:00'),
+(3, 'Optimizer.acmf', @OnLinePath, @OnLinePath, @HistoryRoot, 0, 5, 1, 3, 1, 2, 1, 3, 1, 1, 60, '2000-01-01 00:30:00');
 
 -- Variables: model paths (as in the model files) mapped to tags. SourceTag feeds the variable
 -- (SourceTagType 1 = input tag), TargetTag takes its result, RTOResultsValue its optimum;

@@ -8,7 +8,7 @@ namespace AOLEngineDLL.Tests
 {
     /// <summary>
     /// Scheduled runs behind the refused licence: the steps of EngineManager's cycle B called as it
-    /// calls them, on the test's own Models rows (put back to the sample's hourly schedule after).
+    /// calls them, on the test's own Models rows (put back to the sample's hourly schedule from 00:30 after).
     /// </summary>
     [Collection("Engine")]
     public class SchedulerTests : IDisposable
@@ -24,7 +24,7 @@ namespace AOLEngineDLL.Tests
 
         public void Dispose()
         {
-            Exec("UPDATE Models SET UseFixInterval = 1, ExecutionInterval = 60, StartAt = '2000-01-01 00:00:00', UseFixTime = 0, NFixTime = 0, RetryAfter = 0", null);
+            Exec("UPDATE Models SET UseFixInterval = 1, ExecutionInterval = 60, StartAt = '2000-01-01 00:30:00', UseFixTime = 0, NFixTime = 0, RetryAfter = 0", null);
             EngineDLLAppContent.GenScheduleList();
             EngineDLLAppContent.m_TodayInBook = m_TodayInBook;
         }
@@ -79,6 +79,7 @@ namespace AOLEngineDLL.Tests
                 ModelRunLock.UnLock();
             }
             xTask.DayOfLastRun = EngineDLLAppContent.m_TodayInBook;
+            EngineDLLAppContent.SetNextRunScheduled(xTask.ModelName, EngineDLLAppContent.m_ScheduleList, EngineDLLAppContent.m_TodayInBook);
             return sRet;
         }
 
@@ -86,7 +87,7 @@ namespace AOLEngineDLL.Tests
         public void DueFixedIntervalModelRunsAsTheScheduler()
         {
             double dTimeOfDay;
-            AOLTask xTask = FindMixerDue("UseFixInterval = 1, ExecutionInterval = 720, StartAt = @t", out dTimeOfDay);
+            AOLTask xTask = FindMixerDue("UseFixInterval = 1, ExecutionInterval = 60, StartAt = @t", out dTimeOfDay);
             DateTime dtBefore = m_F.Engine.LastRunFinished("Mixer.apwn");
 
             Assert.Equal("", RunAsScheduler(xTask));
@@ -95,9 +96,10 @@ namespace AOLEngineDLL.Tests
             Assert.Equal(0, m_F.Engine.LastRunStatus("Mixer.apwn"));
             Assert.Equal(0, m_F.Engine.LastRunTakes("Mixer.apwn"));
             Assert.True(xTask.HasRunToday);
-            // With no later slot recorded, the next run is the first slot of tomorrow.
-            DateTime dtNext = m_F.Engine.NextScheduleAt("Mixer.apwn");
-            Assert.Equal(DateTime.FromOADate(EngineDLLAppContent.m_TodayInBook + 1 + xTask.RunAt), dtNext, TimeSpan.FromSeconds(1));
+            // The next run is the slot an hour on when it falls today, else tomorrow's first slot.
+            double dLater = xTask.RunAt + 60.0 / 1440;
+            DateTime dtExpected = DateTime.FromOADate(EngineDLLAppContent.m_TodayInBook + (dLater <= 0.999999 ? dLater : 1 + xTask.RunAt));
+            Assert.Equal(dtExpected, m_F.Engine.NextScheduleAt("Mixer.apwn"), TimeSpan.FromSeconds(1));
         }
 
         [Fact]
@@ -115,6 +117,8 @@ namespace AOLEngineDLL.Tests
                 double dTimeOfDay;
                 AOLTask xTask = FindMixerDue("UseFixTime = 1, NFixTime = 1, FixTime1 = @t, RetryAfter = 5", out dTimeOfDay);
                 Assert.Equal(AOLLocalization.Properties.Resources.GrossErrorDetectionFailed, RunAsScheduler(xTask));
+                // The model's only slot has run, so its next run is tomorrow's.
+                Assert.Equal(DateTime.FromOADate(EngineDLLAppContent.m_TodayInBook + 1 + xTask.RunAt), m_F.Engine.NextScheduleAt("Mixer.apwn"), TimeSpan.FromSeconds(1));
 
                 // Cycle B queues a removable copy RetryAfter minutes on.
                 AOLTask xRetry = new AOLTask();
