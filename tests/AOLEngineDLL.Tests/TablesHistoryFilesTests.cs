@@ -44,6 +44,22 @@ namespace AOLEngineDLL.Tests
             Assert.Equal("\"FormName\"\r\n\"Feed \"\"A\"\"\"\r\n", sContent);
             Assert.Equal(sContent, File.ReadAllText(Path.Combine(EngineDLLAppContent.AOLSysWorkDirTop, "Forms.txt")));
             Assert.NotEqual("", m_F.Engine.GetTableContent(0, "Forms", "", out sContent));
+
+            // The Tags export holds every column of the table and one line per tag.
+            Assert.Equal("", m_F.Engine.GetTableContent(9, "Tags", "TID", out sContent));
+            string[] arrLines = sContent.Split(new[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
+            using (SqlCommand cmd = new SqlCommand("SELECT * FROM Tags", EngineDLLAppContent.GetEngRTCfgDBCn()))
+            using (SqlDataReader rdr = cmd.ExecuteReader())
+            {
+                List<string> lstHeader = new List<string>();
+                for (int i = 0; i < rdr.FieldCount; i++)
+                    lstHeader.Add("\"" + rdr.GetName(i) + "\"");
+                Assert.Equal(string.Join(";", lstHeader), arrLines[0]);
+                int iRows = 0;
+                while (rdr.Read())
+                    iRows++;
+                Assert.Equal(iRows + 1, arrLines.Length);
+            }
         }
 
         [Fact]
