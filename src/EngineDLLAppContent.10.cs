@@ -118,7 +118,10 @@ namespace AOLEngineDLL
                     // reaches sStat.
                     RestoreSpec(xModel, out ostat);
                     if (ostat != 0)
+                    {
+                        rStat = (int)-4;
                         goto lbl_Exit;
+                    }
                 }
 
                 // == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = == = ==
@@ -339,10 +342,10 @@ namespace AOLEngineDLL
                             sStat = InvokeScriptSlvrForHYSYSEO(xModel.CxsCase, subflowsheetList, subflowsheetpaths);
                         }
 
-                        // ostat at this point holds the status from GetScriptName. For 1020 or
-                        // -1021 the case is cleaned up at once and -4 is returned, without the
-                        // closing "}}APO" journal comment.
-                        if (ostat == 1020 || ostat == -1021)
+                        // ostat at this point holds the status from GetScriptName. For a script
+                        // error, 1020 or -1021 the case is cleaned up at once and -4 is returned,
+                        // without the closing "}}APO" journal comment.
+                        if (sStat != "" || ostat == 1020 || ostat == -1021)
                         {
                             MessageUtils.LogMessageToEngineLog(EngineDLLAppContent.m_fnEngine,
                                                                AOLLocalization.Properties.Resources.ProblemInvokingScript + " " + cfName + "\r\n" + sStat,
