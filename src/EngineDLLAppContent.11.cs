@@ -235,11 +235,10 @@ namespace AOLEngineDLL
                             sErrorDescription =
                                     FileFolderUtils.PutFileContentWithEncoding(sOutputPathFileName, Encoding.Default, sResolvedPathFileName);
                         }
-                        else
+                        else if (!(sOpenFlag == "a" && File.Exists(sOutputPathFileName)))
                         {
                             // No marked lines were found, so this creates an empty output file,
-                            // even in append mode. Any content read earlier is not written back
-                            // here.
+                            // unless an existing file is being appended to, which is left as it is.
                             sErrorDescription = FileFolderUtils.CreateTextFile(sOutputPathFileName);
                         }
                         return;
@@ -359,7 +358,7 @@ namespace AOLEngineDLL
                                     return;
                                 }
                             }
-                            else
+                            else if (!(sOpenFlag == "a" && File.Exists(sPathSubOutputFileName)))
                             {
                                 sErrorDescription = FileFolderUtils.CreateTextFile(sPathSubOutputFileName);
                                 if (sErrorDescription != "")
