@@ -925,6 +925,9 @@ namespace AOLEngineDLL
                     m_GoToFlag = -1;
                 }
 
+                if (statIn == 1020 || statIn == -1021)
+                    return;
+
 
                 statOut = errIn;
                 // Define the action for APLUS based on FATAL
@@ -1247,16 +1250,16 @@ namespace AOLEngineDLL
                     }
                 }
 
-                // This reads m_RTOSolution without the null check used above, so a null solution
-                // throws here. Control then jumps to the catch, and the unload still happens.
-                if (m_RTOSolution.ScrendcycleDone == 0)
+                // Cleanup and the end-cycle command need the solution, so both are skipped when
+                // no solution is loaded; the status signal below still runs.
+                if (m_RTOSolution != null && m_RTOSolution.ScrendcycleDone == 0)
                 {
                     CycleCleanup( xModel,  m_RTOSolution.ModelPath  );
 
                 }
 
                 //Get the endcyclecommand
-                if (m_RTOSolution.CmdendcycleDone == 0)
+                if (m_RTOSolution != null && m_RTOSolution.CmdendcycleDone == 0)
                 {
 
                     string endcyclecommand = xModel.EndCycleCommand ;
