@@ -148,7 +148,8 @@ namespace AOLEngineDLL
                 if (iTagUnitType != iVarUnitsType)
                 {
                   WriteEngineLog(String.Format(AOLLocalization.Properties.Resources.EventOccurredInRunProgressProcedureCybercode77821ClientRunModelAndFailedToRetrieveResultDBBB, sClientID, modelName));
-                  _ = AOLLocalization.Properties.Resources.UnitsConversionFailed;
+                  sMessage = AOLLocalization.Properties.Resources.UnitsConversionFailed;
+                  break;
                 }
                 #endregion check to see if convert will work
                 if (AOLDebug.IsAOLDebug())
