@@ -183,7 +183,8 @@ namespace AOLEngineDLL
 								if(AppContentBase.m_MessageLevel >= 3)
 									lstMessage.Add(string.Format(AOLLocalization.Properties.Resources.TagIsNotConfiguredToUseProcessDataAsBackup, aTagInEng.Name));
 								// Because of the continue, a tag that is not ready is left out of
-								// both lists, and only the write status is marked as failed.
+								// both lists, and both the read and write statuses are marked as failed.
+								bCanBackupRD = false;
 								bCanBackupWR = false;
 								continue;
 							}
