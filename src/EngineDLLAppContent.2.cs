@@ -301,6 +301,7 @@ namespace AOLEngineDLL
                     {
                         // A solver killed during StartCase is treated as a cycle error even when
                         // CMntStatus is 0.
+                        CMntStatus = (int)GlobalConstants.MonitorAPErrEnum.MonitorErrUserKilled;
                         goto BeforeReportingCycleError;
                     }
                     MessageToClientPanels(string.Format(Resources.CaseStarted, i.ToString()));
@@ -311,6 +312,7 @@ namespace AOLEngineDLL
                     System.Diagnostics.Trace.WriteLine(string.Format("In APEORunnerMod.APEORunner -  after Solve  --- slvstat = {0}", solStat));
                     if (m_EO_Killed == true)
                     {
+                        CMntStatus = (int)GlobalConstants.MonitorAPErrEnum.MonitorErrUserKilled;
                         goto BeforeReportingCycleError;
                     }
 
@@ -342,7 +344,7 @@ namespace AOLEngineDLL
                             dmsg = string.Format(Resources.Spawning, StatusMsg) + localSuccessFailString + "\r\n " + string.Format(Resources.OutputTo) + CmdLogFileName;
                             MessageUtils.LogMessageToEngineLog(m_fnEngine, dmsg, true);
 
-                            ExecuteBat(StatusMsg, localSuccessFailString, xModel.OnDirModelFolder, CmdLogFileName);
+                            monitfail = ExecuteBat(StatusMsg, localSuccessFailString, xModel.OnDirModelFolder, CmdLogFileName) == "" ? 0 : 1;
 
                             if (solStat == 0 && monitfail != 0)
                             {
@@ -403,7 +405,7 @@ namespace AOLEngineDLL
                                                 dmsg = string.Format(Resources.Spawning, StatusMsg) + localSuccessFailString + "\r\n " + string.Format(Resources.OutputTo) + CmdLogFileName;
                                                 MessageUtils.LogMessageToEngineLog(m_fnEngine, dmsg, true);
 
-                                                ExecuteBat(StatusMsg, localSuccessFailString, xModel.OnDirModelFolder, CmdLogFileName);
+                                                monitfail = ExecuteBat(StatusMsg, localSuccessFailString, xModel.OnDirModelFolder, CmdLogFileName) == "" ? 0 : 1;
 
                                                 if (solStat == 0 && monitfail != 0)
                                                 {
@@ -525,6 +527,7 @@ namespace AOLEngineDLL
                     }
                     else if (m_EO_Killed == true)
                     {
+                        CMntStatus = (int)GlobalConstants.MonitorAPErrEnum.MonitorErrUserKilled;
                         goto BeforeReportingCycleError;
                     }
 
