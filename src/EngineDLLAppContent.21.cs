@@ -1178,6 +1178,12 @@ namespace AOLEngineDLL
                         else
                         {
                             MessageToClientPanels(string.Format(Aset.ThisRunOptionIsNotSupportedBy, sAppName));
+                            nRunStatus = 3;
+                            bSuccessRun = false;
+                            if (sClientID != "0")
+                            {
+                                bNotifyClient = true;
+                            }
                             goto PrematureExit;
                         }
                     }
