@@ -321,7 +321,7 @@ namespace AOLEngineDLL
                                         // value and converts it back to source units.
                                         arrRecord[1] = valObj.DisplayValue.ToString();
                                     }
-                                    else if (((tag.ValueDataType == 4)))
+                                    else
                                     {
                                         arrRecord[1] = valObj.CharVal;
                                     }
@@ -465,10 +465,10 @@ namespace AOLEngineDLL
                         goto ExitLabel;
                     }
                     
-                    // The separator is chosen once for the whole file. If a comma appears
-                    // anywhere, every line is split on commas, so a tab-separated file that has a
-                    // comma inside a text value is split on commas.
-                    if (sData.IndexOf(",") < 0)
+                    // The separator is chosen once for the whole file. A file that contains a tab
+                    // is split on tabs. Otherwise, if a comma appears anywhere, every line is
+                    // split on commas.
+                    if (sData.IndexOf(",") < 0 || sData.IndexOf("\t") >= 0)
                     {
                         bHasComma = false;
                     }
@@ -566,6 +566,7 @@ namespace AOLEngineDLL
                                             {
                                                 sMsgPerLine = sMsgPerLine + "\r\n" + string.Format(Res.FailedToConvertValueForTag, arrField[1], arrField[0].Trim());
                                             }
+                                            goto NextRecordLabel;
                                         }
 
                                         // The number is treated as a display-units value and

@@ -112,6 +112,7 @@ namespace AOLEngineDLL.Tests
         {
             Client c = Add("WhatIf", true);
             Client c2 = Add("WhatIf2", true);
+            TagInEng xTag = AppContentBase.m_dicTIDTagInEng["101"];
             try
             {
                 m_E.SetTagDisplayValByTID("102", c.ClientID, 7);
@@ -133,9 +134,17 @@ namespace AOLEngineDLL.Tests
                 Assert.True(EngineDLLAppContent.m_OnDemandRunThread.Join(TimeSpan.FromMinutes(5)));
                 Assert.Equal(0, ((global::Host.RunCallBack)xAgent).m_FinishFlag);
                 Assert.Equal(27, m_E.GetTagDisplayValByTID("103", c.ClientID));
+
+                // a text value with a comma is read back whole from the tab-separated file
+                xTag.ValueDataType = 4;
+                m_E.SetTagDisplayCharValByTID("101", c.ClientID, "a,b");
+                Assert.Equal("", m_E.SaveLocalValue(c.ClientID, "WhatIfPC"));
+                Assert.Equal("", m_E.LoadLocalValue(c2.ClientID, "WhatIfPC"));
+                Assert.Equal("a,b", m_E.GetTagDisplayCharValByTID("101", c2.ClientID));
             }
             finally
             {
+                xTag.ValueDataType = 2;
                 m_E.RemoveClient(c.ClientID);
                 m_E.RemoveClient(c2.ClientID);
             }
