@@ -1154,10 +1154,16 @@ namespace AOLEngineDLL
                             objValueObj.Status = 0;
 
                             // The move is the RTO value minus ValueSave from the optimizer write
-                            // phase. It is converted as a whole, so an offset-based unit change is
-                            // applied to the difference itself.
+                            // phase. Each value is converted before subtracting, so an offset-based
+                            // unit change cancels out of the difference.
                             strReturnedMsg = m_TheStaticProjInfo.theUnitsGroup.UnitConversion(varVar, objTagInEng,
-                                tmpValueSingle - (float)varVar.ValueSave, out TTValue);
+                                tmpValueSingle, out TTValue);
+                            if (string.IsNullOrEmpty(strReturnedMsg))
+                            {
+                                strReturnedMsg = m_TheStaticProjInfo.theUnitsGroup.UnitConversion(varVar, objTagInEng,
+                                    (float)varVar.ValueSave, out tmpTTValue1);
+                                TTValue = TTValue - tmpTTValue1;
+                            }
                             if (!string.IsNullOrEmpty(strReturnedMsg))
                             {
                                 ostat = -104;
