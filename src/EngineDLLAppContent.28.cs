@@ -618,6 +618,7 @@ namespace AOLEngineDLL
                             else
                             {
                                 message = Resources.ErrorREADINGTypeIntegerParameterValue + "\r\n" + str;
+                                str = "";
                                 failed = true;
                             }
                         }
