@@ -203,8 +203,8 @@ devalEnd:
                     }
                     else
                     {
-                        // Solves are going to be needed - remove earliest failed solve
-                        iRemoveRow = iFailedSolveRow;
+                        // Solves are going to be needed - remove earliest failed solve, otherwise the oldest record
+                        iRemoveRow = (iFailedSolveRow > 0) ? iFailedSolveRow : (short)1;
                     }
                 }
             histrow:
