@@ -59,11 +59,12 @@ namespace AOLEngineDLL
                         goto Cleanup;
                     }
 
-                    m_cnEngRTCfgDBSQL = new SqlConnection(
+                    SqlConnection cnNew = new SqlConnection(
                         SQLDBUtils.GetConnectionString(AppContentBase.m_EngRTConfigDataFilePathName));
-                    // The field is assigned before Open. If Open throws, the field already holds
-                    // an unopened connection, and later calls return it without retrying.
-                    m_cnEngRTCfgDBSQL.Open();
+                    // The field is assigned only after Open succeeds. If Open throws, the field
+                    // stays null, and later calls try again.
+                    cnNew.Open();
+                    m_cnEngRTCfgDBSQL = cnNew;
                 }
             }
             catch (Exception eX)
@@ -916,6 +917,7 @@ namespace AOLEngineDLL
                     {
                         folder = (string)r["Folder"];
                         files = (string)r["Files"];
+                        listFiles = null;
 
                         if (!string.IsNullOrEmpty(files))
                         {
