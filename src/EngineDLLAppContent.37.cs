@@ -813,8 +813,8 @@ namespace AOLEngineDLL
                         // ExecutionInterval is in minutes and is turned into a day fraction by
                         // dividing by 1440. For example, StartAt 06:00 (0.25) with an interval of
                         // 360 gives runs at 0.25, 0.5 and 0.75. The loop ends once the time passes
-                        // 0.999999, and an interval of zero or less would never end it.
-                        while (t2 <= 0.999999)
+                        // 0.999999, and an interval of zero or less adds no runs.
+                        while (t2 <= 0.999999 && t3 > 0)
                         {
                             aoltask = new AOLTask();
                             aoltask.ModelName = modelName;
