@@ -1184,6 +1184,8 @@ namespace AOLEngineDLL
                         if (s2Ret != "")
                         {
                             ostat = -4;
+                            AOLUtils.MessageUtils.LogMessageToEngineLog(AOLUtils.AppContentBase.m_fnEngine, s2Ret, true);
+                            s2Ret = "";
                             AOLUtils.MessageUtils.LogMessageToEngineLog(AOLUtils.AppContentBase.m_fnEngine,
                                 string.Format(AOLLocalization.Properties.Resources.XFileLoadProblemRestoringXFile, aXFileList[i]), true);
                             goto ExitLabel;
