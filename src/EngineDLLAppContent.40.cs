@@ -552,9 +552,8 @@ namespace AOLEngineDLL
 				text = text + "\r\nRoutine=" + MethodInfo.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
 				throw new Exception(text);
 			}
-			// When a critical limit violation and a nonzero ostat occur together, ostat is
-			// replaced by 7.
-			if (low_value && ostat != 0)
+			// When a critical limit violation occurs and no step failed, ostat is set to 7.
+			if (low_value && ostat == 0)
 			{
 				ostat = 7;
 			}
