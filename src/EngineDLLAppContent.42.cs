@@ -514,6 +514,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 														if (pairResult < 0)
 														{
 															MessageUtils.LogMessageToEngineLog(ClientAppContent.m_fnEngine, Resources.ErrorInPairingOperationFor + "\r\n\r\n" + x.Name, true);
+															ostat = -8;
 															aborted = true;
 															break;
 														}
