@@ -389,13 +389,12 @@ namespace AOLEngineDLL
 				}
 				if(lstpp.Count > 0)
 				{
-					errormessage = FileFolderUtils.PutFileContent(pparmFile, string.Join("\r\n", lstpp));
-					if(errormessage != "")
+					string writeError = FileFolderUtils.PutFileContent(pparmFile, string.Join("\r\n", lstpp));
+					if(writeError != "")
 					{
-						// Write errors are logged and cleared, so a failed report write alone
+						// Write errors are only logged, so a failed report write alone
 						// never makes the method throw.
-						MessageUtils.LogMessageToEngineLog(AppContentBase.m_fnEngine, errormessage, true);
-						errormessage = "";
+						MessageUtils.LogMessageToEngineLog(AppContentBase.m_fnEngine, writeError, true);
 					}
 				}
 
@@ -411,11 +410,10 @@ namespace AOLEngineDLL
 				}
 				if(lstip.Count > 0)
 				{
-					errormessage = FileFolderUtils.PutFileContent(rptFile, string.Join("\r\n", lstip));
-					if(errormessage != "")
+					string writeError = FileFolderUtils.PutFileContent(rptFile, string.Join("\r\n", lstip));
+					if(writeError != "")
 					{
-						MessageUtils.LogMessageToEngineLog(AppContentBase.m_fnEngine, errormessage, true);
-						errormessage = "";
+						MessageUtils.LogMessageToEngineLog(AppContentBase.m_fnEngine, writeError, true);
 					}
 				}
 			} // if(npr > 0)
