@@ -304,7 +304,7 @@ namespace AOLEngineDLL
                     // The override tag's value is copied in only when this condition holds.
                     // Otherwise control falls out of the try block to AllExit and the caller keeps
                     // the outputs set from the original tag.
-                    if (xVar.Critical && iOverRideQual == 0 || QualUtils.GoodQual(iOverRideQual) != 1)
+                    if (!(xVar.Critical && iOverRideQual != 0 || QualUtils.GoodQual(iOverRideQual) != 1))
                     {
                         iJOuID = iOverRideTID;
                         iQual = iOverRideQual;

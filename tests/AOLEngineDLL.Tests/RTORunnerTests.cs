@@ -54,6 +54,36 @@ namespace AOLEngineDLL.Tests
         }
 
         [Fact]
+        public void ABadInputTagTakesItsGoodOverrideTagsValue()
+        {
+            // FI301 (Feed.Flow's source) reads bad (quality 1) with its override on and FI302 as override tag
+            TagInEng xTag = AppContentBase.m_dicTIDTagInEng["301"];
+            AOLVar xVar = ClientAppContent.m_dicVIDVar["6"];
+            short iIfNotGood = xTag.IfNotGood, iValQual = xTag.ValQual;
+            int iOverrideTag = xTag.OverrideTag;
+            int iTID, ostat;
+            short iQual;
+            float fVal;
+            try
+            {
+                xTag.IfNotGood = (short)IfTagNotGoodEnum.UseOverride;
+                xTag.OverrideTag = 302;
+                xTag.ValQual = 1;
+                Assert.Equal("", EngineDLLAppContent.GetSourceTagValue(xVar, 301, false, false, out iTID, out iQual, out fVal, out ostat));
+                Assert.Equal(0, ostat);
+                Assert.Equal(302, iTID);
+                Assert.Equal(44f, fVal);
+                Assert.True(xVar.Case1Map_OverrideTagUsed);
+            }
+            finally
+            {
+                xTag.IfNotGood = iIfNotGood;
+                xTag.OverrideTag = iOverrideTag;
+                xTag.ValQual = iValQual;
+            }
+        }
+
+        [Fact]
         public void OnDemandRunOfRTOModelIsRefusedAndReleasesTheRunLock()
         {
             IEngModel xModel = m_F.Engine.GetModel("Optimizer.acmf");
