@@ -19,6 +19,8 @@ namespace AOLEngineDLL
 {
     public partial class EngineDLLAppContent : ClientAppContent
     {
+        private static readonly object m_StatisticsFileLock = new object();
+
         public static void AOLSigIO(short iAct, IEngModel xModel, string sSigName, ref float rVal, out int ostat)
         {
             int TID = 0;
@@ -170,6 +172,7 @@ namespace AOLEngineDLL
                                     else
                                     {
                                         sRetStat = "SIGWR " + AOLLocalization.Properties.Resources.ListFailedToResolveViaCIMIOAndProcessDataCannotBeUsedAsBackup;
+                                        goto PublicExit;
                                     }
                                 }
                             }
@@ -249,12 +252,12 @@ namespace AOLEngineDLL
                 day_before_R8 = nowR8_2003 - 1;
 
                 // -- now read record
-                if (m_StatisticsFileInUse == true)
+                lock (m_StatisticsFileLock)
                 {
-                    do
+                    while (m_StatisticsFileInUse == true)
                     {
                         System.Threading.Thread.Sleep(500);
-                    } while (m_StatisticsFileInUse == true);
+                    }
                     m_StatisticsFileInUse = true;
                 }
                 string strfile = System.IO.Path.GetFileNameWithoutExtension(xModel.ModelName);
@@ -398,6 +401,7 @@ namespace AOLEngineDLL
                 if (iFlag == StatisticsUpdateFlagEnum.all || iFlag == StatisticsUpdateFlagEnum.onlySolutionImplemented)
                 {
                     bChanged = false;
+                    ostat2 = 0;
                     sol = sts.SolutionImplemented;
 
                     CurMonPer = sol.CurrentMonthTotal;
