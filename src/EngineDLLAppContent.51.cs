@@ -866,8 +866,9 @@ namespace AOLEngineDLL
                         {
                             // Estimation and optimization sequence: pre-recon script, steady
                             // state, estimation, optional seeding of the estimated variables,
-                            // steady state again, then recon scripts and optimization. Script and
-                            // estimation errors are swallowed so the sequence goes on.
+                            // steady state again, then recon scripts and optimization. Script
+                            // errors are swallowed so the sequence goes on. An estimation error
+                            // marks the run failed.
                             if (!((iModelType == ModelTypeEnum.HYSYS) || (iModelType == ModelTypeEnum.HYSYSWithFlipbook)))
                             {
                                 if ((iAcmRunType == AcmRunTypeEnum.DataRecon) || (iAcmRunType == AcmRunTypeEnum.Optimization))
@@ -909,8 +910,13 @@ namespace AOLEngineDLL
                                         dLeastSquareError = (double)((IAspenModelerDocument)xModel.AMObj.Simulation).LeastSquaresObjective;
                                         strEstimationRunStatus = GetEstimationState(iEstimationRunState);
                                     }
-                                    catch (Exception)
+                                    catch (Exception Ex)
                                     {
+                                        bRetVal = false;
+                                        strMessageText = Ex.Message + "\r\n" + Ex.StackTrace;
+                                        WriteEngineLog(strMessageText);
+                                        MessageToClientPanels(strMessageText);
+                                        bSkipConvergenceCheck = true;
                                     }
 
                                     if (iAcmRunType == AcmRunTypeEnum.Optimization)
