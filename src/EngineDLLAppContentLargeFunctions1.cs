@@ -24,8 +24,8 @@ namespace AOLEngineDLL
         {
             string sRetErrMsg = "";
             string sEstState = "";
-            // Sentinel objective; it is logged unchanged whenever the estimation block throws
-            // before reading LeastSquaresObjective.
+            // Sentinel objective; it keeps this value until the estimation block reads
+            // LeastSquaresObjective.
             double dEstObjErr = 1e+35;
             bAMRunSuccessful = false;
 
@@ -87,9 +87,8 @@ namespace AOLEngineDLL
                 //run estimation case
                 try
                 {
-                    // Failures in the estimation run are swallowed here, so the cycle still moves
-                    // values and re-solves; sEstState then stays "" and dEstObjErr stays at its
-                    // 1e+35 default in the log.
+                    // Failures in the estimation run end the cycle here with an error message;
+                    // no values are moved and no re-solve is done.
                     doc.RunMode = "Estimation";
                     doc.Run(true);
                     short stateNum = (short)doc.EstimationRunState;
@@ -97,7 +96,11 @@ namespace AOLEngineDLL
 
                     sEstState = GetEstimationState(stateNum);
                 }
-                catch (Exception) { }
+                catch (Exception e)
+                {
+                    sRetErrMsg = e.Message + "\r\n" + e.StackTrace;
+                    goto EndLabel;
+                }
 
                 if (bPause)
                 {
