@@ -685,7 +685,7 @@ namespace AOLEngineDLL
             }
             catch (Exception) { }
 
-            return dtFinished.Value;
+            return dtFinished.GetValueOrDefault();
         }
         #endregion
 
@@ -731,7 +731,7 @@ namespace AOLEngineDLL
                 MessageUtils.LogMessageToEngineLog(AppContentBase.m_fnEngine, Rt, true);
             }
 
-            return dtNext.Value;
+            return dtNext.GetValueOrDefault();
         }
         #endregion
 

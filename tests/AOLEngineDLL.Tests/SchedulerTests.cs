@@ -166,11 +166,13 @@ namespace AOLEngineDLL.Tests
         }
 
         [Fact]
-        public void NextScheduleAtFailsForAModelWithNoSchedule()
+        public void NextScheduleAtGivesNoDateForAModelWithNoSchedule()
         {
             Exec("UPDATE Models SET UseFixInterval = 0 WHERE MID = 2", null);
+            Exec("UPDATE Models SET ExecutionInterval = 0 WHERE MID = 3", null);
             Assert.Equal("", EngineDLLAppContent.GenScheduleList());
-            Assert.Throws<InvalidOperationException>(() => m_F.Engine.NextScheduleAt("Reactor.aum"));
+            Assert.Equal(default(DateTime), m_F.Engine.NextScheduleAt("Reactor.aum"));
+            Assert.Equal(default(DateTime), m_F.Engine.NextScheduleAt("Optimizer.acmf"));
         }
 
         [Fact]
