@@ -1,8 +1,0 @@
-using AOLUtils;
-
-namespace AOLEngineDLL
-{
-	public partial class EngineDLLAppContent : ClientAppContent
-	{
-	}
-}
