@@ -742,7 +742,6 @@ namespace AOLEngineDLL
                     // replaced. For that reason the placeholder is upper-cased as well, so that it
                     // still matches.
                     m_SaveFilesToHist = r["SaveFilesToHist"].ToString().Trim().ToUpper();
-                    //For Issue the #125.
                     m_SaveFilesToHist = m_SaveFilesToHist.Replace(AOLConstants.SemicolonReplacement.ToUpper(), AOLConstants.StringSemicolon);
                 }
 

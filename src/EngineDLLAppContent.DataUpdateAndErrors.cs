@@ -1292,7 +1292,7 @@ namespace AOLEngineDLL
 
 
 
-                float iSigNumberMinus1062or1021; 
+                float fSigApoStatus; 
 
 
                 // A status of 0 takes the FailStatus path, 1020 and -1021 take the user-phase
@@ -1303,21 +1303,21 @@ namespace AOLEngineDLL
                     case 0: 
 
                      
-                        goto CASE_1062; 
+                        goto CASE_FAILSTATUS; 
 
        
 
                     case  1020 :
 
     
-                        goto CASE_1021; 
+                        goto CASE_USERPHASE; 
 
  
                     default :
                         if (statIn == -1021)
                         {
 
-                            goto CASE_1021; 
+                            goto CASE_USERPHASE; 
 
                         }
 
@@ -1327,12 +1327,12 @@ namespace AOLEngineDLL
 
                         if (m_RTOSolution == null)
                         {
-                            iSigNumberMinus1062or1021 = m_RTO_Status;
+                            fSigApoStatus = m_RTO_Status;
                             goto END_CASE;
                         }
                         else
                         {
-                            iSigNumberMinus1062or1021 = m_RTOSolution.FailStatus;
+                            fSigApoStatus = m_RTOSolution.FailStatus;
                             goto END_CASE;
 
                         }
@@ -1345,18 +1345,18 @@ namespace AOLEngineDLL
 
 
         // User phases 1, 2 and 3 map to 32, 34 and 36; any other phase falls back to m_RTO_Status.
-        CASE_1021:
+        CASE_USERPHASE:
 
                     if (m_UserPhase == 1)
                     {
-                        iSigNumberMinus1062or1021 = 32;
+                        fSigApoStatus = 32;
 
                         goto END_CASE; 
                     }
 
                     if (m_UserPhase  == 2)
                     {
-                        iSigNumberMinus1062or1021 = 34;
+                        fSigApoStatus = 34;
 
                         goto END_CASE; 
                     }
@@ -1364,31 +1364,31 @@ namespace AOLEngineDLL
                     if (m_UserPhase == 3)
                     {
 
-                        iSigNumberMinus1062or1021 = 36;
+                        fSigApoStatus = 36;
 
                         goto END_CASE; 
                     }
 
 
-                    iSigNumberMinus1062or1021 = m_RTO_Status;
+                    fSigApoStatus = m_RTO_Status;
                     goto END_CASE; //COnvert from GOTO Format
 
                 
                 
   
 
-            CASE_1062:
+            CASE_FAILSTATUS:
 
 
                     if (m_RTOSolution == null)
                     {
 
-                        iSigNumberMinus1062or1021 = m_RTO_Status;
+                        fSigApoStatus = m_RTO_Status;
                     }
                     else
                     {
 
-                        iSigNumberMinus1062or1021 = m_RTOSolution.FailStatus;
+                        fSigApoStatus = m_RTOSolution.FailStatus;
                     }
 
 
@@ -1396,7 +1396,7 @@ namespace AOLEngineDLL
 
 
           // Every path through the switch and the labels reaches this point with
-          // iSigNumberMinus1062or1021 assigned, which the compiler requires before it is passed by
+          // fSigApoStatus assigned, which the compiler requires before it is passed by
           // ref.
           END_CASE:
 
@@ -1404,7 +1404,7 @@ namespace AOLEngineDLL
                 if (m_IO_Inited == true)
                 {
                     int statOut;
-                    AOLSigIO(2, null,   "SigApoStatus", ref iSigNumberMinus1062or1021, out statOut );
+                    AOLSigIO(2, null,   "SigApoStatus", ref fSigApoStatus, out statOut );
 
                 }
 

@@ -215,10 +215,10 @@ namespace AOLEngineDLL
         {
             int TID = 0;
             string sRetStat = "";
-            short solLogFileLength, intLogFileLength;
+            short solAbsMonth, nowAbsMonth;
             int LogCount, i, CurMonPer, LastMonPer;
-            DateTime now_2003;
-            double nowR8_2003, day_before_R8;
+            DateTime dtNow;
+            double nowR8, day_before_R8;
             float f_count, f_curMon, f_lastMon;
             int index;
             bool bChanged;
@@ -244,12 +244,11 @@ namespace AOLEngineDLL
                     goto PublicExit;
                 }
 
-                now_2003 = DateTime.Now;
-                nowR8_2003 = now_2003.ToOADate();
-                solLogFileLength = (short)(now_2003.Year);                       //year
-                intLogFileLength = (short)((now_2003.Month) + (solLogFileLength * 12));
-                solFStampR8 = nowR8_2003;
-                day_before_R8 = nowR8_2003 - 1;
+                dtNow = DateTime.Now;
+                nowR8 = dtNow.ToOADate();
+                nowAbsMonth = (short)(dtNow.Month + dtNow.Year * 12);
+                solFStampR8 = nowR8;
+                day_before_R8 = nowR8 - 1;
 
                 // -- now read record
                 lock (m_StatisticsFileLock)
@@ -265,7 +264,7 @@ namespace AOLEngineDLL
                 xfile = System.IO.Path.Combine(AppContentBase.ProjectTopDir, "stats_" + strfile + ".dat");
                 if (System.IO.File.Exists(xfile) == false)
                 {
-                    sts = new AllSolutionStatistics(now_2003);
+                    sts = new AllSolutionStatistics(dtNow);
 
                     fs = File.Create(xfile);
                     BinaryFormatter formatter1 = new BinaryFormatter();
@@ -288,14 +287,14 @@ namespace AOLEngineDLL
                     sol = sts.SolutionWritten;
 
                     CurMonPer = sol.CurrentMonthTotal;
-                    solLogFileLength = (short)sol.CurrentMonthAbsoluteMonth;
+                    solAbsMonth = (short)sol.CurrentMonthAbsoluteMonth;
                     LastMonPer = sol.LastMonthTotal;
                     LogCount = sol.PositionOfLastSolution;
 
-                    if (intLogFileLength != solLogFileLength)
+                    if (nowAbsMonth != solAbsMonth)
                     {
                         bChanged = true;
-                        if (intLogFileLength - solLogFileLength == 1)
+                        if (nowAbsMonth - solAbsMonth == 1)
                         {
                             LastMonPer = CurMonPer;
                         }
@@ -304,7 +303,7 @@ namespace AOLEngineDLL
                             LastMonPer = 0;
                         }
                         CurMonPer = 0;
-                        solLogFileLength = intLogFileLength;
+                        solAbsMonth = nowAbsMonth;
                     }
 
                     if (iFlag != StatisticsUpdateFlagEnum.all)
@@ -322,7 +321,7 @@ namespace AOLEngineDLL
                     if (bChanged == true)
                     {
                         sol.CurrentMonthTotal = CurMonPer;
-                        sol.CurrentMonthAbsoluteMonth = solLogFileLength;
+                        sol.CurrentMonthAbsoluteMonth = solAbsMonth;
                         sol.LastMonthTotal = LastMonPer;
                         sol.PositionOfLastSolution = LogCount;
                     }
@@ -405,14 +404,14 @@ namespace AOLEngineDLL
                     sol = sts.SolutionImplemented;
 
                     CurMonPer = sol.CurrentMonthTotal;
-                    solLogFileLength = (short)sol.CurrentMonthAbsoluteMonth;
+                    solAbsMonth = (short)sol.CurrentMonthAbsoluteMonth;
                     LastMonPer = sol.LastMonthTotal;
                     LogCount = sol.PositionOfLastSolution;
 
-                    if (intLogFileLength != solLogFileLength)
+                    if (nowAbsMonth != solAbsMonth)
                     {
                         bChanged = true;
-                        if (intLogFileLength - solLogFileLength == 1)
+                        if (nowAbsMonth - solAbsMonth == 1)
                         {
                             LastMonPer = CurMonPer;
                         }
@@ -421,7 +420,7 @@ namespace AOLEngineDLL
                             LastMonPer = 0;
                         }
                         CurMonPer = 0;
-                        solLogFileLength = intLogFileLength;
+                        solAbsMonth = nowAbsMonth;
                     }
 
                     if (iFlag != StatisticsUpdateFlagEnum.all)
@@ -439,7 +438,7 @@ namespace AOLEngineDLL
                     if (bChanged == true)
                     {
                         sol.CurrentMonthTotal = CurMonPer;
-                        sol.CurrentMonthAbsoluteMonth = solLogFileLength;
+                        sol.CurrentMonthAbsoluteMonth = solAbsMonth;
                         sol.LastMonthTotal = LastMonPer;
                         sol.PositionOfLastSolution = LogCount;
                     }

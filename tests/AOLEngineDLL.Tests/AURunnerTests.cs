@@ -5,7 +5,7 @@ using Xunit;
 
 namespace AOLEngineDLL.Tests
 {
-    /// <summary>Job 8b: the modeler document Reactor.aum run on demand through AURunner.</summary>
+    /// <summary>The modeler document Reactor.aum run on demand through AURunner.</summary>
     [Collection("Engine")]
     public class AURunnerTests
     {

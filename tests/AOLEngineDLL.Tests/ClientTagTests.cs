@@ -5,7 +5,7 @@ using Xunit;
 
 namespace AOLEngineDLL.Tests
 {
-    /// <summary>Jobs 5, 6, 7: clients, tag data and what-if inputs, through TheEngine on the loaded sample.</summary>
+    /// <summary>Clients, tag data and what-if inputs, through TheEngine on the loaded sample.</summary>
     [Collection("Engine")]
     public class ClientTagTests
     {

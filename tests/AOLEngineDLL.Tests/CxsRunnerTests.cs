@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AOLEngineDLL.Tests
 {
-    /// <summary>Job 8a: the sample's Mixer.apwn (Product.Flow = [Feed1.Flow] * 2 + [Feed2.Flow]) run through CxsRunner.</summary>
+    /// <summary>The sample's Mixer.apwn (Product.Flow = [Feed1.Flow] * 2 + [Feed2.Flow]) run through CxsRunner.</summary>
     [Collection("Engine")]
     public class CxsRunnerTests
     {

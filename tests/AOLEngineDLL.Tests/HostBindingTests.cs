@@ -11,7 +11,7 @@ using Xunit;
 
 namespace AOLEngineDLL.Tests
 {
-    /// <summary>Jobs 1, 2, 3 and 10: the engine bound to the host, the service, the licence, stop and unload; a configuration table read from a database made from the schema.</summary>
+    /// <summary>The engine bound to the host, the service, the licence, stop and unload; a configuration table read from a database made from the schema.</summary>
     [Collection("Engine")]
     public class HostBindingTests
     {

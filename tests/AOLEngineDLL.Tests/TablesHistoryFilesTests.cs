@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AOLEngineDLL.Tests
 {
-    /// <summary>Jobs 11-13: tables for GUIs, run history and project files, through TheEngine.</summary>
+    /// <summary>Tables for GUIs, run history and project files, through TheEngine.</summary>
     [Collection("Engine")]
     public class TablesHistoryFilesTests
     {
