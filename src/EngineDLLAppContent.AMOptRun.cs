@@ -122,9 +122,9 @@ namespace AOLEngineDLL
                         }
                     }
                     //////////////////
-                    if (xModel.ModelType == 4)
+                    if (xModel.ModelType == (short)ModelTypeEnum.AUModel)
                     {
-                        // For model type 4 this waits about five seconds in total, five one-second
+                        // For AU models this waits about five seconds in total, five one-second
                         // sleeps, before optimising.
                         int iMax = 0;
                         while (iMax < 5)

@@ -171,7 +171,7 @@ namespace AOLEngineDLL
             }
             // Model types 5 and 10 both go through the HYSYS EO helpers. Any other non-Aspen Plus
             // model gets no set or get calls at all.
-            bool isHysysModel = (xModel.ModelType == 5) || (xModel.ModelType == 10);
+            bool isHysysModel = (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO) || (xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet);
 
             if (isRead)
             {

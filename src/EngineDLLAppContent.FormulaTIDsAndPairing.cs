@@ -361,7 +361,7 @@ namespace AOLEngineDLL
                     iXSpecTy = (short)xEOVar.Spec;
                 else
                 {
-                    if (xModel.ModelType == 5 || xModel.ModelType == 10)
+                    if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
                     {
                         error = CxsUtils.GetHEOVarSpecType(xModel, xVar, ref iXSpecTy);
                         if (error != "")
@@ -374,7 +374,7 @@ namespace AOLEngineDLL
                     iPairSpecTy = (short)xEOPVar.Spec;
                 else
                 {
-                    if (xModel.ModelType == 5 || xModel.ModelType == 10)
+                    if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
                     {
                         error = CxsUtils.GetHEOVarSpecType(xModel, xPVar, ref iPairSpecTy);
                         if (error != "")

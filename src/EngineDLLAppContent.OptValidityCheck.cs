@@ -133,7 +133,7 @@ namespace AOLEngineDLL
 												{
 													tag = (double)((IASCVariable)ASCVar_).Value;
 												}
-												else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+												else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 												{
 													// Model types 5 and 10 check only HE variables. All
 													// other variable types are skipped without any
@@ -162,7 +162,7 @@ namespace AOLEngineDLL
 												{
 													upper = (double)((IASCVariable)ASCVar_).UpperBound;
 												}
-												else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+												else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 												{
 													text = CxsUtils.GetHEOVarUpperBound(xModel, AVar_, ref upper);
 													if (text != "")
@@ -184,7 +184,7 @@ namespace AOLEngineDLL
 												{
 													lower = (double)((IASCVariable)ASCVar_).LowerBound;
 												}
-												else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+												else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 												{
 													text = CxsUtils.GetHEOVarLowerBound(xModel, AVar_, ref lower);
 													if (text != "")
@@ -206,7 +206,7 @@ namespace AOLEngineDLL
 												{
 													step = (double)((IASCVariable)ASCVar_).Step;
 												}
-												else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+												else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 												{
 													text = CxsUtils.GetHEOVarStepBound(xModel, AVar_, ref step);
 													if (text != "")
@@ -483,7 +483,7 @@ namespace AOLEngineDLL
 																// Step bounds are opened only for A+ and type 5 or
 																// 10 models. Other models have no step value; see
 																// 202.
-																if ((xModel.IsAPlusModel || xModel.ModelType == 5 || xModel.ModelType == 10) && 1E+20 >= step)
+																if ((xModel.IsAPlusModel || xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet) && 1E+20 >= step)
 																{
 																	flag = true;
 																	text = WriteStepBound(xModel, BVar_, 1E+20, reason);
@@ -763,8 +763,8 @@ namespace AOLEngineDLL
                                 {
                                     xModel_.m_hsResultTID.Add(tag);
                                 }
-                                // RTOResultsValue is collected only for model type 4.
-                                if (xModel_.ModelType == 4)
+                                // RTOResultsValue is collected only for AU models.
+                                if (xModel_.ModelType == (short)ModelTypeEnum.AUModel)
                                 {
                                     tag = AVar_.RTOResultsValue;
                                     if (tag != 0 && !xModel_.m_hsResultTID.Contains(tag))

@@ -48,7 +48,7 @@ namespace AOLEngineDLL
                 {
                     SetHistoryDeviceDvr(xModel, "", ""); //set HISTORY
                 }
-                else if (xModel.ModelType == 5 || xModel.ModelType == 10) // HYSYS or OTS
+                else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet) // HYSYS or OTS
                 {
                     // Each HYSYS EO top-level subflowsheet has its own history device, so every
                     // one is reset.
@@ -259,7 +259,7 @@ L0:
                         }
                     }
                 }
-                else if (xModel.ModelType == 5 || xModel.ModelType == 10)// HYSYS or OTS
+                else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)// HYSYS or OTS
                 {
                     xCase = (RTOCase)xModel.RTOCaseCol[iCaseNo.ToString()];
                     // shSolModeCol is indexed by subflowsheet position below and must therefore
@@ -362,7 +362,7 @@ L1:
                             SimulatorUtils.APEOUtils.InvokeScriptDrvrForAPEO(xModel.APServer, xModel.SimEng, xModel.OnDirModelFolder, fn,
                                 xModel.MsgTextParamName, xModel.MsgFlagParamName, AppContentBase.m_fnEngine, ref iStatus);
                         }
-                        else if (xModel.ModelType == 5 || xModel.ModelType == 10) // HYSYS or OTS
+                        else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet) // HYSYS or OTS
                         {
                             SimulatorUtils.HYSYSEOUtils.InvokeScriptDrvrForHYSYSEO(xModel.CxsCase, xModel.OnDirModelFolder, fn,
                                 strHEOExecuteFuncNameCol, strExecuteToTopLevelSubflowsheetNameCol,

@@ -82,8 +82,8 @@ namespace AOLEngineDLL
                 xModel.MsgTextParamName, xModel.MsgFlagParamName,
                 m_fnEngine, ref iErr);
             }
-            else if (xModel.ModelType == 5 ||
-                     xModel.ModelType == 10)
+            else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO ||
+                     xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
             {
               // Run HYSYS model optimization script
               HYSYSEOUtils.InvokeScriptDrvrForHYSYSEO(xModel.CxsCase, xModel.OnDirModelFolder, sScriptName,
@@ -310,8 +310,8 @@ namespace AOLEngineDLL
                  xModel.MsgTextParamName, xModel.MsgFlagParamName,
                  m_fnEngine, ref iErr);
             }
-            else if (xModel.ModelType == 5 ||
-                    xModel.ModelType == 10)
+            else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO ||
+                    xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
             {
               // Run HYSYS model optimization script
               HYSYSEOUtils.InvokeScriptDrvrForHYSYSEO(xModel.CxsCase, xModel.OnDirModelFolder, sScriptName,

@@ -94,7 +94,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 						// none.
 						if (xModel.IsAPlusModel)
 							isSpecVar = true;
-						else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+						else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 							isSpecVar = x.VariableType == VariableTypeEnum.CX_StandardVar;
 						else
 							isSpecVar = false;
@@ -119,7 +119,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 						{
 							statusForApeo = EngineDLLAppContent.GetBlockStatusForAPEO(xModel.APServer, StringUtils.GetSubStringInFrontOfDelimiter(x.NameWORoot, "."));
 						}
-						else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+						else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 						{
 							str = CxsUtils.GetBlockStatusForHEO(xModel, x, ref statusForApeo);
 							if (str != "")
@@ -132,7 +132,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 							statusForApeo = 2;
 						if (xModel.IsAPlusModel)
 							val = ((IASCVariable) xVar).Value;
-						else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+						else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 						{
 							str = CxsUtils.GetVariableValue(xModel, x, ref val);
 							if (str != "")
@@ -152,7 +152,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 						}
 						if (xModel.IsAPlusModel)
 							vtype = (short) ((IASCVariable) xVar).Spec;
-						else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+						else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 						{
 							if (isSpecVar)
 							{
@@ -170,7 +170,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 							vtype = 1;
 						if (xModel.IsAPlusModel)
 							qual = (short) ((IASCVariable) xVar).Quality;
-						else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+						else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 						{
 							if (isSpecVar)
 							{
@@ -257,7 +257,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 											yVar = ClientAppContent.m_dicVIDVar[x.PairedTo.ToString()];
 											if (xModel.IsAPlusModel)
 												pairStatus = EngineDLLAppContent.GetBlockStatusForAPEO(xModel.APServer, StringUtils.GetSubStringInFrontOfDelimiter(yVar.NameWORoot, "."));
-											else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+											else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 											{
 												str = CxsUtils.GetBlockStatusForHEO(xModel, yVar, ref pairStatus);
 												if (str != "")
@@ -301,7 +301,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 												}
 												if (xModel.IsAPlusModel)
 													pairQual = (short) ((IASCVariable) pmVar).Quality;
-												else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+												else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 												{
 													str = CxsUtils.GetHEOVarQuality(xModel, yVar, ref pairQual);
 													if (str != "")
@@ -451,7 +451,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 										// included.
 										if (x.SecMeas > 0 && disSpecChanges == 1)
 										{
-											if (xModel.IsAPlusModel || xModel.ModelType == 5 || xModel.ModelType == 10)
+											if (xModel.IsAPlusModel || xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 											{
 												yVar = ClientAppContent.m_dicVIDVar[x.SecMeas.ToString()];
 												if (xModel.IsAPlusModel)
@@ -534,7 +534,7 @@ public partial class EngineDLLAppContent : ClientAppContent
 										// handled.
 										if (!secMeasDone && x.ParameterPair > 0 && disSpecChanges == 1)
 										{
-											if (xModel.IsAPlusModel || xModel.ModelType == 5 || xModel.ModelType == 10)
+											if (xModel.IsAPlusModel || xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 											{
 												yVar = ClientAppContent.m_dicVIDVar[x.ParameterPair.ToString()];
 												if (xModel.IsAPlusModel)

@@ -100,7 +100,7 @@ namespace AOLEngineDLL
 					}
 					MessageUtils.LogMessageToEngineLog(AppContentBase.m_fnEngine, s1);
 				}
-				else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+				else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 				{
 					s1 = String.Format(AOLLocalization.Properties.Resources.StartingCaseAttemptB,
 						xModel.ModelName, iCaseNo.ToString(), xSCase.CaseStartCount.ToString());
@@ -143,7 +143,7 @@ namespace AOLEngineDLL
 						return;
 					}
 				}
-				else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+				else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 				{
 					sRetMessage = SetEBSIntParamForAllHYSYSTopLevelFlowsheet(xModel, "CYCLE_CASE_NUMBER", iCaseNo,
 						"set CYCLE_CASE_NUMBER = " + iCaseNo.ToString());
@@ -487,7 +487,7 @@ namespace AOLEngineDLL
 						return retval;
 					}
 				}
-				else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+				else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 				{
 					if (String.IsNullOrWhiteSpace(sHEOSolMode))
 					{
@@ -728,7 +728,7 @@ namespace AOLEngineDLL
 								{
 									sRetMessage = APEOUtils.InvokeScriptSlvrForAPEO(xModel.SimEng, s2);
 								}
-								else if (xModel.ModelType == 5 || xModel.ModelType == 10)
+								else if (xModel.ModelType == ModelFileTypes.ASPENHYSYSEO || xModel.ModelType == ModelFileTypes.ASPENHYSYSEOFleet)
 								{
 									sRetMessage = InvokeScriptSlvrForHYSYSEO(xModel.CxsCase, flowsheetList, solModeList);
 								}

@@ -45,13 +45,12 @@ namespace AOLUtils
 		aperate = 3,
 
 		// The modeler documents run by AURunner, or by RTORunner in RTO mode (TheRunner's
-		// eDMCplus); APModel's IsAUModel. Literal 4 in the engine (.17.cs:125, .40.cs:769).
+		// eDMCplus); APModel's IsAUModel.
 		eDMCplus = 4,
 		AUModel = 4,
 
 		// Process-simulator steady-state cases (TheRunner's eSSPlus): CxsRunner, or RTORunner in
 		// RTO mode (the equation-oriented form, EOHYSYS and ModelFileTypes.ASPENHYSYSEO there).
-		// Literal 5 in the engine (.28.cs:174 "isHysysModel").
 		eSSPlus = 5,
 		HYSYS = 5,
 		hysys = 5,
@@ -91,7 +90,7 @@ namespace AOLUtils
 		EDRModel = 9,
 
 		// Process-simulator cases with a flipbook (TheRunner's DMCplusCustomApplication): as
-		// eSSPlus. Literal 10 in the engine (.28.cs:174).
+		// eSSPlus.
 		DMCplusCustomApplication = 10,
 		HYSYSWithFlipbook = 10,
 		hysysplus = 10,
@@ -145,7 +144,7 @@ namespace AOLUtils
 	/// <summary>
 	/// Run type of the backup-based simulator models (Models.ApRunType, smallint), also the run
 	/// kind passed to the process bookkeeping. 1 runs through CxsRunner, 2 is RTO mode
-	/// (.38.cs:326 forces RTO mode for 2, APModel.cs:4507 reads Online as RTO).
+	/// (EngineDLLAppContent.AddToScheduleList.cs:326 forces RTO mode for 2, APModel.cs:4507 reads Online as RTO).
 	/// </summary>
 	public enum APlusRunType : short
 	{
