@@ -323,7 +323,7 @@ namespace AOLEngineDLL
 
                                 // Data type 4 is written as text from sVarCharValues with no unit
                                 // handling.
-                                if (tagInEng.ValueDataType == 4)
+                                if (tagInEng.ValueDataType == (short)TagDataType.String)
                                 {
                                     // Only the first run-log line carries flag 1 and the model
                                     // name; later lines use the shorter overload. The flag is set

@@ -534,7 +534,7 @@ namespace AOLEngineDLL
                                 {
                                     // Tags with ValueDataType 4 are written without the limit
                                     // check that numeric values get below.
-                                    if (tagInEng.ValueDataType == 4)
+                                    if (tagInEng.ValueDataType == (short)TagDataType.String)
                                     {
                                         Monitor.Enter(Lstio.monitorSyncObject);
                                         try
@@ -615,7 +615,7 @@ namespace AOLEngineDLL
                                 // Type 2 is logged as the number. Other types are logged as the
                                 // quoted character value.
                                 String sValue;
-                                if (tagInEng.ValueDataType == 2)
+                                if (tagInEng.ValueDataType == TagValueTypeEnum.FloatData)
                                     sValue = t.Value.ToString();
                                 else
                                     sValue = "\"" + t.GetCharVal() + "\"";

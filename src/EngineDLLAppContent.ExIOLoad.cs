@@ -78,7 +78,7 @@ namespace AOLEngineDLL
                             {
                                 msg = Resources.NumericTagConnectedToStringParameter;
                             }
-                            else if (xTag.ValueDataType == 4 && xTag.ParamDataType != 2)
+                            else if (xTag.ValueDataType == (short)TagDataType.String && xTag.ParamDataType != 2)
                             {
                                 msg = Resources.StringTagConnectedToNumericParameter;
                             }
@@ -174,7 +174,7 @@ namespace AOLEngineDLL
                         // they were.
                         if (QualUtils.GoodQual(xTag.ValQual) == 1)
                         {
-                            if (xTag.ValueDataType == 4)
+                            if (xTag.ValueDataType == (short)TagDataType.String)
                                 xTag.LastCharVal = xTag.CharVal;
                             else
                                 xTag.LastVal = xTag.Value;

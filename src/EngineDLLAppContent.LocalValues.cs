@@ -106,7 +106,7 @@ namespace AOLEngineDLL
                     {
                         // Data type 4 tags carry text in CharVal and are logged with no units. All
                         // other tags log Value in the tag's source units.
-                        if ((theTag.ValueDataType == 4))
+                        if ((theTag.ValueDataType == (short)TagDataType.String))
                         {
                             string sSrcTagValue = valObj.CharVal;
                             EngineDLLAppContent.WriteRunLog(ref lstLineForFileOutput, sClientID, "OutputTagNotLinkedToOutputVariable", theTag.Name, 0, "", "", 0, "", sSrcTagValue);
@@ -314,7 +314,7 @@ namespace AOLEngineDLL
 
                                     arrRecord[0] = tag.Name;
 
-                                    if ((m_dicTIDTagInEng[sTID].ValueDataType == 2))
+                                    if ((m_dicTIDTagInEng[sTID].ValueDataType == TagValueTypeEnum.FloatData))
                                     {
                                         // Numeric (type 2) tags are saved as their display value.
                                         // LoadLocalValue treats the saved number as a display
@@ -554,7 +554,7 @@ namespace AOLEngineDLL
                                 // skipped with no message.
                                 if ((tinT.TagType == TagTypeConst.Input))
                                 {
-                                    if ((tinT.ValueDataType == 2))
+                                    if ((tinT.ValueDataType == TagValueTypeEnum.FloatData))
                                     {
                                         if (!double.TryParse(arrField[1], out dVal))
                                         {
@@ -793,7 +793,7 @@ namespace AOLEngineDLL
                         sTagName = theCorrectedSourceTag.Name;
 
                         // Deal with non Real Valued variable separately. Simply send it to AM
-                        if ((theCorrectedSourceTag.ValueDataType == 4))
+                        if ((theCorrectedSourceTag.ValueDataType == (short)TagDataType.String))
                         {
                             // Only the first logged record carries flag 1 and the model name.
                             // Later records pass 0 and "".

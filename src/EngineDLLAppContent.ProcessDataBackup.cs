@@ -156,7 +156,7 @@ namespace AOLEngineDLL
 					aTagInEng = AppContentBase.m_dicTIDTagInEng[tidKey];
 
 					// Value data type 4 is rejected outright for signals.
-					if(aTagInEng.ValueDataType == 4)
+					if(aTagInEng.ValueDataType == (short)TagDataType.String)
 					{
 						sError = string.Format(AOLLocalization.Properties.Resources.StringTypeSignalsNotCurrentlySupported, aSig.Name);
 						goto RoutineExit;

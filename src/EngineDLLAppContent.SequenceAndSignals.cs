@@ -522,7 +522,7 @@ namespace AOLEngineDLL
                 }
 
                 //string type tags
-                if (xTagInEng.ValueDataType == 4)
+                if (xTagInEng.ValueDataType == (short)TagDataType.String)
                 {
                     if (string.IsNullOrWhiteSpace(sValue))
                     {
@@ -666,7 +666,7 @@ namespace AOLEngineDLL
 
                     //(107) if signal is a string type tag, then this is not
                     //currently supported
-                    if (xTagInEng.ValueDataType == 4)
+                    if (xTagInEng.ValueDataType == (short)TagDataType.String)
                     {
                         s = string.Format(AOLLocalization.Properties.Resources.StringTypeSignalsNotCurrentlySupported,
                             xAOLSignal.Name);
