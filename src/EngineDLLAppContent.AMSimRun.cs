@@ -95,7 +95,7 @@ namespace AOLEngineDLL
                     {
                         // When case 1 only predicts, case 2 takes just the bias calibration from
                         // it (2); otherwise it takes everything (1).
-                        if (((RTOCase)xModel.RTOCaseCol[((short)1).ToString()]).SolMode == (short)RTOCaseSolverModeEnum.Predict)
+                        if (((RTOCase)xModel.RTOCaseCol["1"]).SolMode == (short)RTOCaseSolverModeEnum.Predict)
                             iSourceTagProcessingFlag = (SourceTagProcessingEnum)2;
                         else
                             iSourceTagProcessingFlag = (SourceTagProcessingEnum)1;

@@ -119,7 +119,7 @@ namespace AOLEngineDLL
                 bool bAddVarTag = false;
                 if (iPhase == 6)
                 {
-                    if (m_RWSup != (short)1) goto ES_Exit;
+                    if (m_RWSup != 1) goto ES_Exit;
                     bAddVarTag = true;
                 }
                 else bAddVarTag = false;

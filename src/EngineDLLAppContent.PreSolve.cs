@@ -119,7 +119,7 @@ namespace AOLEngineDLL
                     RestoreSpec(xModel, out ostat);
                     if (ostat != 0)
                     {
-                        rStat = (int)-4;
+                        rStat = -4;
                         goto lbl_Exit;
                     }
                 }
@@ -157,7 +157,7 @@ namespace AOLEngineDLL
 
                         // With replay turned off, the journal records the skipped file name
                         // instead of restoring from it.
-                        if (xModel.DisableReplayJou != (short)0)
+                        if (xModel.DisableReplayJou != 0)
                         {
                             sStat = JournalComment(xModel, "Replay journal command to restore values from");
                             if (sStat != "")
@@ -173,7 +173,7 @@ namespace AOLEngineDLL
                         sStat = AOLRestoreVariables(xModel, cfName, sFilter);
                         if (sStat != "")
                         {
-                            rStat = (int)-2;
+                            rStat = -2;
                             MessageUtils.LogMessageToEngineLog(EngineDLLAppContent.m_fnEngine,
                                                                sStat,
                                                                true);
@@ -215,7 +215,7 @@ namespace AOLEngineDLL
                             if (!File.Exists(Path.Combine(sModelPath, cfName)))
                                 continue;
 
-                            if (xModel.DisableReplayJou != (short)0)
+                            if (xModel.DisableReplayJou != 0)
                             {
                                 sStat = JournalComment(xModel, "Replay journal command to restore values from");
                                 if (sStat != "")
@@ -234,7 +234,7 @@ namespace AOLEngineDLL
                             // status fails the first subflowsheet that has a file.
                             if (sStat != "" || ostat != 0)
                             {
-                                rStat = (int)-2;
+                                rStat = -2;
                                 MessageUtils.LogMessageToEngineLog(EngineDLLAppContent.m_fnEngine,
                                                                    sStat,
                                                                    true);
@@ -268,12 +268,12 @@ namespace AOLEngineDLL
                         {
                             // Unlike the other branches, this one writes no journal note when
                             // replay is turned off.
-                            if (xModel.DisableReplayJou != (short)0)
+                            if (xModel.DisableReplayJou != 0)
                                 goto lbl_1;
                             sStat = UpdateVariablesFromSnapshotFile(xModel, cfName, sFilter);
                             if (sStat != "")
                             {
-                                rStat = (int)-2;
+                                rStat = -2;
                                 MessageUtils.LogMessageToEngineLog(EngineDLLAppContent.m_fnEngine,
                                                                    sStat,
                                                                    true);
@@ -361,7 +361,7 @@ namespace AOLEngineDLL
 
                         if (ostat != 0)
                         {
-                            rStat = (int)-4;
+                            rStat = -4;
                             MessageUtils.LogMessageToEngineLog(EngineDLLAppContent.m_fnEngine,
                                                                AOLLocalization.Properties.Resources.ProblemInvokingScript + " " + cfName,
                                                                true);
@@ -394,7 +394,7 @@ namespace AOLEngineDLL
             }
 
             // send the error code back within the program
-            if (rStat != (int)0)
+            if (rStat != 0)
             {
                 // Phase 11 marks the case as failed for CaseCleanup.
                 iCasePhase = 11;
@@ -483,7 +483,7 @@ namespace AOLEngineDLL
         lbl_Exit:
             if (sStat.Length > 0)
             {
-                ostat = (int)-1;
+                ostat = -1;
                 sStat = sStat + "\r\n" +
                         "Routine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
                 MessageUtils.LogMessageToEngineLog(EngineDLLAppContent.m_fnEngine,
@@ -520,7 +520,7 @@ namespace AOLEngineDLL
                 rStat = ChangeSolMode(xModel, rtoCase.SolMode, rtoCase.HEOSolMode);
                 if (rStat != 0)
                 {
-                    ostat = (int)-5;
+                    ostat = -5;
                     MessageUtils.LogMessageToEngineLog(EngineDLLAppContent.m_fnEngine,
                                                        string.Format(AOLLocalization.Properties.Resources.InvalidCaseTypeRequested, iCaseNo.ToString()),
                                                        true);
@@ -621,7 +621,7 @@ namespace AOLEngineDLL
                                                                AOLLocalization.Properties.Resources.ProblemInvokingScript + " " + cfName + "\r\n" + sStat,
                                                                true);
                             sStat = "";
-                            rStat = (int)-4;
+                            rStat = -4;
                             iCasePhase = 11;
                             CaseCleanup(xModel, iCaseNo, iCasePhase);
 
@@ -631,7 +631,7 @@ namespace AOLEngineDLL
 
                         if (rStat != 0)
                         {
-                            ostat = (int)-4;
+                            ostat = -4;
                             MessageUtils.LogMessageToEngineLog(EngineDLLAppContent.m_fnEngine,
                                                                AOLLocalization.Properties.Resources.ProblemInvokingScript + " " + cfName,
                                                                true);

@@ -500,7 +500,7 @@ namespace AOLEngineDLL
                 strErr += "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
                 // On any failure the routine still pauses for the full 1.1 s spacing, so callers
                 // never write faster than the normal pace.
-                Thread.Sleep((int)1100);
+                Thread.Sleep(1100);
             }
 
         }

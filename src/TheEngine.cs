@@ -113,7 +113,7 @@ namespace AOLEngineDLL
                 if (((EngineDLLAppContent.m_dicClient[sClientID]) as IAOLClientForEngine).Interactive)
                     _IsTagValSet = ((TagInEng)AppContentBase.m_dicTIDTagInEng[sTID]).ValueObjects[sClientID].IsSet;
                 else
-                    _IsTagValSet = ((TagInEng)AppContentBase.m_dicTIDTagInEng[sTID]).ValueObjects[((int)0).ToString()].IsSet;
+                    _IsTagValSet = ((TagInEng)AppContentBase.m_dicTIDTagInEng[sTID]).ValueObjects["0"].IsSet;
             }
             catch (Exception) { }
 
@@ -184,7 +184,7 @@ namespace AOLEngineDLL
             try
             {
                 if (!((EngineDLLAppContent.m_dicClient[sClientID]) as IAOLClientForEngine).Interactive)
-                    d = ((TagInEng)AppContentBase.m_dicTIDTagInEng[sTID]).ValueObjects[((int)0).ToString()].DisplayValue;
+                    d = ((TagInEng)AppContentBase.m_dicTIDTagInEng[sTID]).ValueObjects["0"].DisplayValue;
                 else
                     d = ((TagInEng)AppContentBase.m_dicTIDTagInEng[sTID]).ValueObjects[sClientID].DisplayValue;
             }
@@ -221,7 +221,7 @@ namespace AOLEngineDLL
             try
             {
                 if (!((EngineDLLAppContent.m_dicClient[sClientID]) as IAOLClientForEngine).Interactive)
-                    sd = ((TagInEng)AppContentBase.m_dicTIDTagInEng[sTID]).ValueObjects[((int)0).ToString()].CharVal;
+                    sd = ((TagInEng)AppContentBase.m_dicTIDTagInEng[sTID]).ValueObjects["0"].CharVal;
                 else
                     sd = ((TagInEng)AppContentBase.m_dicTIDTagInEng[sTID]).ValueObjects[sClientID].CharVal;
             }
@@ -258,7 +258,7 @@ namespace AOLEngineDLL
             try
             {
                 if (!((EngineDLLAppContent.m_dicClient[sClientID]) as IAOLClientForEngine).Interactive)
-                    _GetTagStatus = ((TagInEng)(AppContentBase.m_dicTIDTagInEng[sTID])).ValueObjects[((int)0).ToString()].Status;
+                    _GetTagStatus = ((TagInEng)(AppContentBase.m_dicTIDTagInEng[sTID])).ValueObjects["0"].Status;
                 else
                     _GetTagStatus = ((TagInEng)(AppContentBase.m_dicTIDTagInEng[sTID])).ValueObjects[sClientID].Status;
             }
