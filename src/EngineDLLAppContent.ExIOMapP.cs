@@ -67,21 +67,21 @@ namespace AOLEngineDLL
                     // The flag is 1 only when the current value's Status is 0, and 0 otherwise.
                     // The same choice is passed as a bool to SetWriteOutFlag, so both places agree
                     // on whether the tag is written.
-                    short num2 = (engineTID.ValueObjects["0"].Status == 0) ? ((short)1) : ((short)0);
+                    short writeFlag = (engineTID.ValueObjects["0"].Status == 0) ? ((short)1) : ((short)0);
                     // All calls into Lstio are made while holding its monitorSyncObject. Pulse
                     // runs before Exit inside finally, so a waiting thread is woken even if
                     // apo_lstwfl throws, and the lock is always released.
                     Monitor.Enter(AspenTech.AO.DUtils.Lstio.monitorSyncObject);
                     try
                     {
-                        AspenTech.AO.DUtils.Lstio.apo_lstwfl(iTID, num2);
+                        AspenTech.AO.DUtils.Lstio.apo_lstwfl(iTID, writeFlag);
                     }
                     finally
                     {
                         Monitor.Pulse(AspenTech.AO.DUtils.Lstio.monitorSyncObject);
                         Monitor.Exit(AspenTech.AO.DUtils.Lstio.monitorSyncObject);
                     }
-                    str = SetWriteOutFlag(iPDBackupStatus, dicDSNameUTagNameUTagPDIO, engineTID.DataSource, engineTID.Name, engineTID.UseDSForOnline, num2 != 0);
+                    str = SetWriteOutFlag(iPDBackupStatus, dicDSNameUTagNameUTagPDIO, engineTID.DataSource, engineTID.Name, engineTID.UseDSForOnline, writeFlag != 0);
                 }
             }
             catch (Exception exception1)

@@ -615,11 +615,11 @@ namespace AOLEngineDLL
 				}
 
 				iEI = 20;
-				for (int num = 0; num < lstName.Count; num++)
+				for (int i = 0; i < lstName.Count; i++)
 				{
-					if (arrKeep[num] == 0)
+					if (arrKeep[i] == 0)
 					{
-						folderPath = System.IO.Path.Combine(sHistRoot, lstName[num]);
+						folderPath = System.IO.Path.Combine(sHistRoot, lstName[i]);
 						// A folder that fails to delete is skipped without logging, so the rest of
 						// the list is still processed.
 						try
@@ -734,12 +734,12 @@ namespace AOLEngineDLL
 					goto Err;
 
 				iEI = 80;
-				for (int num = 0; num < lstOnDirName.Count; num++)
+				for (int i = 0; i < lstOnDirName.Count; i++)
 				{
 					bFoundSameHist = false;
 					// Substring(3) drops "AM_". The trailing space is added so that appending
 					// "Successful" or "Failed" rebuilds a full history folder name.
-					sMsg = AOLUtils.StringUtils.ReplaceOnce(lstOnDirName[num].Substring(3) + " ", sProbID, sModelName, out sSearchOnDir);
+					sMsg = AOLUtils.StringUtils.ReplaceOnce(lstOnDirName[i].Substring(3) + " ", sProbID, sModelName, out sSearchOnDir);
 					// the last space is for search purpose remove the AM_ at the beginning
 					if (sMsg.Length > 0)
 						goto Err;
@@ -749,9 +749,9 @@ namespace AOLEngineDLL
 					sSearchHistForFail = sSearchHist2 + "Failed"; // make them a search pattern
 
 					iEI = 90;
-					for (int num2 = 0; num2 < lstHistFolderName.Count; num2++)
+					for (int j = 0; j < lstHistFolderName.Count; j++)
 					{
-						if (lstHistFolderName[num2].Equals(sSearchHistForSol, StringComparison.InvariantCultureIgnoreCase) || lstHistFolderName[num2].Equals(sSearchHistForFail, StringComparison.InvariantCultureIgnoreCase))
+						if (lstHistFolderName[j].Equals(sSearchHistForSol, StringComparison.InvariantCultureIgnoreCase) || lstHistFolderName[j].Equals(sSearchHistForFail, StringComparison.InvariantCultureIgnoreCase))
 						{
 							bFoundSameHist = true;
 							try
@@ -759,7 +759,7 @@ namespace AOLEngineDLL
 								// Only the first matching history folder receives the move. A
 								// failed move also stops the search, and bFoundSameHist stays
 								// true, so the source is kept.
-								System.IO.Directory.Move(System.IO.Path.Combine(sOnDir, lstOnDirName[num]), System.IO.Path.Combine(sHistRoot, lstHistFolderName[num2], "AM_" + sProbID));
+								System.IO.Directory.Move(System.IO.Path.Combine(sOnDir, lstOnDirName[i]), System.IO.Path.Combine(sHistRoot, lstHistFolderName[j], "AM_" + sProbID));
 								break;
 							}
 							catch (Exception)
@@ -771,11 +771,11 @@ namespace AOLEngineDLL
 
 					iEI = 100;
 					// remove the folder if there is no use
-					if (bFoundSameHist == false && Directory.Exists(System.IO.Path.Combine(sOnDir, lstOnDirName[num])))
+					if (bFoundSameHist == false && Directory.Exists(System.IO.Path.Combine(sOnDir, lstOnDirName[i])))
 					{
 						try
 						{
-							Directory.Delete(System.IO.Path.Combine(sOnDir, lstOnDirName[num]), true);
+							Directory.Delete(System.IO.Path.Combine(sOnDir, lstOnDirName[i]), true);
 						}
 						catch
 						{

@@ -119,14 +119,14 @@ namespace AOLEngineDLL
 			string errormessage = "";
 			ostat = 0;
 
-			short w1 = 0;
-			double w2 = 0.0, w3 = 0.0;
+			short pairSpec = 0;
+			double pairValue = 0.0, varValue = 0.0;
 			ASCVariableCollection pvars = null;
 			ASCVariable pvar = null, pvar2 = null;
 			int npr = 0;
 
 			string rptFile, pparmFile;
-			string w4, w5, w7;
+			string varUnits, updateMark, paddedName;
 			AOLVar v, v1;
 			string s, s1, s2, s3, s4;
 			List<string> lstpp = new List<string>();
@@ -198,74 +198,74 @@ namespace AOLEngineDLL
 						// PPARM.RPT and written as a live line in INPPRM.RPT. Any other Spec is
 						// written commented out.
 						if(xModel.IsAPlusModel)
-							w1 = (short)pvar2.Spec;
+							pairSpec = (short)pvar2.Spec;
 						else
 						{
 							// Only HXM and black-box models can be asked for spec type; other
 							// non-flowsheet models count as not updated (1).
 							if(xModel.ModelType == AOLModelType.HXM || xModel.ModelType == AOLModelType.GENERICBLACKBOX)
 							{
-								errormessage = CxsUtils.GetHEOVarSpecType(xModel, v1, ref w1);
+								errormessage = CxsUtils.GetHEOVarSpecType(xModel, v1, ref pairSpec);
 								if(errormessage != "")
 									goto RoutineExit;
 							}
 							else
-								w1 = 1;
+								pairSpec = 1;
 						}
 
 						if(xModel.IsAPlusModel)
-							w2 = pvar2.Value;
+							pairValue = pvar2.Value;
 						else
 						{
 							if(xModel.ModelType == AOLModelType.HXM || xModel.ModelType == AOLModelType.GENERICBLACKBOX)
 							{
-								errormessage = CxsUtils.GetVariableValue(xModel, v1, ref w2);
+								errormessage = CxsUtils.GetVariableValue(xModel, v1, ref pairValue);
 								if(errormessage != "")
 									goto RoutineExit;
 							}
 							else
-								w2 = 1e+35;
+								pairValue = 1e+35;
 						}
 
 						if(xModel.IsAPlusModel)
-							w4 = pvar2.UOM;
+							varUnits = pvar2.UOM;
 						else
-							w4 = v1.UnitsInModel;
+							varUnits = v1.UnitsInModel;
 
 						if(xModel.IsAPlusModel)
-							w3 = pvar.Value;
+							varValue = pvar.Value;
 						else
 						{
 							if(xModel.ModelType == AOLModelType.HXM || xModel.ModelType == AOLModelType.GENERICBLACKBOX)
 							{
-								errormessage = CxsUtils.GetVariableValue(xModel, v, ref w3);
+								errormessage = CxsUtils.GetVariableValue(xModel, v, ref varValue);
 								if(errormessage != "")
 									goto RoutineExit;
 							}
 							else
 							{
-								errormessage = GetValueForAMVariable(xModel, v, out w3);
+								errormessage = GetValueForAMVariable(xModel, v, out varValue);
 								if(errormessage != "")
 									goto RoutineExit;
 							}
 						}
 
-						w5 = w1 == 0 ? "U" : " ";
-						w7 = StringUtils.AOLFormatStr2(v.Name, 40, true);
+						updateMark = pairSpec == 0 ? "U" : " ";
+						paddedName = StringUtils.AOLFormatStr2(v.Name, 40, true);
 						s2 = StringUtils.AOLFormatStr2(v1.Name, 40, true);
 						// Names are padded to 40 characters and values right-aligned in 15
 						// characters with seven decimals, so the columns line up under the header.
-						s = " " + w7 + " " + w3.ToString("######0.0000000").PadLeft(15) + "   " + s2 + " " + w2.ToString("######0.0000000").PadLeft(15) + " " + w5;
+						s = " " + paddedName + " " + varValue.ToString("######0.0000000").PadLeft(15) + "   " + s2 + " " + pairValue.ToString("######0.0000000").PadLeft(15) + " " + updateMark;
 						lstpp.Add(s);
 
-						if(w1 == 0)
+						if(pairSpec == 0)
 						{
-							s = "   " + v1.Name + " = " + w2.ToString() + " {" + w4 + "}";
+							s = "   " + v1.Name + " = " + pairValue.ToString() + " {" + varUnits + "}";
 							lstip.Add(s);
 						}
 						else
 						{
-							s = "// " + v1.Name + " = " + w2.ToString() + " {" + w4 + "} // Not updated";
+							s = "// " + v1.Name + " = " + pairValue.ToString() + " {" + varUnits + "} // Not updated";
 							lstip.Add(s);
 						}
 					} // if(xModel.ModelID == v.ModelID && v.ParameterPair > 0)
@@ -312,50 +312,50 @@ namespace AOLEngineDLL
 							}
 
 							if(xModel.IsAPlusModel)
-								w1 = (short)pvar2.Spec;
+								pairSpec = (short)pvar2.Spec;
 							else
 							{
 								if(xModel.ModelType == AOLModelType.HXM || xModel.ModelType == AOLModelType.GENERICBLACKBOX)
 								{
-									errormessage = CxsUtils.GetHEOVarSpecType(xModel, v1, ref w1);
+									errormessage = CxsUtils.GetHEOVarSpecType(xModel, v1, ref pairSpec);
 									if(errormessage != "")
 										goto RoutineExit;
 								}
 								else
-									w1 = 1;
+									pairSpec = 1;
 							}
 
 							if(xModel.IsAPlusModel)
-								w4 = pvar.UOM;
+								varUnits = pvar.UOM;
 							else
-								w4 = v.UnitsInModel;
+								varUnits = v.UnitsInModel;
 
 							if(xModel.IsAPlusModel)
-								w3 = pvar.Value;
+								varValue = pvar.Value;
 							else
 							{
 								if(xModel.ModelType == AOLModelType.HXM || xModel.ModelType == AOLModelType.GENERICBLACKBOX)
 								{
-									errormessage = CxsUtils.GetVariableValue(xModel, v, ref w3);
+									errormessage = CxsUtils.GetVariableValue(xModel, v, ref varValue);
 									if(errormessage != "")
 										goto RoutineExit;
 								}
 								else
 								{
-									errormessage = GetValueForAMVariable(xModel, v, out w3);
+									errormessage = GetValueForAMVariable(xModel, v, out varValue);
 									if(errormessage != "")
 										goto RoutineExit;
 								}
 							}
 
-							if(w1 == 0)
+							if(pairSpec == 0)
 							{
-								s = "   " + v.NameWORoot + " = " + w3.ToString() + " {" + w4 + "}";
+								s = "   " + v.NameWORoot + " = " + varValue.ToString() + " {" + varUnits + "}";
 								lstip.Add(s);
 							}
 							else
 							{
-								s = "// " + v.NameWORoot + " = " + w3.ToString() + " {" + w4 + "} // Not updated";
+								s = "// " + v.NameWORoot + " = " + varValue.ToString() + " {" + varUnits + "} // Not updated";
 								lstip.Add(s);
 							}
 						} // if(xModel.ModelID == v.ModelID && v.ParameterPair > 0)
