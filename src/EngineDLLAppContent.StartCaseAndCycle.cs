@@ -23,7 +23,7 @@ namespace AOLEngineDLL
 		{
 			string sRetMessage = AOLConstants.EmptyString;
 			int iStat = 0;
-			string s1 = "", s2 = "", s3 = "";
+			string s1 = "", s2 = "", sCaseName = "";
 			short iSolMode = 0;
 			ostat = 0;
 			try
@@ -35,16 +35,16 @@ namespace AOLEngineDLL
 					// this case reports which case it was in. The data-read failures below
 					// overwrite it with 30 or 29.
 					m_RTOSolution.FailStatus = 31f;
-					s3 = "case 1";
+					sCaseName = "case 1";
 				}
 				else if (iCaseNo == 2)
 				{
-					s3 = "case 2";
+					sCaseName = "case 2";
 					m_RTOSolution.FailStatus = 33f;
 				}
 				else if (iCaseNo == 3)
 				{
-					s3 = "full case";
+					sCaseName = "full case";
 					m_RTOSolution.FailStatus = 35f;
 				}
 				// Cases are looked up by their number as a string key. A case number outside the
@@ -199,13 +199,13 @@ namespace AOLEngineDLL
 				if (iStat < 0)
 				{
 					m_RTOSolution.FailStatus = 30f;
-					Do_Err(1, -202, iStat, "Problem reading " + s3 + " data", "", out ostat);
+					Do_Err(1, -202, iStat, "Problem reading " + sCaseName + " data", "", out ostat);
 					return;
 				}
 				else if (iStat > 0)
 				{
 					m_RTOSolution.FailStatus = 29f;
-					Do_Err(0, 202, iStat, "Problem reading " + s3 + " data", "", out ostat);
+					Do_Err(0, 202, iStat, "Problem reading " + sCaseName + " data", "", out ostat);
 					return;
 				}
 
@@ -221,13 +221,13 @@ namespace AOLEngineDLL
 				if (iStat < 0)
 				{
 					m_RTOSolution.FailStatus = 30f;
-					Do_Err(1, -9, iStat, "Problem reading " + s3 + " data", "", out ostat);
+					Do_Err(1, -9, iStat, "Problem reading " + sCaseName + " data", "", out ostat);
 					return;
 				}
 				else if (iStat > 0)
 				{
 					m_RTOSolution.FailStatus = 29f;
-					Do_Err(0, 9, iStat, "Problem reading " + s3 + " data", "", out ostat);
+					Do_Err(0, 9, iStat, "Problem reading " + sCaseName + " data", "", out ostat);
 					return;
 				}
 
