@@ -266,11 +266,9 @@ namespace AOLEngineDLL
                         }
                         else if (tag.OnBadInput == 2)
                         {
-                            // This branch is reached only when GoodQual already returned something
-                            // other than 1. The same test is repeated here, so the last-good path
-                            // is taken only if GoodQual's result changes between the two calls;
+                            // The last good value is used when a good reading was ever stored;
                             // otherwise control falls to OnNoLastGoodValue.
-                            if (QualUtils.GoodQual(current.Status) == 1)
+                            if (tag.LastAvailable)
                             {
                                 if (tag.ParamDataType != 2)
                                 {

@@ -61,7 +61,7 @@ namespace AOLEngineDLL
             int nCritOff, nBounds, nSPLimits, nRampVariableCount;
 
             //For UpdateCalcTimeStatistics
-            float[] fCalcTimeVals = new float[4];
+            float[] fCalcTimeVals = new float[7];
 
             //For Date Variable
             float SigRmpDate = 0;

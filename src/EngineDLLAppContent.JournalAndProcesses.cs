@@ -734,15 +734,15 @@ namespace AOLEngineDLL
                         lstMessage.Add("Error encountered while trying to terminate process (" + sPIDText + ") in the following method:");
                         lstMessage.Add(MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString());
                         sErrorDescription = "";
+                        lstPIDOutput.Add(sPIDText);
                     }
                     else
                     {
                         lstMessage.Add("Process (" + sPIDText + ") has been successfully termianted in the following method:");
                         lstMessage.Add(MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString());
                     }
-                    // Only PIDs reported as killed are written back. When none were killed the
+                    // Only PIDs that failed to terminate are written back. When none failed the
                     // file is deleted, after first being overwritten with a single space.
-                    if (bKilled) { lstPIDOutput.Add(sPIDText); }
                 }
                 if (lstPIDOutput.Count > 0)
                 {
@@ -834,13 +834,13 @@ namespace AOLEngineDLL
                         lstMessage.Add("Error encountered while trying to terminate process (" + sPIDText + ") in the following method:");
                         lstMessage.Add(MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString());
                         sErrorDescription = "";
+                        lstPIDOutput.Add(sPIDText);
                     }
                     else
                     {
                         lstMessage.Add("Process (" + sPIDText + ") has been successfully termianted in the following method:");
                         lstMessage.Add(MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString());
                     }
-                    if (bKilled) { lstPIDOutput.Add(sPIDText); }
                 }
                 if (lstPIDOutput.Count > 0)
                 {

@@ -214,7 +214,7 @@ namespace AOLEngineDLL
                     {
                         // When WaitOtherPlant is set, the run lock on this computer is shared with
                         // other plants. If another EO run holds it, the routine logs that and
-                        // returns with ostat 0 without taking the lock.
+                        // waits another pass without taking the lock.
                         if (xModel.WaitOtherPlant != 0)
                         {
                             strErr = GetEORunActiveOnPC(AOLUtils.AppContentBase.ProjectName, out bOtherPlantIsRunning);
@@ -231,7 +231,6 @@ namespace AOLEngineDLL
                                 MessageUtils.LogMessageToEngineLog(AOLUtils.AppContentBase.m_fnEngine,
                                  string.Format(AOLLocalization.Properties.Resources.EventOccurredInRunModelProcedureClientTriedToRunWaitForOtherAspenPlusEORunSToCompleteOnThBBB,
                                              sClientID, sModelName), true);
-                                goto Quit_here;
                             }
                             else
                             {

@@ -512,9 +512,9 @@ namespace AOLEngineDLL
                     {
                         AOLSigIO(2, xModel, "SigImplLastMon", ref f_lastMon, out ostat2);
                     }
-                    ResAry[1] = f_count;
-                    ResAry[2] = f_curMon;
-                    ResAry[3] = f_lastMon;
+                    ResAry[4] = f_count;
+                    ResAry[5] = f_curMon;
+                    ResAry[6] = f_lastMon;
                 }
 
                 if (System.IO.File.Exists(xfile) == true)

@@ -183,13 +183,20 @@ namespace AOLEngineDLL
                         ServiceContent.ReturnLic(EngineDLLAppContent.m_fnEventLog);
                     }
 
-                    // StopEngineB is called only while running. If it throws, m_EngineRunning
-                    // stays true and the error is returned.
+                    // The cycles are stopped only while running, as StopEngine stops them. If
+                    // StopEngineB throws, m_EngineRunning stays true and the error is returned.
                     if (m_EngineRunning)
                     {
                         try
                         {
+                            m_EngineTimerEnabled = false;
+                            m_EngineCycleAThread.Abort();
+                            m_EngineCycleAThread = null;
+
                             EngineDLLAppContent.StopEngineB(false, true);  // Nov 16, 2018
+
+                            m_EngineCycleBThread.Abort();
+                            m_EngineCycleBThread = null;
 
                             m_EngineRunning = false;
                         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
@@ -128,6 +129,22 @@ namespace AOLEngineDLL.Tests
             e.AddClient(ref xClient);
             m_F.ClientID = xClient.ClientID;
             Assert.NotNull(e.GetModel("Mixer.apwn"));
+        }
+
+        [Fact]
+        public void APIDFileKeepsOnlyTheProcessesThatDidNotEnd()
+        {
+            // the engine's own process is never ended, so its PID stays in the file
+            string sFile = Path.Combine(AppContentBase.AOLSysWorkDir, "Test.pid");
+            string sOwnPID = Process.GetCurrentProcess().Id.ToString();
+            List<string> lstMessage = new List<string>();
+            using (Process p = Process.Start("sleep", "60"))
+            {
+                File.WriteAllText(sFile, p.Id.ToString() + "\r\n" + sOwnPID);
+                Assert.Equal("", EngineDLLAppContent.DeleteProcessInPIDFile(sFile, ref lstMessage));
+                Assert.True(p.HasExited);
+            }
+            Assert.Equal(sOwnPID, File.ReadAllText(sFile).Trim());
         }
 
         [Fact]

@@ -1,5 +1,10 @@
 using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Threading;
 using AOLUtils;
+using APSERVERDLLLib;
+using Simulators;
 using Xunit;
 
 namespace AOLEngineDLL.Tests
@@ -81,6 +86,92 @@ namespace AOLEngineDLL.Tests
                 xTag.OverrideTag = iOverrideTag;
                 xTag.ValQual = iValQual;
             }
+        }
+
+        [Fact]
+        public void ABadParameterInputTakesItsLastGoodValue()
+        {
+            // FI101 feeds the EO parameter Feed1.Flow of Mixer.apwn before case 1; its reading is bad, its last good one 33
+            APModel xModel = (APModel)m_F.Engine.GetModel("Mixer.apwn");
+            TagInEng xTag = AppContentBase.m_dicTIDTagInEng["101"];
+            ModelData xData;
+            int ostat;
+            short iValQual = xTag.ValQual;
+            Assert.Equal("", ModelData.Load(Path.Combine(xModel.OnDirModelFolder, "Mixer.apwn"), out xData));
+            try
+            {
+                xModel.APServer = new APServerRte(xData, xModel.OnDirModelFolder);
+                xTag.ParameterName = "Feed1.Flow";
+                xTag.ParamUnits = "KG/HR";
+                xTag.InputBeforeCase1 = true;
+                xTag.OnBadInput = 2;
+                xTag.LastVal = 33f;
+                xTag.LastAvailable = true;
+                xTag.ValQual = 1;
+                EngineDLLAppContent.ExIOMapP(xModel, 1, 3, out ostat);
+                Assert.Equal(0, ostat);
+                Assert.Equal(33.0, xData.GetDouble("Feed1.Flow", 0), 4);
+            }
+            finally
+            {
+                xModel.APServer = null;
+                xTag.ParameterName = "";
+                xTag.ValQual = iValQual;
+            }
+        }
+
+        [Fact]
+        public void AModelThatSharesTheRunLockWaitsForTheOtherPlantsRunAndThenTakesTheLock()
+        {
+            IEngModel xModel = m_F.Engine.GetModel("Optimizer.acmf");
+            string sMdf = Path.Combine(AppContentBase.AOLSysWorkDir, FileNames.AOLSettingsDataFileName);
+            bool bOtherSeesThisRun;
+            int ostat;
+            using (SqlConnection cn = new SqlConnection(SQLDBUtils.GetConnectionString(sMdf)))
+            using (SqlCommand cmd = new SqlCommand("INSERT INTO AOLProjects (Name, EORunActive) VALUES (@Name, 1)", cn))
+            {
+                cn.Open();
+                cmd.Parameters.AddWithValue("@Name", "OtherPlant");
+                cmd.ExecuteNonQuery();
+            }
+            // the plant is steady (RMP_SSD is 1) and neither read nor write is suppressed (RMP_FORCESS is 0)
+            EngineDLLAppContent.m_dicPWSigNameTID["SigSSDetect"] = 904;
+            EngineDLLAppContent.m_dicPWSigNameTID["SigReadSup"] = 905;
+            EngineDLLAppContent.m_dicPWSigNameTID["SigWriteSup"] = 905;
+            xModel.WaitOtherPlant = 1;
+            try
+            {
+                // the other plant's run ends a second after this one starts waiting
+                Thread xOther = new Thread(() => { Thread.Sleep(1000); EngineDLLAppContent.SetEORunActiveOnPC("OtherPlant", 0); });
+                xOther.Start();
+                EngineDLLAppContent.WaitSS(xModel, "0", "Optimizer.acmf", out ostat);
+                xOther.Join();
+                Assert.Equal(0, ostat);
+                Assert.Equal("", EngineDLLAppContent.GetEORunActiveOnPC("OtherPlant", out bOtherSeesThisRun));
+                Assert.True(bOtherSeesThisRun);
+            }
+            finally
+            {
+                xModel.WaitOtherPlant = 0;
+                EngineDLLAppContent.m_dicPWSigNameTID.Remove("SigSSDetect");
+                EngineDLLAppContent.m_dicPWSigNameTID.Remove("SigReadSup");
+                EngineDLLAppContent.m_dicPWSigNameTID.Remove("SigWriteSup");
+                EngineDLLAppContent.SetEORunActiveOnPC(AppContentBase.ProjectName, 0);
+            }
+        }
+
+        [Fact]
+        public void RefreshingBothStatisticsKeepsSolutionsWrittenApartFromSolutionsImplemented()
+        {
+            IEngModel xModel = m_F.Engine.GetModel("Optimizer.acmf");
+            float[] fBefore = new float[7], fAfter = new float[7], fBump = new float[4];
+            int ostat;
+            EngineDLLAppContent.UpdateStatistics(StatisticsUpdateFlagEnum.all, xModel, ref fBefore, out ostat);
+            EngineDLLAppContent.UpdateStatistics(StatisticsUpdateFlagEnum.onlySolutionWritten, xModel, ref fBump, out ostat);
+            EngineDLLAppContent.UpdateStatistics(StatisticsUpdateFlagEnum.all, xModel, ref fAfter, out ostat);
+            Assert.Equal(0, ostat);
+            Assert.Equal(fBefore[2] + 1, fAfter[2]);    // solutions written this month
+            Assert.Equal(fBefore[5], fAfter[5]);        // solutions implemented this month
         }
 
         [Fact]
